@@ -1,0 +1,38 @@
+using XBRLConverter.Assertion.Taxonomy;
+using XPathParser.Api;
+
+namespace XBRLConverter.Assertion.Formula.Functions;
+
+/// <summary>
+/// Declares concept-label-string, which takes the concept as a string and otherwise mirrors
+/// concept-label.
+/// </summary>
+public class ConceptLabelQNameXfi : ExtensionFunctionDefinition
+{
+    public DTS DTS { get; set; }
+    /// <summary>
+    /// The taxonomy is passed on to every call object this definition creates.
+    /// </summary>
+    public ConceptLabelQNameXfi(DTS dts)
+    {
+        this.DTS = dts;
+    }
+    public override QName FunctionName => new ("http://www.xbrl.org/2008/function/instance", "concept-label-string");
+    public override int MinimumNumberOfArguments => 2;
+    /// <summary>
+    /// Two to four arguments, every one typed as string.
+    /// </summary>
+    public override int MaximumNumberOfArguments => 4;
+    public override XdmSequenceType[] ArgumentTypes => new XdmSequenceType[]
+        { new(XdmAtomicType.BuiltInAtomicType(QName.XS_STRING), ' '),
+            new (XdmAtomicType.BuiltInAtomicType(QName.XS_STRING), '?'),                
+            new (XdmAtomicType.BuiltInAtomicType(QName.XS_STRING), '?'),
+            new (XdmAtomicType.BuiltInAtomicType(QName.XS_STRING), ' ')};
+
+    public override  XdmSequenceType ResultType(XdmSequenceType[] ArgumentTypes) =>
+        new(XdmAtomicType.BuiltInAtomicType(QName.XS_STRING), '?');
+
+    public override bool TrustResultType => true;
+
+    public override ExtensionFunctionCall MakeFunctionCall() => new ConceptLabelQNameXfiCall(DTS);
+}

@@ -1,0 +1,13 @@
+namespace XBRLConverter.Assertion.XbrlDimension
+{
+    /// <summary>
+    /// Связь domain-member; dimension-default из расширения.
+    /// </summary>
+    public class DimensionDefault: DRSRelationship
+    {
+        /// <summary>
+        /// Измерение.
+        /// </summary>
+        public Dimension Dimension { get; set; }
+    }
+}

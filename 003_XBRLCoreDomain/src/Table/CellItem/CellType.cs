@@ -1,0 +1,28 @@
+namespace XBRLCoreDomain.Table.CellItem
+{
+    /// <summary>
+    /// Ordinal positions follow declaration order; inserting a member shifts every later value if
+    /// numbers are stored.
+    /// </summary>
+    public enum CellType
+    {
+        String,
+        Date,
+        DateTime,
+        Enum,
+        Enum2,
+        Integer,        
+        Decimal,        
+        Period,        
+        Autoincrement,
+        NoDecimalsMonetary,
+        Monetary,
+        NonNegativeInteger,
+        Boolean,
+        NonNegativeMonetary,
+        NonNegativeNoDecimalsMonetary,
+        PositiveInteger,
+        Enum2Item,
+        Enum2Set
+    }
+}

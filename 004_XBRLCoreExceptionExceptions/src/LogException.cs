@@ -1,0 +1,13 @@
+using System.Net;
+
+namespace XBRLCoreException.Exceptions;
+
+/// <summary>
+/// Only the message form exists, so no underlying cause can be attached.
+/// </summary>
+public class LogException : BaseException
+{
+    public LogException(HttpStatusCode statusCode, string message) : base(statusCode, message)
+    {
+    }
+}

@@ -1,0 +1,48 @@
+using XPathParser.Api;
+using XPathParser.Hej.om;
+
+namespace XPath2Expression.Functions;
+/// <summary>
+/// Returns the entity element of the context found under the given element, or the empty sequence
+/// when no argument is given.
+/// </summary>
+public class ContextEntityXfi : ExtensionFunctionDefinition
+{
+    public override QName FunctionName => new ("http://www.xbrl.org/2008/function/instance", "context-entity");
+
+    public override int MinimumNumberOfArguments => 1;
+
+    public override int MaximumNumberOfArguments => 1;
+
+    public override XdmSequenceType[] ArgumentTypes => new[] { new XdmSequenceType(XdmNodeKind.Element, '?') };
+
+    public override XdmSequenceType ResultType(XdmSequenceType[] ArgumentTypes)
+    {
+        return new XdmSequenceType(XdmNodeKind.Element, '?');
+    }
+    public override bool TrustResultType => true;
+
+    public override ExtensionFunctionCall MakeFunctionCall() => new ContextEntityXfiCall();
+}
+
+public class ContextEntityXfiCall : ExtensionFunctionCall
+{
+    public override XdmValue Call(XdmValue[] arguments, DynamicContext context)
+    {
+        //先找到context
+        XdmNode result = new XdmNode(default(NodeInfo));
+        // An empty argument sequence may still pass this check, since the array holds one entry
+        // for it.
+        if (arguments.Any() == false)
+            return XdmEmptySequence.Instance;
+        var c = ((XdmNode)arguments[0]).EnumerateAxis(XdmAxis.Child, new QName("http://www.xbrl.org/2003/instance", "context"));
+        // When several contexts are present, the last one with an entity wins.
+        while (c.MoveNext())
+        {
+            var entity = ((XdmNode)c.Current).EnumerateAxis(XdmAxis.Child, new QName("http://www.xbrl.org/2003/instance", "entity"));
+            if(entity.MoveNext())
+                result = (XdmNode)entity.Current;
+        }
+        return result;
+    }
+}

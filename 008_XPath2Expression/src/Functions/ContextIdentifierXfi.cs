@@ -1,0 +1,48 @@
+using System.Linq;
+using XPathParser.Api;
+using XPathParser.Hej.om;
+
+namespace XPath2Expression.Functions;
+/// <summary>
+/// Returns the first identifier among the descendants of the context found under the given element.
+/// </summary>
+public class ContextIdentifierXfi : ExtensionFunctionDefinition
+{
+    public override QName FunctionName => new ("http://www.xbrl.org/2008/function/instance", "context-identifier");
+
+    public override int MinimumNumberOfArguments => 1;
+
+    public override int MaximumNumberOfArguments => 1;
+
+    public override XdmSequenceType[] ArgumentTypes => new[] { new XdmSequenceType(XdmNodeKind.Element, '?') };
+
+    public override XdmSequenceType ResultType(XdmSequenceType[] ArgumentTypes)
+    {
+        return new XdmSequenceType(XdmNodeKind.Element, '?');
+    }
+    public override bool TrustResultType => true;
+
+    public override ExtensionFunctionCall MakeFunctionCall() => new ContextIdentifierXfiCall();
+}
+
+public class ContextIdentifierXfiCall : ExtensionFunctionCall
+{
+    public override XdmValue Call(XdmValue[] arguments, DynamicContext context)
+    {
+        //先找到context
+        XdmNode result = new XdmNode(default(NodeInfo));
+        if (arguments.Any() == false)
+            return XdmEmptySequence.Instance;
+        // If the argument has no context child, the default-constructed node made above is
+        // returned rather than an empty sequence.
+        var c = ((XdmNode)arguments[0]).EnumerateAxis(XdmAxis.Child, new QName("http://www.xbrl.org/2003/instance", "context"));
+        // When several contexts are present, the last one with an identifier wins.
+        while(c.MoveNext())
+        {
+            var id = ((XdmNode)c.Current).EnumerateAxis(XdmAxis.Descendant, new QName("http://www.xbrl.org/2003/instance", "identifier"));
+            if(id.MoveNext())
+                result=(XdmNode)id.Current;
+        }
+        return result;
+    }
+}

@@ -1,0 +1,78 @@
+using XPathParser.Api;
+
+namespace XPath2Expression.Functions
+{
+    /// <summary>
+    /// Registers xfi:context-period, which takes one optional element (a context) and yields its
+    /// period element.
+    /// </summary>
+    public class ContextPeriodXfi : ExtensionFunctionDefinition
+    {
+        public override QName FunctionName
+        {
+            get
+            {
+                return new QName("http://www.xbrl.org/2008/function/instance", "context-period");
+            }
+        }
+
+        public override int MinimumNumberOfArguments
+        {
+            get { return 1; }
+        }
+
+        public override int MaximumNumberOfArguments
+        {
+            get { return 1; }
+        }
+
+        public override XdmSequenceType[] ArgumentTypes
+        {
+            get
+            {
+                return new XdmSequenceType[] { new XdmSequenceType(XdmNodeKind.Element, '?') };
+            }
+        }
+
+        public override XdmSequenceType ResultType(XdmSequenceType[] ArgumentTypes)
+        {
+            return new XdmSequenceType(XdmNodeKind.Element, '?');
+        }
+
+        public override bool TrustResultType
+        {
+            get { return true; }
+        }
+
+        public override ExtensionFunctionCall MakeFunctionCall()
+        {
+            return new ContextPeriodXfiCall();
+        }
+    }
+
+    public class ContextPeriodXfiCall : ExtensionFunctionCall
+    {
+        public override XdmValue Call(XdmValue[] arguments, DynamicContext context)
+        {
+            // Returned when the context has no xbrli:period child, so callers get an XdmNode
+            // wrapping null rather than the empty sequence.
+            XdmNode returnValue = new XdmNode(null);
+
+            // With no argument supplied the result is the empty sequence, not a null-wrapping
+            // node.
+            if (!arguments.Any())
+            {
+                return XdmEmptySequence.Instance;
+            }
+
+            // Only direct children are searched and only the first xbrli:period is taken.
+            var nodeEnumerator = ((XdmNode)arguments[0]).EnumerateAxis(XdmAxis.Child, new QName("http://www.xbrl.org/2003/instance", "period"));
+            if (nodeEnumerator.MoveNext())
+            {
+                returnValue = (XdmNode)nodeEnumerator.Current;
+            }
+
+            return returnValue;
+        }
+    }
+}

@@ -1,0 +1,35 @@
+using XPathParser.Api;
+using XPath2Expression.Functions;
+
+namespace XPath2Expression.Functions
+{
+    /// <summary>
+    /// Registers xfi identifier, taking one optional fact element and returning an optional
+    /// element.
+    /// </summary>
+    public class IdentifierXfi : ExtensionFunctionDefinition
+    {
+        public override QName FunctionName => new QName("http://www.xbrl.org/2008/function/instance", "identifier");
+        public override int MinimumNumberOfArguments => 1;
+        public override int MaximumNumberOfArguments => 1;
+        public override XdmSequenceType[] ArgumentTypes => new XdmSequenceType[]
+        {
+          new XdmSequenceType(XdmNodeKind.Element, '?')
+        };
+
+        public override XdmSequenceType ResultType(XdmSequenceType[] ArgumentTypes)
+        {
+            return new XdmSequenceType(XdmNodeKind.Element, '?');
+        }
+
+        /// <summary>
+        /// The evaluator takes the declared result type as given, so Call must keep to it.
+        /// </summary>
+        public override bool TrustResultType => true;
+
+        public override ExtensionFunctionCall MakeFunctionCall()
+        {
+            return new IdentifierXfiCall();
+        }
+    }
+}

@@ -1,0 +1,39 @@
+using XPathParser.Api;
+using XPath2Expression.Functions;
+
+namespace XPath2Expression.Functions
+{
+    /// <summary>
+    /// Registers xfi is-duration-period, taking one optional period element and returning an
+    /// optional xs:boolean.
+    /// </summary>
+    public class IsDurationPeriodXfi : ExtensionFunctionDefinition
+    {
+        public override QName FunctionName => new QName("http://www.xbrl.org/2008/function/instance", "is-duration-period");
+
+        public override int MinimumNumberOfArguments => 1;
+
+        public override int MaximumNumberOfArguments => 1;
+
+        public override XdmSequenceType[] ArgumentTypes => new XdmSequenceType[1]
+        {
+            new XdmSequenceType((XdmItemType) XdmNodeKind.Element, '?')
+        };
+
+        public override XdmSequenceType ResultType(
+          XdmSequenceType[] ArgumentTypes)
+        {
+            return new XdmSequenceType((XdmItemType)XdmAtomicType.BuiltInAtomicType(QName.XS_BOOLEAN), '?');
+        }
+
+        /// <summary>
+        /// The evaluator takes the declared result type as given, so Call must keep to it.
+        /// </summary>
+        public override bool TrustResultType => true;
+
+        public override ExtensionFunctionCall MakeFunctionCall()
+        {
+            return new IsDurationPeriodXfiCall();
+        }
+    }
+}

@@ -1,0 +1,39 @@
+using XPathParser.Api;
+using XPath2Expression.Functions;
+
+namespace XPath2Expression.Functions
+{
+    /// <summary>
+    /// Registers xfi items-in-instance, taking one optional element and returning the items found
+    /// among its children.
+    /// </summary>
+    public class ItemsInInstanceXfi : ExtensionFunctionDefinition
+    {
+        public override QName FunctionName => new QName("http://www.xbrl.org/2008/function/instance", "items-in-instance");
+
+        public override int MinimumNumberOfArguments => 1;
+
+        public override int MaximumNumberOfArguments => 1;
+
+        public override XdmSequenceType[] ArgumentTypes => new XdmSequenceType[1]
+        {
+            new XdmSequenceType((XdmItemType) XdmNodeKind.Element, '?')
+        };
+
+        public override XdmSequenceType ResultType(
+          XdmSequenceType[] ArgumentTypes)
+        {
+            return new XdmSequenceType((XdmItemType)XdmNodeKind.Element, '?');
+        }
+
+        /// <summary>
+        /// The evaluator takes the declared result type as given, so Call must keep to it.
+        /// </summary>
+        public override bool TrustResultType => true;
+
+        public override ExtensionFunctionCall MakeFunctionCall()
+        {
+            return new ItemsInInstanceXfiCall();
+        }
+    }
+}

@@ -1,0 +1,39 @@
+using XPathParser.Api;
+using XPath2Expression.Functions;
+
+namespace XPath2Expression.Functions
+{
+    /// <summary>
+    /// Registers xfi period-end, taking one optional period element and returning an optional item
+    /// of any type.
+    /// </summary>
+    public class PeriodEndXfi : ExtensionFunctionDefinition
+    {
+        public override QName FunctionName => new QName("http://www.xbrl.org/2008/function/instance", "period-end");
+        
+        public override int MinimumNumberOfArguments => 1;
+        
+        public override int MaximumNumberOfArguments => 1;
+        
+        public override XdmSequenceType[] ArgumentTypes => new XdmSequenceType[1]
+        {
+            new XdmSequenceType((XdmItemType) XdmNodeKind.Element, '?')
+        };
+
+        public override XdmSequenceType ResultType(
+          XdmSequenceType[] ArgumentTypes)
+        {
+            return new XdmSequenceType((XdmItemType)XdmAnyItemType.Instance, '?');
+        }
+
+        /// <summary>
+        /// The evaluator takes the declared result type as given, so Call must keep to it.
+        /// </summary>
+        public override bool TrustResultType => true;
+        
+        public override ExtensionFunctionCall MakeFunctionCall()
+        {
+            return new PeriodEndXfiCall();
+        }
+    }
+}

@@ -1,0 +1,60 @@
+using XPathParser.Api;
+
+namespace XPath2Expression.Functions;
+
+/// <summary>
+/// Registers xfi:period; it takes one optional element argument and returns at most one element.
+/// </summary>
+public class PeriodXfi : ExtensionFunctionDefinition
+{
+	public override QName FunctionName
+	{
+		get
+		{
+			return new QName("http://www.xbrl.org/2008/function/instance", "period");
+		}
+	}
+
+	public override int MinimumNumberOfArguments
+	{
+		get
+		{
+			return 1;
+		}
+	}
+
+	public override int MaximumNumberOfArguments
+	{
+		get
+		{
+			return 1;
+		}
+	}
+
+	public override XdmSequenceType[] ArgumentTypes
+	{
+		get
+		{
+			return new XdmSequenceType[1]
+			{
+				new XdmSequenceType(XdmNodeKind.Element, '?')
+			};
+		}
+	}
+
+	public override XdmSequenceType ResultType(XdmSequenceType[] ArgumentTypes)
+	{
+		return new XdmSequenceType(XdmNodeKind.Element, '?');
+	}
+
+	/// <summary>
+	/// Trusting the declared result type means the engine skips checking the returned node.
+	/// </summary>
+	public override bool TrustResultType =>
+		true;
+
+	public override ExtensionFunctionCall MakeFunctionCall()
+	{
+		return new PeriodXfiCall();
+	}
+}

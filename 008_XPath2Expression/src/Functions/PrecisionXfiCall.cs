@@ -1,0 +1,29 @@
+using System;
+using System.Linq;
+using XPathParser.Api;
+
+namespace XPath2Expression.Functions;
+
+public class PrecisionXfiCall : ExtensionFunctionCall
+{
+	public override XdmValue Call(XdmValue[] arguments, DynamicContext context)
+	{
+		var text = string.Empty;
+		if (!arguments.Any())
+		{
+			return XdmEmptySequence.Instance;
+		}
+		// Only an unqualified precision attribute is read, and the last match wins.
+		var enumerator = ((XdmNode)arguments[0]).EnumerateAxis(XdmAxis.Attribute, new QName("precision"));
+		while (enumerator.MoveNext())
+		{
+			text = ((XdmNode)enumerator.Current).StringValue;
+		}
+		// A missing or empty precision is treated as a non-numeric item.
+		if (string.IsNullOrEmpty(text))
+		{
+			throw new XfiException("xfie:ItemIsNotNumeric");
+		}
+		return new XdmAtomicValue(text);
+	}
+}

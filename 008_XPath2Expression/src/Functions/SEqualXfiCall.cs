@@ -1,0 +1,97 @@
+using System;
+using System.Linq;
+using System.Xml;
+using System.Xml.Linq;
+using XPathParser.Api;
+
+namespace XPath2Expression.Functions;
+
+/// <summary>
+/// Compares two sequences item by item for structural equality.
+/// </summary>
+public class SEqualXfiCall : ExtensionFunctionCall
+{
+	public override XdmValue Call(XdmValue[] arguments, DynamicContext context)
+	{
+		if (!arguments.Any())
+		{
+			return XdmEmptySequence.Instance;
+		}
+		var xdmValue = arguments[0];
+		// Index 1 is read unconditionally, so a call with only one argument throws here.
+		var xdmValue2 = arguments[1];
+		// Sequences of different length are never equal, and this check makes the index-based loop
+		// safe.
+		var flag = xdmValue.Count != xdmValue2.Count;
+		if (flag)
+		{
+			return new XdmAtomicValue(false);
+		}
+		var flag2 = EqualXdmValues(xdmValue, xdmValue2);
+		if (flag2)
+		{
+			return new XdmAtomicValue(true);
+		}
+		return new XdmAtomicValue(false);
+	}
+
+	private static bool EqualXdmValues(XdmValue left, XdmValue right)
+	{
+		for (var i = 0; i < left.Count; i++)
+		{
+			// Items are paired by position, so order matters.
+			var flag = SEqual(left.GetList()[i], right.GetList()[i]);
+			if (!flag)
+			{
+				return false;
+			}
+		}
+		return true;
+	}
+
+	private static bool SEqual(XdmItem item1, XdmItem item2)
+	{
+		if (item1.IsAtomic() && !item2.IsAtomic())
+		{
+			return false;
+		}
+		if (!item1.IsAtomic() && item2.IsAtomic())
+		{
+			return false;
+		}
+		// Atomic items are compared by the equality of their unwrapped values.
+		if (item1.IsAtomic() && item2.IsAtomic() && !item1.Unwrap().Equals(item2.Unwrap()))
+		{
+			return false;
+		}
+		if (!item1.IsAtomic() && !item2.IsAtomic())
+		{
+			var xdmNode = (XdmNode)item1.Simplify();
+			var xdmNode2 = (XdmNode)item2.Simplify();
+			var xmlNamespaceManager = new XmlNamespaceManager(new NameTable());
+			// The first node's prefix is bound to an empty namespace so that its serialised XML
+			// can be parsed without its original namespace declarations.
+			xmlNamespaceManager.AddNamespace(xdmNode.NodeName.Prefix, "");
+			// Only the left node is parsed with this context; the right one is parsed plainly, so
+			// unbound prefixes there make parsing fail.
+			var node = ParseElement(xdmNode.OuterXml, xmlNamespaceManager);
+			var other = XElement.Parse(xdmNode2.OuterXml);
+			var flag = !XNode.DeepEquals(node, other);
+			if (flag)
+			{
+				return false;
+			}
+		}
+		return true;
+	}
+
+	/// <summary>
+	/// Parses an element fragment, resolving prefixes through the given manager.
+	/// </summary>
+	public static XElement ParseElement(string strXml, XmlNamespaceManager mngr)
+	{
+		var inputContext = new XmlParserContext(null, mngr, null, XmlSpace.None);
+		var reader = new XmlTextReader(strXml, XmlNodeType.Element, inputContext);
+		return XElement.Load(reader);
+	}
+}

@@ -1,0 +1,60 @@
+using XPathParser.Api;
+
+namespace XPath2Expression.Functions;
+
+/// <summary>
+/// Registers xfi:tuples-in-instance; it takes one optional element argument and returns at most one
+/// element.
+/// </summary>
+public class TuplesInInstanceXfi : ExtensionFunctionDefinition
+{
+	public override QName FunctionName
+	{
+		get
+		{
+			return new QName("http://www.xbrl.org/2008/function/instance", "tuples-in-instance");
+		}
+	}
+
+	public override int MinimumNumberOfArguments
+	{
+		get
+		{
+			return 1;
+		}
+	}
+
+	public override int MaximumNumberOfArguments
+	{
+		get
+		{
+			return 1;
+		}
+	}
+
+	public override XdmSequenceType[] ArgumentTypes
+	{
+		get
+		{
+			return new XdmSequenceType[1]
+			{
+				new XdmSequenceType(XdmNodeKind.Element, '?')
+			};
+		}
+	}
+
+	public override XdmSequenceType ResultType(XdmSequenceType[] ArgumentTypes)
+	{
+		// Although at most one element is declared, the call returns a list and the declared type
+		// is trusted.
+		return new XdmSequenceType(XdmNodeKind.Element, '?');
+	}
+
+	public override bool TrustResultType =>
+		true;
+
+	public override ExtensionFunctionCall MakeFunctionCall()
+	{
+		return new TuplesInInstanceXfiCall();
+	}
+}

@@ -1,0 +1,48 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Xml;
+using XPathParser.Api;
+
+namespace XPath2Expression.Functions;
+
+/// <summary>
+/// Lists the top-level tuples, meaning the children of the argument that have no contextRef.
+/// </summary>
+public class TuplesInInstanceXfiCall : ExtensionFunctionCall
+{
+	public override XdmValue Call(XdmValue[] arguments, DynamicContext context)
+	{
+		if (!arguments.Any())
+		{
+			return XdmEmptySequence.Instance;
+		}
+		var enumerator = ((XdmNode)arguments[0]).EnumerateAxis(XdmAxis.Child);
+		var list = new List<XdmNode>();
+		while (enumerator.MoveNext())
+		{
+			var current = (XdmNode)enumerator.Current;
+			if (current.NodeType == XmlNodeType.Element)
+			{
+				// A contextRef attribute in the XBRL instance namespace marks an item, so its
+				// absence marks a tuple candidate.
+				var flag = !current.EnumerateAxis(XdmAxis.Attribute, new QName("http://www.xbrl.org/2003/instance", "contextRef")).MoveNext();
+				if (flag)
+				{
+					// Children in the instance and linkbase namespaces, such as context and unit,
+					// carry no contextRef but are not tuples, so they are excluded.
+					var flag2 = !current.NodeName.ToXmlQualifiedName().Namespace.Equals("http://www.xbrl.org/2003/instance");
+					if (flag2)
+					{
+						var flag3 = !current.NodeName.ToXmlQualifiedName().Namespace.Equals("http://www.xbrl.org/2003/linkbase");
+						if (flag3)
+						{
+							list.Add(current);
+						}
+					}
+				}
+			}
+		}
+		return new XdmValue(list);
+	}
+}

@@ -1,0 +1,59 @@
+using XPathParser.Api;
+
+namespace XPath2Expression.Functions;
+
+/// <summary>
+/// Registers xfi:tuples-in-tuple; it takes one optional element argument and returns at most one
+/// element.
+/// </summary>
+public class TuplesInTupleXfi : ExtensionFunctionDefinition
+{
+	public override QName FunctionName
+	{
+		get
+		{
+			return new QName("http://www.xbrl.org/2008/function/instance", "tuples-in-tuple");
+		}
+	}
+
+	public override int MinimumNumberOfArguments
+	{
+		get
+		{
+			return 1;
+		}
+	}
+
+	public override int MaximumNumberOfArguments
+	{
+		get
+		{
+			return 1;
+		}
+	}
+
+	public override XdmSequenceType[] ArgumentTypes
+	{
+		get
+		{
+			return new XdmSequenceType[1]
+			{
+				new XdmSequenceType(XdmNodeKind.Element, '?')
+			};
+		}
+	}
+
+	public override XdmSequenceType ResultType(XdmSequenceType[] ArgumentTypes)
+	{
+		// Although at most one element is declared, the call can return several nodes.
+		return new XdmSequenceType(XdmNodeKind.Element, '?');
+	}
+
+	public override bool TrustResultType =>
+		true;
+
+	public override ExtensionFunctionCall MakeFunctionCall()
+	{
+		return new TuplesInTupleXfiCall();
+	}
+}

@@ -1,0 +1,45 @@
+using System.Linq;
+using XPathParser.Api;
+
+namespace XPath2Expression.Functions;
+
+/// <summary>
+/// Returns a measure taken from the unit argument.
+/// </summary>
+public class UnitDenominatorXfiCall : ExtensionFunctionCall
+{
+	public override XdmValue Call(XdmValue[] arguments, DynamicContext context)
+	{
+		var result = new XdmNode(null);
+		if (!arguments.Any())
+		{
+			return XdmEmptySequence.Instance;
+		}
+		var xdmNode = (XdmNode)arguments[0];
+		var enumerator = xdmNode.EnumerateAxis(XdmAxis.Child, new QName("http://www.xbrl.org/2003/instance", "measure"));
+		// A unit that has a direct measure child returns that first measure, not an empty
+		// denominator.
+		if (enumerator.MoveNext())
+		{
+			return (XdmNode)enumerator.Current;
+		}
+		var enumerator2 = xdmNode.EnumerateAxis(XdmAxis.Child, new QName("http://www.xbrl.org/2003/instance", "divide"));
+		while (enumerator2.MoveNext())
+		{
+			var enumerator3 = ((XdmNode)enumerator2.Current).EnumerateAxis(XdmAxis.Child, new QName("http://www.xbrl.org/2003/instance", "unitDenominator"));
+			while (enumerator3.MoveNext())
+			{
+				var enumerator4 = ((XdmNode)enumerator3.Current).EnumerateAxis(XdmAxis.Child, new QName("http://www.xbrl.org/2003/instance", "measure"));
+				// Every measure is visited and only the last is kept, so a denominator with
+				// several measures returns only the last one.
+				while (enumerator4.MoveNext())
+				{
+					result = (XdmNode)enumerator4.Current;
+				}
+			}
+		}
+		// When no measure is found, the result is the null-wrapping node created at the start, not
+		// the empty sequence.
+		return result;
+	}
+}
