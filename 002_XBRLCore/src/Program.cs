@@ -83,7 +83,8 @@ static string LocalIPAddress()
     using Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.IP);
     // Connecting a UDP socket sends no packet; it only makes the OS pick the outbound interface,
     // whose address is then read back.
-    socket.Connect("8.8.8.8", 65530);
+    // OUTBOUND_PROBE_ADDRESS points the probe elsewhere (runs and tests use 127.0.0.1).
+    socket.Connect(Environment.GetEnvironmentVariable("OUTBOUND_PROBE_ADDRESS") ?? "8.8.8.8", 65530);
     return socket.LocalEndPoint is not IPEndPoint endPoint ? "0.0.0.0" : endPoint.Address.ToString();
 }
 

@@ -334,7 +334,8 @@ namespace XBRLCoreService.Implementations.Log
             
             // Paths whose full form leaves the base folder, e.g. through "..", are reported as not
             // found, the same as folders that do not exist.
-            if (!IsInsideDirectory(IOProvider.IO.Combine(IOProvider.IO.BaseDirectory, directoryName), cacheDirectoryPath)
+            // Empty ids (GetAllCacheFiles) name the root folder itself, which is allowed here.
+            if (!IsInsideDirectory(IOProvider.IO.Combine(IOProvider.IO.BaseDirectory, directoryName), cacheDirectoryPath, allowBase: true)
                 || !await IOProvider.IO.DirectoryExistsAsync(cacheDirectoryPath))
             {
                 throw new LogException(HttpStatusCode.NotFound, $"Не найдена папка с кэшем: {cacheDirectoryPath}");
@@ -364,12 +365,14 @@ namespace XBRLCoreService.Implementations.Log
             return await ArchiveHelper.CreateArchiveAsync(reportDirectoryPath);
         }
         
-        private static bool IsInsideDirectory(string baseDirectory, string path)
+        private static bool IsInsideDirectory(string baseDirectory, string path, bool allowBase = false)
         {
             // The trailing separator stops a sibling such as "reports2" matching "reports" by
-            // prefix. The base folder itself also fails, since it lacks the trailing separator.
+            // prefix. The base folder itself fails unless allowBase is set.
             string fullBase = Path.TrimEndingDirectorySeparator(Path.GetFullPath(baseDirectory)) + Path.DirectorySeparatorChar;
             string fullPath = Path.GetFullPath(path);
+            if (allowBase && Path.TrimEndingDirectorySeparator(fullPath) + Path.DirectorySeparatorChar == fullBase)
+                return true;
             // Ordinal comparison is case-sensitive, which matches Linux paths.
             return fullPath.StartsWith(fullBase, StringComparison.Ordinal);
         }
