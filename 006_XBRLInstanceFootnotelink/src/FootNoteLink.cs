@@ -99,6 +99,21 @@ public class FootNoteLink
 					Locators.Add(Loc.FromXmlElement(xmlElement));
 				}
 			}
+
+			foreach (Loc locator in Locators)
+			{
+				locator.FootNoteLink = this;
+			}
+
+			foreach (FootNote footNote in FootNotes)
+			{
+				footNote.FootNoteLink = this;
+			}
+
+			foreach (FootNoteArc footNoteArc in FootNoteArcs)
+			{
+				footNoteArc.FootNoteLink = this;
+			}
 		}
 	}
 }

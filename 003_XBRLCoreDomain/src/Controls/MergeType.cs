@@ -7,4 +7,5 @@ public enum MergeType
 {
     Row,
     Column,
+    ForceCombine,
 }

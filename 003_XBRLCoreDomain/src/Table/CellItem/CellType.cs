@@ -8,21 +8,29 @@ namespace XBRLCoreDomain.Table.CellItem
     {
         String,
         Date,
+        DATE = Date,
         DateTime,
+        DateTimeCell = DateTime,
         Enum,
         Enum2,
         Integer,        
         Decimal,        
+        DecimalCell = Decimal,
         Period,        
         Autoincrement,
         NoDecimalsMonetary,
         Monetary,
+        MonetaryCell = Monetary,
         NonNegativeInteger,
         Boolean,
         NonNegativeMonetary,
         NonNegativeNoDecimalsMonetary,
         PositiveInteger,
         Enum2Item,
-        Enum2Set
+        Enum2Set,
+        Numeric,
+        DoubleBoundaryTrue,
+        DoubleBoundaryFalse,
+        Default
     }
 }
