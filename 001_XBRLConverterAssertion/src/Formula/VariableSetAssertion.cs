@@ -259,7 +259,7 @@ namespace XBRLConverter.Assertion.Formula
                                 filterResources.AddRange(this.GetResolvedResources(filterArc.ToLocators, factVar.ExtLink));
                                 foreach (var filterResource in filterResources)
                                 {
-                                    Filters.Filter filterResult = Filters.Filter.CreateFilter(filterArc, filterResource, this, VariableSet.dts, factVar);
+                                    Filter filterResult = Filter.CreateFilter(filterArc, filterResource, this, VariableSet.dts, factVar);
                                     factVar.Filters.Add(filterResult);
                                     factVar.VariableFilterArcs.Add(filterArc);
                                 }
@@ -291,7 +291,7 @@ namespace XBRLConverter.Assertion.Formula
                                         resourceInnerArcs.AddRange(this.GetResolvedResources(arc.ToLocators, extendedLink));
                                         foreach (var resource in resourceInnerArcs)
                                         {
-                                            Filters.Filter filterResult = Filters.Filter.CreateFilter(arc, resource, this, VariableSet.dts, factVar);
+                                            Filter filterResult = Filter.CreateFilter(arc, resource, this, VariableSet.dts, factVar);
                                             factVar.Filters.Add(filterResult);
                                             factVar.VariableFilterArcs.Add(arc);
                                         }
@@ -321,7 +321,7 @@ namespace XBRLConverter.Assertion.Formula
                         Resource res = arc.ToResource ?? GetResolvedResources(arc.ToLocators, resourceAssertion.ExtendedLinkParent).FirstOrDefault();
                         if (res != null)
                         {
-                            this.GroupFilters.Add(Filters.Filter.CreateFilter(arc, res, this, VariableSet.dts, null));
+                            this.GroupFilters.Add(Filter.CreateFilter(arc, res, this, VariableSet.dts, null));
                         }
                     }
                 }
@@ -341,7 +341,7 @@ namespace XBRLConverter.Assertion.Formula
                                 Resource res = arc.ToResource ?? GetResolvedResources(arc.ToLocators, extendedLink).FirstOrDefault();
                                 if (res != null)
                                 {
-                                    this.GroupFilters.Add(Filters.Filter.CreateFilter(arc, res, this, VariableSet.dts, null));
+                                    this.GroupFilters.Add(Filter.CreateFilter(arc, res, this, VariableSet.dts, null));
                                 }
                             }
                         }

@@ -288,8 +288,8 @@ namespace XBRLConverter.Assertion.Instance
                         //нет одного аттрибута - структура разная
                         return true;
                     }                                        
-                    IEnumerable<XAttribute> attrsA = elementcontextA.NormalizeAttrs(true);                    
-                    IEnumerable<XAttribute> attrsB = contextB.NormalizeAttrs(true);
+                    IEnumerable<XAttribute> attrsA = Normalization.NormalizeAttrs(elementcontextA, true);                    
+                    IEnumerable<XAttribute> attrsB = Normalization.NormalizeAttrs(contextB, true);
                     for (int i = 0; i < attrsA.Count(); i++)
                     {
                         XAttribute attrA = attrsA.ElementAt(i);

@@ -329,66 +329,66 @@ namespace XBRLConverter.Assertion.Linkbase
             switch (taxonomyRole)
             {
                 case "http://xbrl.org/arcrole/2008/element-label":
-                    return ArcRole.arcRoleElementLabel;
+                    return Linkbase.ArcRole.arcRoleElementLabel;
                 case "http://xbrl.org/arcrole/2016/assertion-satisfied-severity":
-                    return ArcRole.arcRoleAssertionSatisfiedSeverity;
+                    return Linkbase.ArcRole.arcRoleAssertionSatisfiedSeverity;
                 case "http://xbrl.org/arcrole/2016/assertion-unsatisfied-severity":
-                    return ArcRole.arcRoleAssertionUnsatisfiedSeverity;
+                    return Linkbase.ArcRole.arcRoleAssertionUnsatisfiedSeverity;
                 case "http://xbrl.org/arcrole/2008/variable-set":
-                    return ArcRole.arcRoleVariableSet;
+                    return Linkbase.ArcRole.arcRoleVariableSet;
                 case "http://xbrl.org/arcrole/2008/variable-set-precondition":
-                    return ArcRole.arcRoleVariableSetPrecondition;
+                    return Linkbase.ArcRole.arcRoleVariableSetPrecondition;
                 case "http://xbrl.org/arcrole/2010/assertion-satisfied-message":
-                    return ArcRole.arcRoleAssertionSatisfiedMessage;
+                    return Linkbase.ArcRole.arcRoleAssertionSatisfiedMessage;
                 case "http://xbrl.org/arcrole/2010/assertion-unsatisfied-message":
-                    return ArcRole.arcRoleAssertionUnsatisfiedMessage;
+                    return Linkbase.ArcRole.arcRoleAssertionUnsatisfiedMessage;
                 case "http://xbrl.org/arcrole/2008/variable-filter":
-                    return ArcRole.arcRoleVariableFilter;
+                    return Linkbase.ArcRole.arcRoleVariableFilter;
                 case "http://xbrl.org/arcrole/2008/variable-set-filter":
-                    return ArcRole.arcRoleVariableSetFilter;
+                    return Linkbase.ArcRole.arcRoleVariableSetFilter;
                 case "http://www.xbrl.org/2003/arcrole/summation-item":
-                    return ArcRole.arcRoleSummationItem;
+                    return Linkbase.ArcRole.arcRoleSummationItem;
                 case "http://www.xbrl.org/2003/arcrole/essence-alias":
-                    return ArcRole.arcRoleEssenceAlias;
+                    return Linkbase.ArcRole.arcRoleEssenceAlias;
                 case "http://www.xbrl.org/2003/arcrole/general-special":
-                    return ArcRole.arcRoleGeneralSpecial;
+                    return Linkbase.ArcRole.arcRoleGeneralSpecial;
                 case "http://www.xbrl.org/2003/arcrole/similar-tuples":
-                    return ArcRole.arcRoleSimilarTuples;
+                    return Linkbase.ArcRole.arcRoleSimilarTuples;
                 case "http://www.xbrl.org/2003/arcrole/requires-element":
-                    return ArcRole.arcRoleRequiresElement;
+                    return Linkbase.ArcRole.arcRoleRequiresElement;
                 case "http://www.xbrl.org/2003/arcrole/parent-child":
-                    return ArcRole.arcRoleParentChild;
+                    return Linkbase.ArcRole.arcRoleParentChild;
                 case "http://www.xbrl.org/2003/arcrole/child-parent":
-                    return ArcRole.arcRoleChildParent;
+                    return Linkbase.ArcRole.arcRoleChildParent;
                 case "http://xbrl.org/int/dim/arcrole/aggregator-contributor":
-                    return ArcRole.arcRoleAggregatorContributor;
+                    return Linkbase.ArcRole.arcRoleAggregatorContributor;
                 case "http://www.xbrl.org/2003/arcrole/concept-label":
-                    return ArcRole.arcRoleConceptLabel;
+                    return Linkbase.ArcRole.arcRoleConceptLabel;
                 case "http://xbrl.org/arcrole/2008/boolean-filter":
-                    return ArcRole.arcRoleBooleanFilter;
+                    return Linkbase.ArcRole.arcRoleBooleanFilter;
                 case "http://xbrl.org/int/dim/arcrole/domain-member":
-                    return ArcRole.arcRoleDomainMember;
+                    return Linkbase.ArcRole.arcRoleDomainMember;
                 case "http://xbrl.org/int/dim/arcrole/all":
-                    return ArcRole.arcRoleHypercubeAll;
+                    return Linkbase.ArcRole.arcRoleHypercubeAll;
                 case "http://xbrl.org/int/dim/arcrole/notAll":
-                    return ArcRole.arcRoleHypercubeNotAll;
+                    return Linkbase.ArcRole.arcRoleHypercubeNotAll;
                 case "http://xbrl.org/int/dim/arcrole/hypercube-dimension":
-                    return ArcRole.arcRoleHypercubeDimension;
+                    return Linkbase.ArcRole.arcRoleHypercubeDimension;
                 case "http://xbrl.org/int/dim/arcrole/dimension-domain":
-                    return ArcRole.arcRoleDimensionDomain;
+                    return Linkbase.ArcRole.arcRoleDimensionDomain;
                 case "http://xbrl.org/int/dim/arcrole/dimension-default":
-                    return ArcRole.arcRoleDimensionDefault;
+                    return Linkbase.ArcRole.arcRoleDimensionDefault;
                 case "http://www.xbrl.org/2003/arcrole/fact-footnote":
-                    return ArcRole.arcRoleFactFootnote;
+                    return Linkbase.ArcRole.arcRoleFactFootnote;
                 case "http://www.xbrl.org/2003/arcrole/concept-reference":
-                    return ArcRole.arcRoleConceptReference;
+                    return Linkbase.ArcRole.arcRoleConceptReference;
                 case "http://xbrl.org/arcrole/2008/consistency-assertion-parameter":
-                    return ArcRole.arcRoleConsistencyAssertionParameter;
+                    return Linkbase.ArcRole.arcRoleConsistencyAssertionParameter;
                 case "http://xbrl.org/arcrole/2008/consistency-assertion-formula":
-                    return ArcRole.arcRoleConsistencyAssertionFormula;
+                    return Linkbase.ArcRole.arcRoleConsistencyAssertionFormula;
             }
 
-            return ArcRole.arcRoleUnknown;
+            return Linkbase.ArcRole.arcRoleUnknown;
         }
     }
 }

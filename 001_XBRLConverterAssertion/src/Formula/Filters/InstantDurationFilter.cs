@@ -1,7 +1,6 @@
 using XBRLConverter.Assertion.Instance;
 using XBRLConverter.Assertion.Linkbase;
 using XBRLConverter.Assertion.Taxonomy;
-using XBRLConverter.Assertion.XmlUtil;
 
 namespace XBRLConverter.Assertion.Formula.Filters
 {

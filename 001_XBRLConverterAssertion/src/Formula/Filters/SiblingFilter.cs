@@ -3,7 +3,6 @@ using System.Text.RegularExpressions;
 using XBRLConverter.Assertion.Instance;
 using XBRLConverter.Assertion.Linkbase;
 using XBRLConverter.Assertion.Taxonomy;
-using XBRLConverter.Assertion.FunctionLibrary;
 
 namespace XBRLConverter.Assertion.Formula.Filters
 {

@@ -5,7 +5,6 @@ using System.Xml.Linq;
 using XBRLConverter.Assertion.Instance;
 using XBRLConverter.Assertion.Linkbase;
 using XBRLConverter.Assertion.Taxonomy;
-using XBRLConverter.Assertion.Xml;
 
 namespace XBRLConverter.Assertion.Formula.Filters
 {

@@ -8,29 +8,10 @@ using System.Xml.Schema;
 
 using XPathParser.Api;
 using System.Xml.XPath;
-using XPathParser.Hej;
 using XPathParser.Hej.om;
-using XPathParser.Gra.value;
-using XPathParser.expr;
 using System.Runtime.CompilerServices;
-using XPathParser.Hej.trace;
-using XPathParser.Compiler.parser;
-using XPathParser.Gra.functions;
 
-using XBRLConverter.Logging;
-using XBRLConverter.Common.Inventory;
-using XBRLConverter.Serialization;
-using XBRLConverter.Serialization.Xbrl;
-using XBRLConverter.Serialization.Xbrl.Inline;
-using XBRLConverter.Serialization.Xml;
-using XBRLConverter.Serialization.Json;
-using XBRLConverter.Xslt;
-using XBRLConverter.Formatting;
-using XBRLConverter.Assertion.Formula.Extension.Expression;
-using XBRLConverter.Assertion.Formula.Extension.Function;
 using XBRLConverter.Assertion.Taxonomy;
-using XBRLConverter.Assertion.Taxonomy.Node;
-using XBRLConverter.Assertion.Taxonomy.Attribute;
 
 namespace XBRLConverter.Assertion.Formula.Functions
 {

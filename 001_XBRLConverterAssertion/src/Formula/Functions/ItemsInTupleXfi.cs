@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Xml;
 using XPathParser.Api;
-using XPathParser.XdmObjectModel;
 using XBRLConverter.Assertion.Utilities;
 
 namespace XBRLConverter.Assertion.Formula.Functions

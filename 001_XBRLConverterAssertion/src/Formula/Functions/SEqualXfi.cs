@@ -1,10 +1,7 @@
 using System.Xml.Schema;
 using XPathParser.Api;
-using XPathParser.Hej;
-using XPathParser.XdmObjectModel;
 using XBRLConverter.Assertion.Formula.Functions;
 using XBRLConverter.Assertion.Taxonomy;
-using XPathParser.Hej.expr;
 using XBRLConverter.Assertion.Utilities;
 
 

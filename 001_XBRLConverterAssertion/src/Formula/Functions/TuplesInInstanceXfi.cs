@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using XPathParser.Api;
-using XPathParser.XdmObjectModel;
 using XBRLConverter.Assertion.Formula.Functions;
 using XBRLConverter.Assertion.Utilities;
 using System.Xml;
