@@ -114,7 +114,7 @@ if (Environment.GetEnvironmentVariable("ENVIRONMENT_TYPE") == "Torlera")
 app.Urls.Add($"http://localhost:{port}");
 app.Run();
 
-partial class Program
+public partial class Program
 {
     public static IDisposable collector = null!;
 }

@@ -65,6 +65,7 @@ namespace XBRLConverter.Assertion.Formula
         {
             var aares = new AssertionEvaluationResult
             {
+                Id = assertion.Id,
                 Test = assertion.Test,
             };
             // Replaces the English prefix with a Russian one. Index 39 is the length of "No value
@@ -82,6 +83,9 @@ namespace XBRLConverter.Assertion.Formula
 
             if (assertion.MessageUnsatisfiedSeverity != null)
                 aares.TaxonomySeverityId = assertion.MessageUnsatisfiedSeverity.HrefResourceId;
+            EvaluationResults.Errors.Insert(0, aares);
+            EvaluationResults.HasErrors |= aares.TaxonomySeverityId == "ERROR";
+            EvaluationResults.HasWarnings |= aares.TaxonomySeverityId == "WARNING";
         }
 
         public void LogAssertionEvaluationResult(VariableSetAssertion assertion, AssertionEvaluationResult evaluationResult)

@@ -874,8 +874,8 @@ namespace XBRLConverter.Assertion.Formula
                     }
                     catch (Exception ex)
                     {
-                        // A test that throws is logged and counted as not satisfied. No evaluation
-                        // result or message is built for it, and later combinations are not tried.
+                        // A test that throws is recorded as a not satisfied result with the error
+                        // message, and later combinations are not tried.
                         formulaProcessor.LogAssertionException(this, ex, "Assertion:" + Test + " \n message:" + ex.Message);
                         formulaProcessor.assertionsNotSatisfied++;
                         return false;

@@ -8,6 +8,7 @@ using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Logging;
 using XBRLConverter.Assertion.EvaluationResults;
+using ValidationResult = XBRLConverter.Assertion.EvaluationResults.ValidationResult;
 using XBRLCore.Infrastructure;
 using XBRLCoreDomain;
 using XBRLCoreDomain.Report;

@@ -1,5 +1,6 @@
 using System.Text.RegularExpressions;
 using XBRLCoreDomain.Table;
+using CellItem = XBRLCoreDomain.Table.CellItem;
 using XBRLCoreService.Scheduler;
 using XBRLCoreService.Utilities;
 using XBRLTaxonomy.Taxonomy;
@@ -179,7 +180,7 @@ internal sealed class HeaderItemsProvider
 
                 var (openAxisEnum, enumId) = enumProvider.GetAxisEnumItems(openNodeConcept, aspectNode.Filters, table.Role.Name);
                 table.Enums.TryAdd(openAxisEnum.Key, openAxisEnum.Value);
-                var conceptModel = new ConceptModel(enumId, aspectNode.AspectName, headerItem.Id, true, openNodeConcept.PeriodType);
+                var conceptModel = new ConceptModel(enumId, aspectNode.AspectName, headerItem.Id, true, (XBRLCoreDomain.Period.XbrlPeriodType)openNodeConcept.PeriodType);
                 headerItem.Concepts.Add(conceptModel);
             }
             else
@@ -200,7 +201,7 @@ internal sealed class HeaderItemsProvider
 
                 constraintProvider.PopulateExternalDictionaries(table, headerItem, openNodeConcept);
 
-                var conceptModel = new ConceptModel(aspectNode.AspectName, aspectNode.AspectName, headerItem.Id, true, openNodeConcept.PeriodType);
+                var conceptModel = new ConceptModel(aspectNode.AspectName, aspectNode.AspectName, headerItem.Id, true, (XBRLCoreDomain.Period.XbrlPeriodType)openNodeConcept.PeriodType);
                 headerItem.Concepts.Add(conceptModel);
             }
 
@@ -212,7 +213,7 @@ internal sealed class HeaderItemsProvider
                     if (castAspect != null)
                     {
                         var aspectConcept = TaxonomyReader.Taxonomy.GetConceptByName(castAspect.Value[0].Value);
-                        var cm = new ConceptModel(castAspect.Value[0].Value, castAspect.Name, headerItem.Id, aspectConcept.Abstract, aspectConcept.PeriodType, aspectNode.TagSelector);
+                        var cm = new ConceptModel(castAspect.Value[0].Value, castAspect.Name, headerItem.Id, aspectConcept.Abstract, (XBRLCoreDomain.Period.XbrlPeriodType)aspectConcept.PeriodType, aspectNode.TagSelector);
                         headerItem.Concepts.Add(cm);
                     }
                 }

@@ -37,7 +37,7 @@ namespace XBRLCoreService.Providers
         /// <summary>
         /// Method to get all header items starting from treeAxisItems as root.
         /// </summary>
-        public static IEnumerable<HeaderItem> GetAllHeaderItems(IEnumerable<HeaderItem> treeAxisItems)
+        public static IEnumerable<HeaderItem> GetAllHeaderItems(this IEnumerable<HeaderItem> treeAxisItems)
         {
             // Pre-order depth-first: a parent is yielded before all of its descendants, and
             // siblings keep their list order.
@@ -109,7 +109,7 @@ namespace XBRLCoreService.Providers
         /// <summary>
         /// Method to set references to every header from trees.
         /// </summary>
-        internal static void SetParentForChildrenInTree(TreeBasedTable table)
+        internal static void SetParentForChildrenInTree(this TreeBasedTable table)
         {
             SetParentForChildren(table.Rows, null);
             SetParentForChildren(table.Columns, null);

@@ -12,11 +12,7 @@ namespace XBRLTaxonomy.Taxonomy
     using Utilities;
     using XML.www_w3_org_2001_XMLSchema;
     using XML.www_xbrl_org_2003_linkbase;
-    using XML.xbrl_cbr_ru_dict_dic_2014_01;
-    using XML.xbrl_cbr_ru_porposeLinkbase_2019_02;
-    using XML.xbrl_cbr_ru_ro_ns_2014_01;
     using XML.xbrl_org_2014_table;
-    using XML.xbrldt;
     using XPath2Expression;
     using ReferenceMetadata.ExternalReference;
     using ReferenceMetadata;
@@ -29,6 +25,11 @@ namespace XBRLTaxonomy.Taxonomy
     /// </summary>
     public class TaxonomyXBRL : ITaxonomyXBRL
     {
+        public const string ARCROLE_SUBTREE = "http://xbrl.org/arcrole/2014/definition-node-subtree";
+        public const string ARCROLE_TABLE_BREAKDOWN = "http://xbrl.org/arcrole/2014/table-breakdown";
+        public const string ARCROLE_BREAKDOWN_TREE = "http://xbrl.org/arcrole/2014/breakdown-tree";
+        public const string ARCROLE_ASPECT_NODE_FILTER = "http://xbrl.org/arcrole/2014/aspect-node-filter";
+
         /// <summary>
         /// needToLoadLabels is only stored here; this class never reads it again.
         /// </summary>

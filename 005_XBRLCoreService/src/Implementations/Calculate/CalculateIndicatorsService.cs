@@ -20,6 +20,9 @@ using XBRLCoreService.Utilities;
 
 namespace XBRLCoreService.Implementations.Calculate
 {
+    using Period = XBRLInstance.Period;
+    using Report = XBRLCoreDomain.Report.Report;
+
     /// <summary>
     /// Runs the value-assertion controls selected by the evaluator's control name and writes each
     /// computed result back into the report as a fact.
@@ -117,7 +120,7 @@ namespace XBRLCoreService.Implementations.Calculate
                 }
 
                 return report;
-            }));
+            }, false));
         }
 
         /// <summary>

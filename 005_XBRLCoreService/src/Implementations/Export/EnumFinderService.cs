@@ -8,6 +8,8 @@ using XBRLCoreService.Providers;
 
 namespace XBRLCoreService.Implementations.Export
 {
+    using Report = XBRLCoreDomain.Report.Report;
+
     public class EnumFinderService : IEnumFinderService
     {
         /// <summary>

@@ -15,7 +15,6 @@ using XBRLCoreService.Interfaces.XRBL;
 using XBRLCoreService.Providers;
 using XBRLCoreService.Utilities;
 using XBRLTaxonomy.Utilities.Models;
-using XBRLCoreService.Utilities.Types;
 using XBRLCoreDomain.Template;
 
 namespace XBRLCoreService.Implementations.Export

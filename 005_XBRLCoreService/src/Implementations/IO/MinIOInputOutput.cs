@@ -1,8 +1,9 @@
 using System.Net;
 
 using global::Minio;
+using global::Minio.DataModel;
+using global::Minio.DataModel.Args;
 using global::Minio.Exceptions;
-using System.Reactive.Linq;
 
 using XBRLCoreException.Exceptions;
 
@@ -12,13 +13,13 @@ namespace XBRLCoreService.Implementations.IO
     {
         private readonly string backetName = Environment.GetEnvironmentVariable("MINIO_BUCKET")!;
 
-        private MinioClient minioClient = null!;
+        private IMinioClient minioClient = null!;
 
         /// <summary>
         /// Each read of this property builds a new client and synchronously checks the bucket,
         /// creating it if absent, so every operation pays for that round trip.
         /// </summary>
-        public MinioClient MinioClient
+        public IMinioClient MinioClient
         {
             get
             {
@@ -113,10 +114,13 @@ namespace XBRLCoreService.Implementations.IO
                .WithPrefix(path)
                .WithRecursive(recursive);
 
-            var items = Array.Empty<Item>();
+            var items = new List<Item>();
             try
             {
-                items = await MinioClient.ListObjectsAsync(listObjectsArgs).ToArray();
+                await foreach (var item in MinioClient.ListObjectsEnumAsync(listObjectsArgs))
+                {
+                    items.Add(item);
+                }
             }
             catch (ConnectionException) 
             {
@@ -160,7 +164,7 @@ namespace XBRLCoreService.Implementations.IO
             var removeObjectArgs = new RemoveObjectArgs()
                     .WithBucket(backetName)
                     .WithObject(path);
-            _ = await MinioClient.RemoveObjectAsync(removeObjectArgs)!;
+            await MinioClient.RemoveObjectAsync(removeObjectArgs)!;
         }
 
         public override string GetFullDirectoryName(string fileName)

@@ -11,7 +11,6 @@ using XBRLCoreService.Implementations.IO;
 using XBRLCoreService.Utilities;
 using XBRLCoreService.Interfaces.Caching;
 using XBRLCoreDomain;
-using XBRLCoreService.Implementations.Miniio;
 
 namespace XBRLCoreService.Implementations.Log
 {

@@ -10,6 +10,8 @@ using XBRLCoreDomain.Table.CellItem;
 
 namespace XBRLCoreService.Implementations.Report;
 
+using Report = XBRLCoreDomain.Report.Report;
+
 public class OpenMatcherService : IOpenMatcherService
 {
     public UniData CloneWithEnteredByUserValues(UniData fact, UniData uniDataTemplate)

@@ -372,7 +372,7 @@ public class ReportDataService : IReportDataService
         
         writer.WriteStartElement("xbrli","period",null);
         // Any period type other than Instant is written as a duration with start and end dates.
-        if(uniData.Period.XbrlPeriodType == XbrlPeriodType.Instant)
+        if(uniData.Period.XbrlPeriodType == XbrlPeriodType.instant)
         {
             writer.WriteElementString("xbrli","instant",null,uniData.Period.Instant.ToString("yyyy-MM-dd"));
         }

@@ -9,7 +9,7 @@ using XBRLCoreDomain.Table;
 using XBRLCoreDomain.Template;
 using XBRLCoreException.Exceptions;
 using XBRLCoreService.Implementations.Caching;
-using XBRLCoreService.Implementations.File.Writer;
+using CellItem = XBRLCoreDomain.Table.CellItem;
 using XBRLCoreService.Implementations.IO;
 using XBRLCoreService.Interfaces.Report;
 using XBRLCoreService.Interfaces.XRBL;
@@ -149,7 +149,7 @@ namespace XBRLCoreService.Implementations.Report
             {
                 report.Units.Add(unit.Id, unit.Measure);
             }
-            foreach (var prefix in instance.Namespaces)
+            foreach (string prefix in instance.Namespaces)
             {
                 if (!string.IsNullOrEmpty(prefix) && prefix != "xmlns" && prefix != "xml")
                 {
@@ -410,7 +410,7 @@ namespace XBRLCoreService.Implementations.Report
                         // back and the prefix removed, so "p:X" becomes local name "X" in the
                         // member's namespace.
                         var temp = report.OpenDimensions[member.Dimension.ToString()][member.Value.Name];
-                        return new ExplicitMember(member.Dimension, 
+                        return new ExplicitMember((XmlQualifiedName)member.Dimension, 
                             new XmlQualifiedName(temp.Substring(temp.IndexOf(':') + 1, temp.Length - (temp.IndexOf(':') + 1)), member.Value.Namespace));
                     })
                     .ToList(),
@@ -418,7 +418,7 @@ namespace XBRLCoreService.Implementations.Report
                     .Select(tMember =>
                     {
                         var temp = report.OpenDimensions[tMember.Dimension.ToString()][tMember.Value];
-                        return new TypedMember(tMember.Dimension, tMember.Domain, temp);
+                        return new TypedMember((XmlQualifiedName)tMember.Dimension, (XmlQualifiedName)tMember.Domain, temp);
                     })
                     .ToList()
             };

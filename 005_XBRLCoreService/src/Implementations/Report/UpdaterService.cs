@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using Microsoft.Extensions.DependencyInjection;
 using XBRLCoreDomain.Table.CellItem;
 using XBRLCoreException.Exceptions;
-using XBRLCoreException.XBRLException;
 using XBRLCoreService.Implementations.Caching;
 using XBRLCoreService.Implementations.Calculate.DimensionValue;
 using XBRLCoreService.Interfaces.Caching;

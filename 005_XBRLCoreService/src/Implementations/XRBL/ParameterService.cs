@@ -12,7 +12,7 @@ using XBRLCoreDomain;
 using System.Net;
 using XBRLCoreService.Implementations.Caching;
 using XBRLCoreService.Implementations.IO;
-using XBRLCoreService.EnvironmentRuntime.TaxonomyReaderProvider;
+using static XBRLCoreService.EnvironmentRuntime.TaxonomyReaderProvider;
 using System.IO.Compression;
 
 namespace XBRLCoreService.Implementations.XRBL;

@@ -5,7 +5,8 @@ using XBRLCoreDomain.Template;
 using XBRLCoreService.DTO;
 using XBRLCoreService.Interfaces.XRBL;
 using XBRLCoreService.Providers;
-using static XBRLCoreException.Exceptions;
+using XBRLCoreException.Exceptions;
+using CellItem = XBRLCoreDomain.Table.CellItem;
 
 namespace XBRLCoreService.Implementations.XRBL
 {

@@ -1,7 +1,7 @@
 using System.Collections.Concurrent;
 using System.Text.RegularExpressions;
 using Microsoft.Extensions.DependencyInjection;
-using static XBRLCoreException.Exceptions;
+using XBRLCoreException.Exceptions;
 using XBRLCoreDomain;
 using XBRLCoreDomain.Period;
 using XBRLCoreDomain.Table;

@@ -59,6 +59,7 @@ namespace XBRLTaxonomy.XML.xbrl_org_2014_table {
         }
         
         /// <remarks/>
+        [System.Xml.Serialization.XmlElementAttribute("dimension")]
         public System.Xml.XmlQualifiedName Dimension {
             get {
                 return this.dimensionField;

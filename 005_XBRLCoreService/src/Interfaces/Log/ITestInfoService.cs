@@ -1,0 +1,7 @@
+namespace XBRLCoreService.Interfaces.Log
+{
+    public interface ITestInfoService
+    {
+        Task<Stream> GetTestInfoAsync(string reportId);
+    }
+}

@@ -1,0 +1,8 @@
+namespace XBRLCoreService.Interfaces.Report
+{
+    public interface IReportCleanupService
+    {
+        void Initialize();
+        bool ShouldRunCleanupBasedOnDiskSpace();
+    }
+}

@@ -1,0 +1,13 @@
+using XBRLTaxonomy.Taxonomy;
+using XBRLTaxonomy.XML.www_xbrl_org_2003_linkbase;
+
+namespace XBRLTaxonomy.ReferenceLinkbaseFactory;
+
+/// <summary>
+/// Создаёт элемент таксономии для дуги справочной связи; the factory is chosen by the last segment
+/// of the link role. The element is not attached to the parent here; callers do that.
+/// </summary>
+public interface IReferenceLinkbaseFactory
+{
+    Arc Create(TaxonomyXBRL taxonomy, referenceArc arc, IParentChild parent);
+}

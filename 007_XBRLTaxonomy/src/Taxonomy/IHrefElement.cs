@@ -1,0 +1,9 @@
+namespace XBRLTaxonomy.Taxonomy;
+
+/// <summary>
+/// An element addressed by "file#id".
+/// </summary>
+public interface IHrefElement : IElement
+{
+    string Href { get; }
+}

@@ -1,0 +1,72 @@
+using System.IO.Compression;
+using System.Net.Http.Headers;
+using Microsoft.AspNetCore.Mvc.Testing;
+using Xunit;
+
+namespace XBRLCore.Tests;
+
+/// <summary>The real program, started once for the job tests, with the token and a local probe address.</summary>
+public sealed class AppFixture : IDisposable
+{
+    public const string Token = "test-token";
+    public WebApplicationFactory<Program> Factory { get; }
+
+    public AppFixture()
+    {
+        Environment.SetEnvironmentVariable("AuthorizationToken", Token);
+        Environment.SetEnvironmentVariable("OUTBOUND_PROBE_ADDRESS", "127.0.0.1");
+        Factory = new WebApplicationFactory<Program>();
+    }
+
+    public HttpClient Client(bool withToken = true)
+    {
+        var client = Factory.CreateClient();
+        if (withToken) client.DefaultRequestHeaders.Add("AuthorizationToken", Token);
+        return client;
+    }
+
+    public static string DataPath(params string[] parts)
+    {
+        var dir = new DirectoryInfo(AppContext.BaseDirectory);
+        while (!Directory.Exists(Path.Combine(dir.FullName, "tests", "data"))) dir = dir.Parent;
+        return Path.Combine(new[] { dir.FullName, "tests", "data" }.Concat(parts).ToArray());
+    }
+
+    /// <summary>The test package zipped the way the intake reads it: one root folder, directory entries first.</summary>
+    public static byte[] TaxonomyZip(string version = null)
+    {
+        var root = DataPath("taxonomy");
+        using var ms = new MemoryStream();
+        using (var zip = new ZipArchive(ms, ZipArchiveMode.Create, true))
+        {
+            zip.CreateEntry("pkg/");
+            foreach (var d in Directory.GetDirectories(root, "*", SearchOption.AllDirectories).OrderBy(x => x, StringComparer.Ordinal))
+                zip.CreateEntry("pkg/" + Path.GetRelativePath(root, d).Replace('\\', '/') + "/");
+            foreach (var f in Directory.GetFiles(root, "*", SearchOption.AllDirectories).OrderBy(x => x, StringComparer.Ordinal))
+            {
+                var name = "pkg/" + Path.GetRelativePath(root, f).Replace('\\', '/');
+                if (version != null && name.EndsWith("META-INF/description.xml"))
+                {
+                    using var w = new StreamWriter(zip.CreateEntry(name).Open());
+                    w.Write(File.ReadAllText(f).Replace("<Version>1.0</Version>", $"<Version>{version}</Version>"));
+                }
+                else zip.CreateEntryFromFile(f, name);
+            }
+        }
+        return ms.ToArray();
+    }
+
+    public static MultipartFormDataContent FileForm(string field, byte[] content, string fileName)
+    {
+        var form = new MultipartFormDataContent();
+        var file = new ByteArrayContent(content);
+        file.Headers.ContentType = new MediaTypeHeaderValue("application/octet-stream");
+        form.Add(file, field, fileName);
+        return form;
+    }
+
+    public void Dispose() => Factory.Dispose();
+}
+
+[CollectionDefinition("app")]
+public class AppCollection : ICollectionFixture<AppFixture> { }
