@@ -65,6 +65,18 @@ public sealed class AppFixture : IDisposable
         return form;
     }
 
+    private Task registered;
+
+    /// <summary>Registers the test package (version 1.0) once for all job tests; a 409 means it is already there.</summary>
+    public Task EnsureTaxonomyAsync() => registered ??= RegisterAsync();
+
+    private async Task RegisterAsync()
+    {
+        var response = await Client().PostAsync("/api/Taxonomy/Register", FileForm("taxonomy", TaxonomyZip(), "taxonomy.zip"));
+        Assert.True(response.IsSuccessStatusCode || response.StatusCode == System.Net.HttpStatusCode.Conflict,
+            await response.Content.ReadAsStringAsync());
+    }
+
     public void Dispose() => Factory.Dispose();
 }
 
