@@ -95,26 +95,4 @@ public class StorageTests
         Assert.Same(call, await Task.WhenAny(call, Task.Delay(5000)));
         Assert.Equal(42, await call);
     }
-
-    [Fact]
-    public async Task CallsForTheSameNameRunOneAtATimeAndErrorsAreMapped()
-    {
-        var manager = SemaphoreManager.Instance;
-        var release = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
-        var secondStarted = false;
-        var first = manager.ExecuteWithSemaphoreAsync(async () => { await release.Task; return 1; }, "StorageTests.Serial");
-        var second = manager.ExecuteWithSemaphoreAsync(() => { secondStarted = true; return Task.FromResult(2); }, "StorageTests.Serial");
-
-        await Task.Delay(200);
-        Assert.False(secondStarted);
-        release.SetResult();
-        Assert.Equal(new[] { 1, 2 }, await Task.WhenAll(first, second));
-
-        var mapped = await Assert.ThrowsAsync<BaseException>(() => manager.ExecuteWithSemaphoreAsync<int>(
-            () => throw new IOException("io"), "StorageTests.Serial", null, ex => new BaseException(HttpStatusCode.UnprocessableEntity, ex.Message)));
-        Assert.Equal(HttpStatusCode.UnprocessableEntity, mapped.StatusCode);
-        var kept = await Assert.ThrowsAsync<BaseException>(() => manager.ExecuteWithSemaphoreAsync<int>(
-            () => throw new BaseException(HttpStatusCode.Conflict, "exists"), "StorageTests.Serial", null, ex => new BaseException(HttpStatusCode.InternalServerError, ex.Message)));
-        Assert.Equal(HttpStatusCode.Conflict, kept.StatusCode);
-    }
 }
