@@ -108,7 +108,9 @@ if (Environment.GetEnvironmentVariable("ENVIRONMENT_TYPE") == "Torlera")
     app.UseMetricServer("/metrics");
     app.MapMetrics("/metrics");
     string localIp = LocalIPAddress();
-    app.Urls.Add($"http://{localIp}:{port}");
+    // A loopback probe result is already bound by localhost below; binding it twice stops startup.
+    if (!IPAddress.IsLoopback(IPAddress.Parse(localIp)))
+        app.Urls.Add($"http://{localIp}:{port}");
 }
 // Localhost is always bound; the LAN address is added only in the metrics deployment.
 app.Urls.Add($"http://localhost:{port}");

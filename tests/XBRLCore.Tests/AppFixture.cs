@@ -26,10 +26,14 @@ public sealed class AppFixture : IDisposable
     }
 
     public static string DataPath(params string[] parts)
+        => Path.Combine(new[] { RepoRoot(), "tests", "data" }.Concat(parts).ToArray());
+
+    /// <summary>The checkout above the test binary, else the one this source file was compiled from.</summary>
+    public static string RepoRoot([System.Runtime.CompilerServices.CallerFilePath] string source = "")
     {
-        var dir = new DirectoryInfo(AppContext.BaseDirectory);
-        while (!Directory.Exists(Path.Combine(dir.FullName, "tests", "data"))) dir = dir.Parent;
-        return Path.Combine(new[] { dir.FullName, "tests", "data" }.Concat(parts).ToArray());
+        for (var dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
+            if (Directory.Exists(Path.Combine(dir.FullName, "tests", "data"))) return dir.FullName;
+        return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(source), "..", ".."));
     }
 
     /// <summary>The test package zipped the way the intake reads it: one root folder, directory entries first.</summary>
