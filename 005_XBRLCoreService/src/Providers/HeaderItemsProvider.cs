@@ -114,7 +114,7 @@ internal sealed class HeaderItemsProvider
 
         if (headerItem.Constraint?.EnumId != null)
         {
-            var isNumericInput = headerItem.Constraint.InputType is CellItem.CellType.Numeric or CellItem.CellType.DoubleBoundaryTrue or CellItem.CellType.DoubleBoundaryFalse;
+            var isNumericInput = headerItem.Constraint.InputType is CellItem.CellType.Enum2Item or CellItem.CellType.Enum2Set;
             var (enumItems, namespaces) = enumProvider.GetFieldEnumItems(headerItem.Concept.FullName, isNumericInput);
             table.Enums.TryAdd(enumItems.Key, enumItems.Value);
             table.Namespaces.Merge(namespaces);

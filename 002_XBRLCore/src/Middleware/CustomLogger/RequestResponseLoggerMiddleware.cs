@@ -169,7 +169,7 @@ public class RequestResponseLoggerMiddleware
             if (request.Path.Value!.EndsWith("Update"))
             {
                 var updatedReport = await request.ReadFromJsonAsync<UpdatedReport>();
-                foreach (var kvp in updatedReport.UpdatedOpenValues)
+                foreach (var kvp in updatedReport.UpdatedOpenValues ?? [])
                 {
                     foreach (var innerKey in kvp.Value.Keys)
                     {
@@ -181,7 +181,7 @@ public class RequestResponseLoggerMiddleware
                 }
                 foreach (var cellValue in updatedReport.CellValues)
                 {
-                    if (!string.IsNullOrEmpty(cellValue.Value.Value))
+                    if (!string.IsNullOrEmpty(cellValue.Value?.Value))
                     {
                         cellValue.Value.Value = new string('*', cellValue.Value.Value.Length);
                     }

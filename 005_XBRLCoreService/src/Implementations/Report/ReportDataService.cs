@@ -103,6 +103,9 @@ public class ReportDataService : IReportDataService
                 case "OpenDimensions":
                     report.OpenDimensions = fileStorage.ReadObject<Dictionary<string, Dictionary<string, string>>>(reader);
                     break;
+                case "CellDataTypeValue":
+                    report.CellDataTypeValue = fileStorage.ReadObject<Dictionary<CellDataType, CellDataTypeValue>>(reader);
+                    break;
             }
         }
 
