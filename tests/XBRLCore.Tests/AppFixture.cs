@@ -81,6 +81,18 @@ public sealed class AppFixture : IDisposable
             await response.Content.ReadAsStringAsync());
     }
 
+    /// <summary>Uploads an instance from tests/data/instances as a new report and returns its id.</summary>
+    public async Task<string> UploadAsync(string instance)
+    {
+        await EnsureTaxonomyAsync();
+        var form = FileForm("report", File.ReadAllBytes(DataPath("instances", instance)), instance);
+        form.Add(new StringContent("job_" + Guid.NewGuid().ToString("N")), "PredefinedId");
+        var response = await Client().PostAsync("/api/Document/UploadFile", form);
+        var text = await response.Content.ReadAsStringAsync();
+        Assert.True(response.IsSuccessStatusCode, text);
+        return System.Text.Json.JsonDocument.Parse(text).RootElement.GetProperty("id").GetString();
+    }
+
     public void Dispose() => Factory.Dispose();
 }
 

@@ -1,3 +1,4 @@
+using System.IO.Compression;
 using System.Net;
 using Xunit;
 
@@ -35,4 +36,28 @@ public class HostJobTests(AppFixture app)
             Assert.True(response.StatusCode == HttpStatusCode.OK, $"{path}: {(int)response.StatusCode} {await response.Content.ReadAsStringAsync()}");
         }
     }
+
+    [Fact]
+    public async Task Report_zips_and_test_info_are_served_for_a_stored_report()
+    {
+        var id = await app.UploadAsync("valid.xml");
+        var client = app.Client();
+        async Task<string[]> Entries(string path)
+        {
+            var response = await client.GetAsync(path);
+            Assert.True(response.StatusCode == HttpStatusCode.OK, $"{path}: {(int)response.StatusCode}");
+            using var zip = new ZipArchive(await response.Content.ReadAsStreamAsync());
+            return zip.Entries.Select(e => e.FullName).ToArray();
+        }
+
+        Assert.NotEmpty(await Entries($"/api/Log/GetReportFile?reportId={id}"));
+        Assert.NotEmpty(await Entries("/api/Log/GetCacheFiles?taxonomyId=1.0&entryPoint=" + Uri.EscapeDataString(ReportEntryPoint)));
+        var info = await Entries($"/api/Log/GetTestInfo?reportId={id}");
+        Assert.Contains($"reportUnidata_{id}.zip", info);
+        Assert.Contains("cashe.zip", info);
+        Assert.Contains($"xbrlReport_{id}.xml", info);
+        Assert.Equal(HttpStatusCode.NotFound, (await client.GetAsync("/api/Log/GetReportFile?reportId=none")).StatusCode);
+    }
+
+    private const string ReportEntryPoint = "http://www.example.com/xbrl/ep/2024-01-01/ep_test.xsd";
 }

@@ -154,6 +154,8 @@ public class TaxonomyJobTests(AppFixture app)
         var client = app.Client();
         var file = await client.GetAsync("/api/EntryPoint/GetXsdTax?entryPoint=" + Ep);
         Assert.Equal(xsd, await file.Content.ReadAsStringAsync());
+        var report = await app.UploadAsync("valid.xml");
+        Assert.Equal(xsd, await client.GetStringAsync($"/api/Document/GetXsdTax?reportId={report}"));
         await Status(HttpStatusCode.NotFound, client.GetAsync("/api/EntryPoint/GetXsdTax?entryPoint=http://www.example.com/xbrl/ep/2023-01-01/ep_test.xsd"));
         await Status(HttpStatusCode.NotFound, client.GetAsync("/api/EntryPoint/GetXsdTax?entryPoint=http://www.example.com/ep_test.xsd"));
     }

@@ -45,24 +45,13 @@ public class ValidationJobTests(AppFixture app)
     [Fact]
     public async Task Stored_reports_validate_by_id()
     {
-        await app.EnsureTaxonomyAsync();
         var client = app.Client();
-        async Task<string> UploadAsync(string instance)
-        {
-            var form = AppFixture.FileForm("report", File.ReadAllBytes(AppFixture.DataPath("instances", instance)), instance);
-            form.Add(new StringContent("validation-" + Guid.NewGuid().ToString("N")), "PredefinedId");
-            var response = await client.PostAsync("/api/Document/UploadFile", form);
-            var text = await response.Content.ReadAsStringAsync();
-            Assert.True(response.IsSuccessStatusCode, text);
-            return JsonDocument.Parse(text).RootElement.GetProperty("id").GetString();
-        }
-
-        var valid = await UploadAsync("valid.xml");
+        var valid = await app.UploadAsync("valid.xml");
         var response = await client.GetAsync($"/api/Document/ValidateById?reportId={valid}");
         Assert.Equal("[]", await response.Content.ReadAsStringAsync());
         Assert.Equal(HttpStatusCode.OK, (await client.GetAsync($"/api/Document/ValidateReportById?reportId={valid}")).StatusCode);
 
-        var broken = await UploadAsync("value-assertion-fails.xml");
+        var broken = await app.UploadAsync("value-assertion-fails.xml");
         response = await client.GetAsync($"/api/Document/ValidateReportById?reportId={broken}");
         Assert.Equal(HttpStatusCode.Conflict, response.StatusCode);
         Assert.Contains("va_assets_nonneg", await response.Content.ReadAsStringAsync());
