@@ -116,7 +116,8 @@ namespace XBRLCoreService.Implementations.Calculate
                 }
                 if (flag)
                 {
-                    await transformService.TransformInstanceToReportAsync(instance, report, false);
+                    // Rebuilt in memory (Data and OpenDimensions together): the callers save the returned report.
+                    await transformService.TransformInstanceToReportAsyncTemporary(instance, report, false);
                 }
 
                 return report;

@@ -22,8 +22,9 @@ namespace XBRLCoreService.Implementations.Calculate.DimensionValue
             var context = Variables.FirstOrDefault(x => x.Id.StartsWith("OBJFV_", StringComparison.Ordinal)).Context;
             if (context.ContextAxis.Count == 0)
                 context = Variables.FirstOrDefault(x => x.Id.StartsWith("SUBJFV_", StringComparison.Ordinal)).Context;
-            // Throws if the context has no explicit dimension with this prefix and name.
-            return context.ContextAxis.Where(x => x.MemberType == MemberType.Explicit)
+            // Asked for typed dimensions only (their value is in Dimension.Value); throws if the
+            // context has no typed dimension with this prefix and name.
+            return context.ContextAxis.Where(x => x.MemberType == MemberType.Typed)
                 .Select(x => x.Dimension)
                 .FirstOrDefault(x => x.Prefix == dimensionPrefix && x.Name == dimensionName)!.Value;
         }

@@ -24,7 +24,8 @@ namespace XBRLCoreService.Implementations.Calculate.DimensionValue
             if (dimensionName == "ID_SubjectReportingTaxis" && dimensionPrefix == "dim-int")
                 return "Свод";
 
-            return Variables.FirstOrDefault(x => x.Id.StartsWith("OBJFV_", StringComparison.Ordinal)).Context.ContextAxis.Where(x => x.MemberType == MemberType.Explicit)
+            // Asked for typed dimensions only (their value is in Dimension.Value), as in CalculateIndicatorsEvaluator.
+            return Variables.FirstOrDefault(x => x.Id.StartsWith("OBJFV_", StringComparison.Ordinal)).Context.ContextAxis.Where(x => x.MemberType == MemberType.Typed)
                 .Select(x => x.Dimension)
                 .FirstOrDefault(x => x.Prefix == dimensionPrefix && x.Name == dimensionName)!.Value;
         }
