@@ -180,30 +180,8 @@ public partial class restrictionType
 /// xs:restriction inside simpleType.
 /// </summary>
 [XmlType(AnonymousType = true, Namespace = "http://www.w3.org/2001/XMLSchema")]
-public partial class restriction
+public partial class restriction : restrictionType
 {
-    [XmlElement("enumeration", typeof(facet))]
-    [XmlElement("fractionDigits", typeof(facet))]
-    [XmlElement("length", typeof(facet))]
-    [XmlElement("maxExclusive", typeof(facet))]
-    [XmlElement("maxInclusive", typeof(facet))]
-    [XmlElement("maxLength", typeof(facet))]
-    [XmlElement("minExclusive", typeof(facet))]
-    [XmlElement("minInclusive", typeof(facet))]
-    [XmlElement("minLength", typeof(facet))]
-    [XmlElement("pattern", typeof(facet))]
-    [XmlElement("simpleType", typeof(localSimpleType))]
-    [XmlElement("totalDigits", typeof(facet))]
-    [XmlElement("whiteSpace", typeof(facet))]
-    [XmlChoiceIdentifier("ItemsElementName")]
-    public object[] Items { get; set; }
-
-    [XmlElement("ItemsElementName")]
-    [XmlIgnore]
-    public ItemsChoiceType1[] ItemsElementName { get; set; }
-
-    [XmlAttribute("base")]
-    public XmlQualifiedName @base { get; set; }
 }
 
 [XmlType(Namespace = "http://www.w3.org/2001/XMLSchema")]
