@@ -30,7 +30,7 @@ namespace XBRLCoreService.Implementations.Caching
         public virtual async Task<T> GetObjectAsync<T>(params string[] keys)
         {
             var path = GetFileNameWithStoredData<T>(keys);
-            return await IOProvider.IO.FileExistsAsync(path) ? await ReadFileAsync<T>(path) : default;
+            return await IOProvider.IO.FileExistsAsync(path) ? await ObjectJsonSerializer.DeserializeAsync<T>(path) : default;
         }
 
         /// <inheritdoc/>
@@ -48,7 +48,7 @@ namespace XBRLCoreService.Implementations.Caching
             {
                 var path = IOProvider.IO.Combine(directory, typeof(T).GetFormattedFullName() + ".json");
                 if (await IOProvider.IO.FileExistsAsync(path))
-                    yield return await ReadFileAsync<T>(path);
+                    yield return await ObjectJsonSerializer.DeserializeAsync<T>(path);
             }
         }
 
@@ -74,13 +74,6 @@ namespace XBRLCoreService.Implementations.Caching
         {
             if (reader.TokenType == JsonToken.PropertyName)
                 reader.Read();
-            return Serializer.Deserialize<T>(reader);
-        }
-
-        private static async Task<T> ReadFileAsync<T>(string path)
-        {
-            using var stream = await IOProvider.IO.ReadAsync(path);
-            using var reader = new JsonTextReader(new StreamReader(stream));
             return Serializer.Deserialize<T>(reader);
         }
     }

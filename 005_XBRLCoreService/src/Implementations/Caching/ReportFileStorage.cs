@@ -32,17 +32,22 @@ namespace XBRLCoreService.Implementations.Caching
                 uasdComment ??= (await GetObjectAsync<ReportDescription>(keys))?.UasdComment;
             }
 
-            await base.SaveObjectAsync(new ReportDescription
-            {
-                Identifier = report.Identifier,
-                Id = report.Id,
-                EntryPoint = report.EntryPoint,
-                TaxonomyVersion = report.TaxonomyVersion,
-                UasdComment = uasdComment,
-                ContextPeriod = report.ContextPeriod,
-                Parameters = report.Parameters,
-                CreationDate = report.CreationDate,
-            }, keys);
+            await base.SaveObjectAsync(DescriptionOf(report, uasdComment), keys);
         }
+
+        /// <summary>
+        /// The description fields of a report, as a plain ReportDescription.
+        /// </summary>
+        public static ReportDescription DescriptionOf(ReportDescription report, string uasdComment) => new()
+        {
+            Identifier = report.Identifier,
+            Id = report.Id,
+            EntryPoint = report.EntryPoint,
+            TaxonomyVersion = report.TaxonomyVersion,
+            UasdComment = uasdComment,
+            ContextPeriod = report.ContextPeriod,
+            Parameters = report.Parameters,
+            CreationDate = report.CreationDate,
+        };
     }
 }

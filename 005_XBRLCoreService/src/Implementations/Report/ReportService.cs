@@ -135,7 +135,7 @@ public class ReportService : IReportService
 
             var warnings = await transformService.TransformInstanceToReportAsync(instance, report, checkMembership);
             report.UasdComment = Utility.UasdMarkReader(stream)?.Raw;
-            await reportStorage.SaveObjectAsync(ToDescription(report), report.Id);
+            await reportStorage.SaveObjectAsync(ReportFileStorage.DescriptionOf(report, report.UasdComment), report.Id);
 
             return (report.Id, warnings);
         }
@@ -306,16 +306,4 @@ public class ReportService : IReportService
     {
         return string.IsNullOrEmpty(predefinedId) ? Guid.NewGuid().ToString() : predefinedId;
     }
-
-    private static ReportDescription ToDescription(ReportDescription report) => new()
-    {
-        Identifier = report.Identifier,
-        Id = report.Id,
-        EntryPoint = report.EntryPoint,
-        TaxonomyVersion = report.TaxonomyVersion,
-        UasdComment = report.UasdComment,
-        ContextPeriod = report.ContextPeriod,
-        Parameters = report.Parameters,
-        CreationDate = report.CreationDate,
-    };
 }

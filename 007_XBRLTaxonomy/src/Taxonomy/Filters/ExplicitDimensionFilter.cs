@@ -51,11 +51,13 @@ namespace XBRLTaxonomy.Taxonomy.Filters
                 return true;
             }
 
+            var network = new Table.ConceptRelationshipNode.Network(Taxonomy, member.Linkrole, member.ArcRole);
             var seen = new HashSet<XmlQualifiedName>();
             var level = new List<XmlQualifiedName> { member.Qname };
             while (level.Count > 0)
             {
-                level = level.SelectMany(q => GetChildren(member, q)).Where(seen.Add).ToList();
+                level = level.SelectMany(q => Taxonomy.GetConceptByName(q.ToString()) is { } concept
+                    ? network.Children(concept).Select(c => c.Qname) : []).Where(seen.Add).ToList();
                 if (level.Contains(value))
                 {
                     return true;
@@ -68,29 +70,6 @@ namespace XBRLTaxonomy.Taxonomy.Filters
             }
 
             return false;
-        }
-
-        private IEnumerable<XmlQualifiedName> GetChildren(MemberModel member, XmlQualifiedName parent)
-        {
-            var concept = Taxonomy.GetConceptByName(parent.ToString());
-            if (concept == null)
-            {
-                yield break;
-            }
-
-            foreach (var link in Taxonomy.GetTaxonomyLinkByRole(member.Linkrole))
-            {
-                foreach (var loc in Taxonomy.GetLocatorByHref(link, concept.Href))
-                {
-                    foreach (var arc in Taxonomy.GetArcByStartLabel(link, loc.Label).Where(a => a.Arcrole == member.ArcRole))
-                    {
-                        foreach (var child in Taxonomy.GetElementByLabel(link, arc.To).OfType<IConcept>())
-                        {
-                            yield return child.Qname;
-                        }
-                    }
-                }
-            }
         }
     }
 }

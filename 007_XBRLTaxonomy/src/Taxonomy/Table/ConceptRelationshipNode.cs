@@ -98,9 +98,10 @@ public class ConceptRelationshipNode : RelationshipNode
     }
 
     /// <summary>
-    /// Arcs of one arcrole in the links of one role, read concept to concept through locators.
+    /// Arcs of one arcrole in the links of one role, read concept to concept through locators
+    /// (also the member networks of explicit dimension filters).
     /// </summary>
-    private sealed class Network (TaxonomyXBRL taxonomy, string linkrole, string arcrole)
+    internal sealed class Network (TaxonomyXBRL taxonomy, string linkrole, string arcrole)
     {
         private readonly List<Link> links = linkrole == null ? taxonomy.Links : taxonomy.GetTaxonomyLinkByRole (linkrole);
 
