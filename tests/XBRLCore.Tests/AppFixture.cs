@@ -36,9 +36,13 @@ public sealed class AppFixture : IDisposable
         return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(source), "..", ".."));
     }
 
-    /// <summary>The test package zipped the way the intake reads it: one root folder, directory entries first.</summary>
-    public static byte[] TaxonomyZip(string version = null)
+    /// <summary>
+    /// The test package zipped the way the intake reads it: one root folder, directory entries first;
+    /// a version replaces 1.0 in description.xml, and each edit replaces text in the file it names.
+    /// </summary>
+    public static byte[] TaxonomyZip(string version = null, params (string File, string From, string To)[] edits)
     {
+        if (version != null) edits = [.. edits, ("META-INF/description.xml", "<Version>1.0</Version>", $"<Version>{version}</Version>")];
         var root = DataPath("taxonomy");
         using var ms = new MemoryStream();
         using (var zip = new ZipArchive(ms, ZipArchiveMode.Create, true))
@@ -49,15 +53,24 @@ public sealed class AppFixture : IDisposable
             foreach (var f in Directory.GetFiles(root, "*", SearchOption.AllDirectories).OrderBy(x => x, StringComparer.Ordinal))
             {
                 var name = "pkg/" + Path.GetRelativePath(root, f).Replace('\\', '/');
-                if (version != null && name.EndsWith("META-INF/description.xml"))
+                var fileEdits = edits.Where(e => name.EndsWith(e.File)).ToList();
+                if (fileEdits.Count > 0)
                 {
                     using var w = new StreamWriter(zip.CreateEntry(name).Open());
-                    w.Write(File.ReadAllText(f).Replace("<Version>1.0</Version>", $"<Version>{version}</Version>"));
+                    w.Write(fileEdits.Aggregate(File.ReadAllText(f), (text, e) => text.Replace(e.From, e.To)));
                 }
                 else zip.CreateEntryFromFile(f, name);
             }
         }
         return ms.ToArray();
+    }
+
+    /// <summary>The body of a successful response; a failure shows the request, status and body.</summary>
+    public static async Task<string> OkAsync(HttpResponseMessage response)
+    {
+        var text = await response.Content.ReadAsStringAsync();
+        Assert.True(response.IsSuccessStatusCode, $"{response.RequestMessage.RequestUri}: {(int)response.StatusCode} {text}");
+        return text;
     }
 
     public static MultipartFormDataContent FileForm(string field, byte[] content, string fileName)
@@ -87,9 +100,7 @@ public sealed class AppFixture : IDisposable
         await EnsureTaxonomyAsync();
         var form = FileForm("report", File.ReadAllBytes(DataPath("instances", instance)), instance);
         form.Add(new StringContent("job_" + Guid.NewGuid().ToString("N")), "PredefinedId");
-        var response = await Client().PostAsync("/api/Document/UploadFile", form);
-        var text = await response.Content.ReadAsStringAsync();
-        Assert.True(response.IsSuccessStatusCode, text);
+        var text = await OkAsync(await Client().PostAsync("/api/Document/UploadFile", form));
         return System.Text.Json.JsonDocument.Parse(text).RootElement.GetProperty("id").GetString();
     }
 

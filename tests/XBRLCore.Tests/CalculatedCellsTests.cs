@@ -1,4 +1,3 @@
-using System.IO.Compression;
 using System.Text;
 using System.Text.Json;
 using Xunit;
@@ -13,32 +12,12 @@ public class CalculatedCellsTests(AppFixture app)
     private readonly HttpClient client = app.Client();
 
     /// <summary>The test package with ep_calc listed in entry_point.xml (the shared version 1.0 leaves it out).</summary>
-    private static byte[] CalcPackage()
-    {
-        using var ms = new MemoryStream();
-        ms.Write(AppFixture.TaxonomyZip(Version));
-        using (var zip = new ZipArchive(ms, ZipArchiveMode.Update, true))
-        {
-            var entry = zip.GetEntry("pkg/META-INF/entry_point.xml");
-            string text;
-            using (var reader = new StreamReader(entry.Open())) text = reader.ReadToEnd();
-            entry.Delete();
-            using var writer = new StreamWriter(zip.CreateEntry(entry.FullName).Open());
-            writer.Write(text.Replace("</ArrayOfEntryPoint>", "<EntryPoint><NFOType>test</NFOType><ReportType>calc</ReportType><ReportPeriodType>quarter</ReportPeriodType>" +
-                "<PathToXsd>../www.example.com/xbrl/ep/2024-01-01/ep_calc.xsd</PathToXsd></EntryPoint></ArrayOfEntryPoint>"));
-        }
-        return ms.ToArray();
-    }
-
-    private static async Task<string> OkAsync(HttpResponseMessage response)
-    {
-        var text = await response.Content.ReadAsStringAsync();
-        Assert.True(response.IsSuccessStatusCode, $"{response.RequestMessage.RequestUri}: {(int)response.StatusCode} {text}");
-        return text;
-    }
+    private static byte[] CalcPackage() => AppFixture.TaxonomyZip(Version, ("META-INF/entry_point.xml", "</ArrayOfEntryPoint>",
+        "<EntryPoint><NFOType>test</NFOType><ReportType>calc</ReportType><ReportPeriodType>quarter</ReportPeriodType>" +
+        "<PathToXsd>../www.example.com/xbrl/ep/2024-01-01/ep_calc.xsd</PathToXsd></EntryPoint></ArrayOfEntryPoint>"));
 
     private async Task<JsonElement> OpenAsync(string id) =>
-        JsonDocument.Parse(await OkAsync(await client.GetAsync($"/api/Document/Open?reportId={id}&roleName={Uri.EscapeDataString(T3)}"))).RootElement;
+        JsonDocument.Parse(await AppFixture.OkAsync(await client.GetAsync($"/api/Document/Open?reportId={id}&roleName={Uri.EscapeDataString(T3)}"))).RootElement;
 
     /// <summary>Cell values as "open row value|column id" -> value.</summary>
     private static Dictionary<string, string> Cells(JsonElement table) => table.GetProperty("cellValues").EnumerateArray().ToDictionary(x =>
@@ -49,20 +28,20 @@ public class CalculatedCellsTests(AppFixture app)
     }, x => x.GetProperty("value").GetProperty("value").GetString());
 
     private async Task UpdateAsync(string id, object update) =>
-        await OkAsync(await client.PostAsync($"/api/Document/Update?reportId={id}", new StringContent(JsonSerializer.Serialize(update), Encoding.UTF8, "application/json")));
+        await AppFixture.OkAsync(await client.PostAsync($"/api/Document/Update?reportId={id}", new StringContent(JsonSerializer.Serialize(update), Encoding.UTF8, "application/json")));
 
     [Fact]
     public async Task J11_Update_recomputes_the_calculated_cell_of_the_table()
     {
         await client.GetAsync($"/api/Taxonomy/Delete?taxonomyId={Version}");
-        await OkAsync(await client.PostAsync("/api/Taxonomy/Register", AppFixture.FileForm("taxonomy", CalcPackage(), "calc.zip")));
+        await AppFixture.OkAsync(await client.PostAsync("/api/Taxonomy/Register", AppFixture.FileForm("taxonomy", CalcPackage(), "calc.zip")));
         var id = $"test_calc_{Guid.NewGuid():N}";
         try
         {
             var form = new MultipartFormDataContent();
             foreach (var (name, value) in new[] { ("PredefinedId", id), ("Identifier", "7700000000"), ("EntryPoint", EntryPoint), ("ContextPeriod.Instant", "2024-12-31"), ("Parameters", "{\"refPeriodEnd\":\"2024-12-31\"}") })
                 form.Add(new StringContent(value), name);
-            await OkAsync(await client.PostAsync("/api/Document/Create", form));
+            await AppFixture.OkAsync(await client.PostAsync("/api/Document/Create", form));
 
             var table = await OpenAsync(id);
             var row = table.GetProperty("rows")[0].GetProperty("id").GetString();

@@ -18,20 +18,13 @@ public class ReportJobTests(AppFixture app)
     private static StringContent Json(object body) => new(JsonSerializer.Serialize(body), Encoding.UTF8, "application/json");
     private static byte[] Instance(string name = "valid.xml") => File.ReadAllBytes(AppFixture.DataPath("instances", name));
 
-    private static async Task<string> OkAsync(HttpResponseMessage response)
-    {
-        var text = await response.Content.ReadAsStringAsync();
-        Assert.True(response.IsSuccessStatusCode, $"{response.RequestMessage.RequestUri}: {(int)response.StatusCode} {text}");
-        return text;
-    }
-
     private async Task<string> UploadAsync(string id)
     {
         await app.EnsureTaxonomyAsync();
         var form = AppFixture.FileForm("report", Instance(), "valid.xml");
         form.Add(new StringContent(id), "PredefinedId");
         form.Add(new StringContent("{\"refPeriodEnd\":\"2024-12-31\"}"), "Parameters");
-        var body = JsonDocument.Parse(await OkAsync(await client.PostAsync("/api/Document/UploadFile", form))).RootElement;
+        var body = JsonDocument.Parse(await AppFixture.OkAsync(await client.PostAsync("/api/Document/UploadFile", form))).RootElement;
         Assert.Equal(0, body.GetProperty("warnings").GetArrayLength());
         return body.GetProperty("id").GetString();
     }
@@ -46,7 +39,7 @@ public class ReportJobTests(AppFixture app)
     }
 
     private async Task<JsonElement> OpenAsync(string id, string role) =>
-        JsonDocument.Parse(await OkAsync(await client.GetAsync($"/api/Document/Open?reportId={id}&roleName={Uri.EscapeDataString(role)}"))).RootElement;
+        JsonDocument.Parse(await AppFixture.OkAsync(await client.GetAsync($"/api/Document/Open?reportId={id}&roleName={Uri.EscapeDataString(role)}"))).RootElement;
 
     /// <summary>Cell values of an opened table as "open row value|column id" -> value.</summary>
     private static Dictionary<string, string> Cells(JsonElement table) => table.GetProperty("cellValues").EnumerateArray().ToDictionary(x =>
@@ -78,7 +71,7 @@ public class ReportJobTests(AppFixture app)
         foreach (var part in parts) Assert.True(text.Contains(part), $"'{part}' not in: {text}");
     }
 
-    private async Task<string> ExportAsync(string id) => await OkAsync(await client.GetAsync($"/api/Document/GetXmlXbrlFile?reportId={id}"));
+    private async Task<string> ExportAsync(string id) => await AppFixture.OkAsync(await client.GetAsync($"/api/Document/GetXmlXbrlFile?reportId={id}"));
 
     [Fact]
     public async Task J7_Create_makes_an_empty_report_whose_units_can_be_set()
@@ -87,15 +80,15 @@ public class ReportJobTests(AppFixture app)
         Assert.Equal(HttpStatusCode.UnprocessableEntity, (await client.PostAsync("/api/Document/Create", CreateForm(NewId("bad"), "31.12.2024"))).StatusCode);
 
         var id = NewId("create");
-        Assert.Equal(id, await OkAsync(await client.PostAsync("/api/Document/Create", CreateForm(id))));
-        var info = JsonDocument.Parse(await OkAsync(await client.GetAsync($"/api/Document/Info?reportId={id}"))).RootElement;
+        Assert.Equal(id, await AppFixture.OkAsync(await client.PostAsync("/api/Document/Create", CreateForm(id))));
+        var info = JsonDocument.Parse(await AppFixture.OkAsync(await client.GetAsync($"/api/Document/Info?reportId={id}"))).RootElement;
         Assert.Equal(("7700000000", EntryPoint, "1.0"), (info.GetProperty("identifier").GetString(), info.GetProperty("entryPoint").GetString(), info.GetProperty("taxonomyVersion").GetString()));
         Has(File.ReadAllText(StoredReport(id)), "\"Units\":{\"THS\":\"iso4217:RUB\"}");
         var table = await OpenAsync(id, T1);
         Assert.Empty(Cells(table));
 
-        await OkAsync(await client.PostAsync($"/api/Document/SetUnits?reportId={id}", Json(new { Monetary = new { Decimal = "-3", UnitId = "RUB" } })));
-        await OkAsync(await client.PostAsync($"/api/Document/Update?reportId={id}", Json(new { RoleName = T1, CellValues = new[] { T1Cell(table, true, new { Value = "5000" }) } })));
+        await AppFixture.OkAsync(await client.PostAsync($"/api/Document/SetUnits?reportId={id}", Json(new { Monetary = new { Decimal = "-3", UnitId = "RUB" } })));
+        await AppFixture.OkAsync(await client.PostAsync($"/api/Document/Update?reportId={id}", Json(new { RoleName = T1, CellValues = new[] { T1Cell(table, true, new { Value = "5000" }) } })));
         var xml = await ExportAsync(id);
         Has(xml, "unitRef=\"RUB\" decimals=\"-3\">5000</eg:Assets>", ">7700000000</xbrli:identifier>");
     }
@@ -105,9 +98,9 @@ public class ReportJobTests(AppFixture app)
     {
         var file = await UploadAsync(NewId("file"));
         Assert.Equal(HttpStatusCode.UnprocessableEntity, (await client.PostAsync("/api/Document/UploadStream?refPeriodEnd=31.12.2024", new ByteArrayContent(Instance()))).StatusCode);
-        var stream = await OkAsync(await client.PostAsync($"/api/Document/UploadStream?refPeriodEnd=2024-12-31&predefinedId={NewId("stream")}", new ByteArrayContent(Instance())));
+        var stream = await AppFixture.OkAsync(await client.PostAsync($"/api/Document/UploadStream?refPeriodEnd=2024-12-31&predefinedId={NewId("stream")}", new ByteArrayContent(Instance())));
         var form = new MultipartFormDataContent { { new StringContent(NewId("path")), "PredefinedId" } };
-        var path = await OkAsync(await client.PostAsync($"/api/Document/Upload?report={Uri.EscapeDataString(AppFixture.DataPath("instances", "valid.xml"))}", form));
+        var path = await AppFixture.OkAsync(await client.PostAsync($"/api/Document/Upload?report={Uri.EscapeDataString(AppFixture.DataPath("instances", "valid.xml"))}", form));
         foreach (var id in new[] { file, stream, path })
             Has(await ExportAsync(id), ">1000</eg:Assets>", ">250</eg:Assets>", ">ООО Ромашка</eg:OrgName>", ">eg:Closed</eg:Status>");
     }
@@ -116,45 +109,45 @@ public class ReportJobTests(AppFixture app)
     public async Task J9_Reports_are_listed_inspected_and_deleted()
     {
         string a = await UploadAsync(NewId("list")), b = await UploadAsync(NewId("list")), c = await UploadAsync(NewId("list"));
-        Has(await OkAsync(await client.GetAsync("/api/Document/List")), a, b, c);
-        Assert.Equal("1027700000000", JsonDocument.Parse(await OkAsync(await client.GetAsync($"/api/Document/Info?reportId={a}"))).RootElement.GetProperty("identifier").GetString());
-        var roles = await OkAsync(await client.PostAsync($"/api/Document/RoleList?reportId={a}", Json(Array.Empty<string>())));
+        Has(await AppFixture.OkAsync(await client.GetAsync("/api/Document/List")), a, b, c);
+        Assert.Equal("1027700000000", JsonDocument.Parse(await AppFixture.OkAsync(await client.GetAsync($"/api/Document/Info?reportId={a}"))).RootElement.GetProperty("identifier").GetString());
+        var roles = await AppFixture.OkAsync(await client.PostAsync($"/api/Document/RoleList?reportId={a}", Json(Array.Empty<string>())));
         Has(roles, T1, T2);
-        roles = await OkAsync(await client.PostAsync($"/api/Document/RoleList?reportId={a}&LinkedRoles=true", Json(new[] { T2 })));
+        roles = await AppFixture.OkAsync(await client.PostAsync($"/api/Document/RoleList?reportId={a}&LinkedRoles=true", Json(new[] { T2 })));
         Assert.Equal(T2, Assert.Single(JsonDocument.Parse(roles).RootElement.EnumerateArray()).GetProperty("name").GetString());
 
-        await OkAsync(await client.GetAsync($"/api/Document/Clear?reportId={a}"));
+        await AppFixture.OkAsync(await client.GetAsync($"/api/Document/Clear?reportId={a}"));
         Assert.Empty(Cells(await OpenAsync(a, T1)));
-        await OkAsync(await client.GetAsync($"/api/Document/Delete?reportId={a}"));
+        await AppFixture.OkAsync(await client.GetAsync($"/api/Document/Delete?reportId={a}"));
         Assert.Equal(HttpStatusCode.NotFound, (await client.GetAsync($"/api/Document/Delete?reportId={a}")).StatusCode);
         Assert.Equal(HttpStatusCode.NotFound, (await client.GetAsync($"/api/Document/Info?reportId={a}")).StatusCode);
         var batch = new HttpRequestMessage(HttpMethod.Delete, "/api/Document/DeleteBatch") { Content = Json(new[] { b, a }) };
-        Assert.Equal($"[\"{a}\"]", await OkAsync(await client.SendAsync(batch)));
+        Assert.Equal($"[\"{a}\"]", await AppFixture.OkAsync(await client.SendAsync(batch)));
 
         var today = DateTime.Now.ToString("yyyy-MM-dd");
         Assert.Equal(HttpStatusCode.BadRequest, (await client.DeleteAsync("/api/Document/DeleteAll?mask=Test&date=someday")).StatusCode);
-        await OkAsync(await client.DeleteAsync($"/api/Document/DeleteAll?mask=Nika&date={today}"));
+        await AppFixture.OkAsync(await client.DeleteAsync($"/api/Document/DeleteAll?mask=Nika&date={today}"));
         var existence = $"/api/Document/ExistenceCheck?packageIds={a}&packageIds={c}";
-        Assert.Equal($"{{\"existing\":[\"{c}\"],\"errors\":[],\"neutral\":[\"{a}\"]}}", await OkAsync(await client.GetAsync(existence)));
-        await OkAsync(await client.DeleteAsync($"/api/Document/DeleteAll?mask=Test&date={today}"));
-        Assert.Equal($"{{\"existing\":[],\"errors\":[],\"neutral\":[\"{a}\",\"{c}\"]}}", await OkAsync(await client.GetAsync(existence)));
+        Assert.Equal($"{{\"existing\":[\"{c}\"],\"errors\":[],\"neutral\":[\"{a}\"]}}", await AppFixture.OkAsync(await client.GetAsync(existence)));
+        await AppFixture.OkAsync(await client.DeleteAsync($"/api/Document/DeleteAll?mask=Test&date={today}"));
+        Assert.Equal($"{{\"existing\":[],\"errors\":[],\"neutral\":[\"{a}\",\"{c}\"]}}", await AppFixture.OkAsync(await client.GetAsync(existence)));
     }
 
     [Fact]
     public async Task J10_Open_fills_the_tables_with_the_report_values()
     {
         var id = await UploadAsync(NewId("open"));
-        var first = JsonDocument.Parse(await OkAsync(await client.GetAsync($"/api/Document/First?reportId={id}"))).RootElement;
+        var first = JsonDocument.Parse(await AppFixture.OkAsync(await client.GetAsync($"/api/Document/First?reportId={id}"))).RootElement;
         var (north, south, _) = T1Ids(first);
         Assert.Equal(new Dictionary<string, string> { ["|" + north] = "1000", ["|" + south] = "250" }, Cells(first));
 
-        var t2 = JsonDocument.Parse(await OkAsync(await client.PostAsync($"/api/Document/Open?reportId={id}&roleName={Uri.EscapeDataString(T2)}", Json(new[] { T2 })))).RootElement;
+        var t2 = JsonDocument.Parse(await AppFixture.OkAsync(await client.PostAsync($"/api/Document/Open?reportId={id}&roleName={Uri.EscapeDataString(T2)}", Json(new[] { T2 })))).RootElement;
         string name = Id(t2.GetProperty("columns")[0]), status = Id(t2.GetProperty("columns")[1]);
         Assert.Equal(new Dictionary<string, string> { ["ORG1|" + name] = "ООО Ромашка", ["ORG1|" + status] = "eg:Active", ["ORG2|" + name] = "АО Василек", ["ORG2|" + status] = "eg:Closed" }, Cells(t2));
 
-        var opened = JsonDocument.Parse(await OkAsync(await client.PostAsync($"/api/Document/OpenRoles?reportId={id}", Json(new[] { T2 })))).RootElement;
+        var opened = JsonDocument.Parse(await AppFixture.OkAsync(await client.PostAsync($"/api/Document/OpenRoles?reportId={id}", Json(new[] { T2 })))).RootElement;
         Assert.Equal(Cells(t2), Cells(Assert.Single(opened.EnumerateArray())));
-        var all = JsonDocument.Parse(await OkAsync(await client.GetAsync($"/api/Document/OpenAllRoles?reportId={id}"))).RootElement.EnumerateArray().ToList();
+        var all = JsonDocument.Parse(await AppFixture.OkAsync(await client.GetAsync($"/api/Document/OpenAllRoles?reportId={id}"))).RootElement.EnumerateArray().ToList();
         Assert.Equal(new[] { T1, T2 }, all.Select(x => x.GetProperty("role").GetProperty("name").GetString()));
         Assert.Equal(6, all.Sum(x => Cells(x).Count));
     }
@@ -164,7 +157,7 @@ public class ReportJobTests(AppFixture app)
     {
         var id = await UploadAsync(NewId("update"));
         var t1 = await OpenAsync(id, T1);
-        await OkAsync(await client.PostAsync($"/api/Document/Update?reportId={id}", Json(new
+        await AppFixture.OkAsync(await client.PostAsync($"/api/Document/Update?reportId={id}", Json(new
         {
             RoleName = T1, CellValues = new[] { T1Cell(t1, true, new { Value = "1500", UnitId = "RUB", Decimal = "0" }), T1Cell(t1, false, null) }
         })));
@@ -181,7 +174,7 @@ public class ReportJobTests(AppFixture app)
             UpdatedOpenValues = new Dictionary<string, Dictionary<string, string>> { [row] = new() { [org2] = "ORG9", [added] = "ORG3" } },
             CellValues = new[] { Cell(name, "ООО Новая"), Cell(status, "eg:Active") }
         };
-        await OkAsync(await client.PostAsync($"/api/Document/Update?reportId={id}", Json(update)));
+        await AppFixture.OkAsync(await client.PostAsync($"/api/Document/Update?reportId={id}", Json(update)));
         Assert.Equal(new Dictionary<string, string>
         {
             ["ORG1|" + name] = "ООО Ромашка", ["ORG1|" + status] = "eg:Active", ["ORG9|" + name] = "АО Василек", ["ORG9|" + status] = "eg:Closed",
@@ -195,7 +188,7 @@ public class ReportJobTests(AppFixture app)
         Environment.SetEnvironmentVariable("ZONE_TYPE", "Prod");
         try
         {
-            await OkAsync(await client.PostAsync($"/api/Document/Update?reportId={id}", Json(new { RoleName = T1, CellValues = new[] { T1Cell(t1, true, null) } })));
+            await AppFixture.OkAsync(await client.PostAsync($"/api/Document/Update?reportId={id}", Json(new { RoleName = T1, CellValues = new[] { T1Cell(t1, true, null) } })));
         }
         finally
         {
@@ -211,28 +204,28 @@ public class ReportJobTests(AppFixture app)
     {
         await app.EnsureTaxonomyAsync();
         var target = NewId("target");
-        await OkAsync(await client.PostAsync("/api/Document/Create", CreateForm(target)));
+        await AppFixture.OkAsync(await client.PostAsync("/api/Document/Create", CreateForm(target)));
         var form = AppFixture.FileForm("ImportedReport", Instance(), "valid.xml");
         foreach (var (field, value) in new[] { ("ReportId", target), ("Rewrite", "true"), ("CheckBelonging", "true") })
             form.Add(new StringContent(value), field);
-        Assert.Equal("[]", await OkAsync(await client.PostAsync("/api/Document/Import", form)));
+        Assert.Equal("[]", await AppFixture.OkAsync(await client.PostAsync("/api/Document/Import", form)));
         var (north, south, _) = T1Ids(await OpenAsync(target, T1));
         Assert.Equal(new Dictionary<string, string> { ["|" + north] = "1000", ["|" + south] = "250" }, Cells(await OpenAsync(target, T1)));
 
         var changed = Encoding.UTF8.GetString(Instance()).Replace(">1000<", ">7<");
-        Assert.Equal("[]", await OkAsync(await client.PostAsync($"/api/Document/ImportStream?reportId={target}&rewrite=true", new StringContent(changed))));
+        Assert.Equal("[]", await AppFixture.OkAsync(await client.PostAsync($"/api/Document/ImportStream?reportId={target}&rewrite=true", new StringContent(changed))));
         Assert.Equal("7", Cells(await OpenAsync(target, T1))["|" + north]);
 
         var source = await UploadAsync(NewId("source"));
         foreach (var action in new[] { "ImportReports", "Сonsolidated", "Summary" })
         {
             var into = NewId(action.ToLowerInvariant());
-            await OkAsync(await client.PostAsync("/api/Document/Create", CreateForm(into)));
-            Assert.Equal("[]", await OkAsync(await client.PostAsync($"/api/Document/{action}?reportId={into}", Json(new[] { source }))));
+            await AppFixture.OkAsync(await client.PostAsync("/api/Document/Create", CreateForm(into)));
+            Assert.Equal("[]", await AppFixture.OkAsync(await client.PostAsync($"/api/Document/{action}?reportId={into}", Json(new[] { source }))));
             Has(await ExportAsync(into), ">1000</eg:Assets>", ">250</eg:Assets>");
         }
 
-        await OkAsync(await client.PostAsync($"/api/Document/ImportUnits?reportId={target}&rewrite=true", Json(new Dictionary<string, string> { ["RUB"] = "x", ["MLN"] = "iso4217:RUB" })));
+        await AppFixture.OkAsync(await client.PostAsync($"/api/Document/ImportUnits?reportId={target}&rewrite=true", Json(new Dictionary<string, string> { ["RUB"] = "x", ["MLN"] = "iso4217:RUB" })));
         Has(File.ReadAllText(StoredReport(target)), "\"Units\":{\"THS\":\"iso4217:RUB\",\"MLN\":\"iso4217:RUB\"}");
     }
 
@@ -241,7 +234,7 @@ public class ReportJobTests(AppFixture app)
     {
         var id = await UploadAsync(NewId("export"));
         var t1 = await OpenAsync(id, T1);
-        await OkAsync(await client.PostAsync($"/api/Document/Update?reportId={id}", Json(new { RoleName = T1, CellValues = new[] { T1Cell(t1, true, new { Value = "4321" }) } })));
+        await AppFixture.OkAsync(await client.PostAsync($"/api/Document/Update?reportId={id}", Json(new { RoleName = T1, CellValues = new[] { T1Cell(t1, true, new { Value = "4321" }) } })));
         var xml = System.Xml.Linq.XDocument.Parse(await ExportAsync(id));
         Assert.Equal(new[] { "4321", "250", "ООО Ромашка", "eg:Active", "АО Василек", "eg:Closed" }, xml.Root.Elements().Where(x => x.Name.NamespaceName == "http://www.example.com/xbrl/eg").Select(x => x.Value));
         Assert.Equal(HttpStatusCode.NotFound, (await client.GetAsync($"/api/Document/GetXmlXbrlFile?reportId={NewId("none")}")).StatusCode);
@@ -274,8 +267,8 @@ public class ReportJobTests(AppFixture app)
     {
         var id = await UploadAsync(NewId("matrix"));
         var t1 = await OpenAsync(id, T1);
-        await OkAsync(await client.PostAsync($"/api/Document/Update?reportId={id}", Json(new { RoleName = T1, CellValues = new[] { T1Cell(t1, true, new { Value = "1500.5" }) } })));
-        var matrix = await OkAsync(await client.PostAsync($"/api/Document/MatrixExport?reportId={id}&decimalSeparator=,", Json(new[] { "T1:1-1:1 T1:1-2:1", "T2:1:1N T2:2:1N" })));
+        await AppFixture.OkAsync(await client.PostAsync($"/api/Document/Update?reportId={id}", Json(new { RoleName = T1, CellValues = new[] { T1Cell(t1, true, new { Value = "1500.5" }) } })));
+        var matrix = await AppFixture.OkAsync(await client.PostAsync($"/api/Document/MatrixExport?reportId={id}&decimalSeparator=,", Json(new[] { "T1:1-1:1 T1:1-2:1", "T2:1:1N T2:2:1N" })));
         var sheets = JsonDocument.Parse(matrix).RootElement;
         List<string> Rows(string concatenation) => Assert.Single(sheets.GetProperty(concatenation).EnumerateArray()).GetProperty("Value").EnumerateArray()
             .Select(row => string.Join(" ", row.GetProperty("Key").EnumerateArray().Concat(row.GetProperty("Value").EnumerateArray()).Select(x => x.GetProperty("Value").GetString()))).ToList();

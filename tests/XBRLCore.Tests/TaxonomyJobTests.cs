@@ -14,12 +14,7 @@ public class TaxonomyJobTests(AppFixture app)
     private const string ShortEp = "http://www.example.com/xbrl/ep/2024-01-01/ep_short.xsd";
     private const string Role = "http://www.example.com/xbrl/eg/role/";
 
-    private static async Task<JsonNode> Json(HttpResponseMessage response)
-    {
-        var body = await response.Content.ReadAsStringAsync();
-        Assert.True(response.IsSuccessStatusCode, $"{(int)response.StatusCode} {body}");
-        return JsonNode.Parse(body);
-    }
+    private static async Task<JsonNode> Json(HttpResponseMessage response) => JsonNode.Parse(await AppFixture.OkAsync(response));
 
     private static async Task Status(HttpStatusCode expected, Task<HttpResponseMessage> call)
     {
