@@ -83,9 +83,25 @@ namespace XBRLConverter.Assertion.Formula
 
             if (assertion.MessageUnsatisfiedSeverity != null)
                 aares.TaxonomySeverityId = assertion.MessageUnsatisfiedSeverity.HrefResourceId;
-            EvaluationResults.Errors.Insert(0, aares);
-            EvaluationResults.HasErrors |= aares.TaxonomySeverityId == "ERROR";
-            EvaluationResults.HasWarnings |= aares.TaxonomySeverityId == "WARNING";
+            AddFailure(aares);
+        }
+
+        /// <summary>
+        /// Failures are put at the front of the list, so the latest failure comes first. The error
+        /// and warning flags are raised only when the severity id is exactly "ERROR" or "WARNING";
+        /// any other id leaves both flags unchanged.
+        /// </summary>
+        public void AddFailure(AssertionEvaluationResult evaluationResult)
+        {
+            EvaluationResults.Errors.Insert(0, evaluationResult);
+            if (evaluationResult.TaxonomySeverityId == "ERROR")
+            {
+                EvaluationResults.HasErrors = true;
+            }
+            else if (evaluationResult.TaxonomySeverityId == "WARNING")
+            {
+                EvaluationResults.HasWarnings = true;
+            }
         }
 
         public void LogAssertionEvaluationResult(VariableSetAssertion assertion, AssertionEvaluationResult evaluationResult)

@@ -1103,19 +1103,8 @@ namespace XBRLConverter.Assertion.Formula
             formulaProcessor.LogAssertionEvaluationResult(this, evaluationResult);
             if (!evaluationResult.IsSatisfied)
             {
-                // Failures are put at the front of the list, so the latest failure comes first.
                 // Satisfied results are appended only when notifications are turned on.
-                formulaProcessor.EvaluationResults.Errors.Insert(0, evaluationResult);
-                // The error and warning flags are raised only when the severity id is exactly
-                // "ERROR" or "WARNING". Any other id leaves both flags unchanged.
-                if (evaluationResult.TaxonomySeverityId == "ERROR")
-                {
-                    formulaProcessor.EvaluationResults.HasErrors = true;
-                }
-                else if (evaluationResult.TaxonomySeverityId == "WARNING")
-                {
-                    formulaProcessor.EvaluationResults.HasWarnings = true;
-                }
+                formulaProcessor.AddFailure(evaluationResult);
             }
             else
             {

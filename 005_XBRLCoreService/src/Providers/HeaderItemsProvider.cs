@@ -114,8 +114,8 @@ internal sealed class HeaderItemsProvider
 
         if (headerItem.Constraint?.EnumId != null)
         {
-            var isNumericInput = headerItem.Constraint.InputType is CellItem.CellType.Enum2Item or CellItem.CellType.Enum2Set;
-            var (enumItems, namespaces) = enumProvider.GetFieldEnumItems(headerItem.Concept.FullName, isNumericInput);
+            var isEnum2Input = headerItem.Constraint.InputType is CellItem.CellType.Enum2Item or CellItem.CellType.Enum2Set;
+            var (enumItems, namespaces) = enumProvider.GetFieldEnumItems(headerItem.Concept.FullName, isEnum2Input);
             table.Enums.TryAdd(enumItems.Key, enumItems.Value);
             table.Namespaces.Merge(namespaces);
         }
