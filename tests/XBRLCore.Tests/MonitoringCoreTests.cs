@@ -43,6 +43,11 @@ public class MonitoringCoreTests
         await Assert.ThrowsAsync<InvalidOperationException>(() => failing);
         Assert.Equal("done", await next);
 
+        // The completions are recorded by continuations that may run after the awaits resume: wait for both (bounded).
+        bool Recorded(string host) => Monitoring<object>.GetMonitoringInfo().CompletedTasks.Any(x => x.EntryPoint.Contains(host));
+        for (var i = 0; i < 50 && !(Recorded("fail.test") && Recorded("next.test")); i++)
+            await Task.Delay(100);
+
         var completed = Monitoring<object>.GetMonitoringInfo().CompletedTasks;
         Assert.False(completed.First(x => x.EntryPoint.Contains("fail.test")).Success);
         Assert.True(completed.First(x => x.EntryPoint.Contains("next.test")).Success);

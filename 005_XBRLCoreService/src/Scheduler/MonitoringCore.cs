@@ -27,8 +27,8 @@ namespace XBRLCoreService.Scheduler
         public static void AddTask(Task task, TaskInfo taskInfo)
         {
             var stopwatch = new Stopwatch();
-            // Registered before the caller can await the task, so the completion is recorded
-            // before the caller's code resumes.
+            // Registered before the caller can await the task; the completion is recorded by this
+            // continuation, which may still run after the caller's code has resumed.
             task.ContinueWith(t => Complete(taskInfo, stopwatch, t), TaskContinuationOptions.ExecuteSynchronously);
             lock (sync)
             {
