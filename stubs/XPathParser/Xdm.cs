@@ -65,7 +65,7 @@ public class XdmAtomicValue : XdmItem
     public XdmAtomicValue(decimal d) => Raw = d;
     public XdmAtomicValue(long i) => Raw = new Integer(i);
     public XdmAtomicValue(double d) => Raw = d;
-    public XdmAtomicValue(DateTime d) => Raw = new DateTimeValue(false, d);
+    public XdmAtomicValue(DateTime d) => Raw = new DateValue(false, d);
     public XdmAtomicValue(QName q) => Raw = new QNameValue(q.Prefix ?? "", q.LocalName, q.Uri ?? "", new NameTable());
     XdmAtomicValue() { }
     internal static XdmAtomicValue Wrap(object raw) => new() { Raw = raw };

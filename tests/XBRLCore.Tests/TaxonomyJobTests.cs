@@ -218,8 +218,10 @@ public class TaxonomyJobTests(AppFixture app)
         {
             TaxonomyId = "1.0",
             Parameters = new[] { new KeyValuePair<string, string>("refPeriodEnd", "2025-06-30") },
-            Xpath = new[] { "$par:RegStartDurYear", "string($par:entityScheme)" },
+            Xpath = new[] { "$par:RegStartDurYear", "string($par:entityScheme)", "year-from-date($par:refPeriodEnd)", "string($par:refPeriodEnd)" },
         }));
+        Assert.Equal("2025", (string)xpath["year-from-date($par:refPeriodEnd)"]);
+        Assert.Equal("2025-06-30", (string)xpath["string($par:refPeriodEnd)"]);
         Assert.Equal("2025-01-01", (string)xpath["$par:RegStartDurYear"]);
         Assert.Equal("http://www.example.com/id", (string)xpath["string($par:entityScheme)"]);
     }
