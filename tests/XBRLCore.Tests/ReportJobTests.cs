@@ -234,8 +234,12 @@ public class ReportJobTests(AppFixture app)
     {
         var id = await UploadAsync(NewId("export"));
         var t1 = await OpenAsync(id, T1);
-        await AppFixture.OkAsync(await client.PostAsync($"/api/Document/Update?reportId={id}", Json(new { RoleName = T1, CellValues = new[] { T1Cell(t1, true, new { Value = "4321" }) } })));
+        await AppFixture.OkAsync(await client.PostAsync($"/api/Document/ImportUnits?reportId={id}&rewrite=true", Json(new Dictionary<string, string> { ["THS"] = "iso4217:RUB" })));
+        await AppFixture.OkAsync(await client.PostAsync($"/api/Document/Update?reportId={id}", Json(new { RoleName = T1, CellValues = new[] { T1Cell(t1, true, new { Value = "4321", UnitId = "USD" }), T1Cell(t1, false, new { Value = "250", UnitId = "THS" }) } })));
         var xml = System.Xml.Linq.XDocument.Parse(await ExportAsync(id));
+        // Every unit a fact refers to is declared: USD from the units catalogue, THS from the report's own units.
+        Assert.Equal(new[] { "THS=iso4217:RUB", "USD=iso4217:USD" }, xml.Root.Elements().Where(x => x.Name.LocalName == "unit").Select(x => x.Attribute("id").Value + "=" + x.Value).Order());
+        Assert.Equal(new[] { "USD", "THS" }, xml.Root.Elements().Where(x => x.Name.LocalName == "Assets").Select(x => x.Attribute("unitRef")?.Value));
         Assert.Equal(new[] { "4321", "250", "ООО Ромашка", "eg:Active", "АО Василек", "eg:Closed" }, xml.Root.Elements().Where(x => x.Name.NamespaceName == "http://www.example.com/xbrl/eg").Select(x => x.Value));
         Assert.Equal(HttpStatusCode.NotFound, (await client.GetAsync($"/api/Document/GetXmlXbrlFile?reportId={NewId("none")}")).StatusCode);
 

@@ -106,6 +106,9 @@ public class ReportDataService : IReportDataService
                 case "CellDataTypeValue":
                     report.CellDataTypeValue = fileStorage.ReadObject<Dictionary<CellDataType, CellDataTypeValue>>(reader);
                     break;
+                case "Units":
+                    report.Units = fileStorage.ReadObject<Dictionary<string, string>>(reader);
+                    break;
             }
         }
 
@@ -189,7 +192,7 @@ public class ReportDataService : IReportDataService
         GC.Collect(0);
         GC.WaitForPendingFinalizers();
 
-        WriteUnits(writer, uniqueUnits);
+        WriteUnits(writer, uniqueUnits, report);
 
         int factCounter = 0;
         await foreach (var kv in StreamFactsAsync(jsonFilePath))
@@ -333,27 +336,21 @@ public class ReportDataService : IReportDataService
         await writer.WriteEndElementAsync();
     }
 
-    private void WriteUnits(XmlWriter writer, HashSet<string> uniqueUnits)
+    /// <summary>
+    /// Declares each collected unit once. Its measure is looked up as in ExtractUnit: from
+    /// UnitsLoader.AllUnits first, then from report.Units.
+    /// </summary>
+    private void WriteUnits(XmlWriter writer, HashSet<string> uniqueUnits, Report report)
     {
-        if(uniqueUnits.Contains("RUB"))
+        foreach (var unitId in uniqueUnits)
         {
             writer.WriteStartElement("xbrli", "unit", null);
-            writer.WriteAttributeString("id", "RUB");
+            writer.WriteAttributeString("id", unitId);
             writer.WriteStartElement("xbrli", "measure", null);
-            writer.WriteString("iso4217:RUB");
+            writer.WriteString(UnitsLoader.AllUnits.TryGetValue(unitId, out var unit) ? unit.Measure : report.Units[unitId]);
             writer.WriteEndElement();
             writer.WriteEndElement();
         }
-        
-        if(uniqueUnits.Contains("pure")) 
-        {
-            writer.WriteStartElement("xbrli", "unit", null);
-            writer.WriteAttributeString("id", "pure");
-            writer.WriteStartElement("xbrli", "measure", null);
-            writer.WriteString("xbrli:pure");
-            writer.WriteEndElement();
-            writer.WriteEndElement();
-        }   
     }
 
     private void WriteContext(
