@@ -4,7 +4,7 @@ using Xunit;
 
 namespace XBRLCore.Tests;
 
-/// <summary>J0, J17, J18: the started program's root, token rule, units, logs and monitoring.</summary>
+/// <summary>The started program's root and token rule, the units catalogue, logs, monitoring and report zips.</summary>
 [Collection("app")]
 public class HostJobTests(AppFixture app)
 {
@@ -30,11 +30,24 @@ public class HostJobTests(AppFixture app)
     public async Task Log_and_monitoring_endpoints_answer()
     {
         var client = app.Client();
-        foreach (var path in new[] { "/api/Log/Version", "/api/Log/GetLogFile", "/api/Log/GetMonitoringInfo", "/api/Log/GlusterFSTest", "/api/Document/CheckDisk" })
-        {
-            var response = await client.GetAsync(path);
-            Assert.True(response.StatusCode == HttpStatusCode.OK, $"{path}: {(int)response.StatusCode} {await response.Content.ReadAsStringAsync()}");
-        }
+        Assert.Matches(@"^\d{2}\.\d{2}\.\d{4} \d{2}:\d{2}:\d{2}$", await client.GetStringAsync("/api/Log/Version"));
+        var marker = "marker" + Guid.NewGuid().ToString("N");
+        await client.GetAsync("/api/Document/AllUnits?" + marker);
+        Assert.Contains(marker, await client.GetStringAsync("/api/Log/GetLogFile"));
+        Assert.Matches($@"^BaseDirectory: {System.Text.RegularExpressions.Regex.Escape(AppContext.BaseDirectory)} size=[1-9]\d*$", await client.GetStringAsync("/api/Log/GlusterFSTest"));
+
+        // The process figures are read anew on each call: memory taken between two calls shows in the second.
+        async Task<System.Text.Json.Nodes.JsonNode> Monitoring() => System.Text.Json.Nodes.JsonNode.Parse(await client.GetStringAsync("/api/Log/GetMonitoringInfo"));
+        var before = await Monitoring();
+        var ballast = new byte[256 << 20];
+        Array.Fill(ballast, (byte)1);
+        var after = await Monitoring();
+        GC.KeepAlive(ballast);
+        Assert.NotEqual((long)before["memoryUsageBytes"], (long)after["memoryUsageBytes"]);
+        Assert.True((long)after["gcMemoryBytes"] > 256 << 20);
+        Assert.InRange((DateTime)after["lastUpdated"], DateTime.UtcNow.AddMinutes(-1), DateTime.UtcNow);
+        Assert.NotNull(after["completedTasks"]?.AsArray());
+        Assert.Equal(HttpStatusCode.OK, (await client.GetAsync("/api/Document/CheckDisk")).StatusCode);
     }
 
     [Fact]

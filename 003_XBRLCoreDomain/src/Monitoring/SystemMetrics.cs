@@ -19,6 +19,7 @@ public class SystemMetrics
     }
     public (float CpuUsagePercent, long MemoryUsageBytes, long GCMemoryBytes, int Gen0, int Gen1, int Gen2) GetMetrics()
     {
+        currentProcess.Refresh();
         var newTotalProcessorTime = currentProcess.TotalProcessorTime;
         var newUpdateTime = DateTime.UtcNow;
 
