@@ -48,20 +48,25 @@ public class CalculatedCellsTests(AppFixture app)
             var columns = table.GetProperty("columns").EnumerateArray().Select(x => x.GetProperty("id").GetString()).ToArray();
             object Cell(string key, int column, string value) => new { Key = new { Row = new { Id = row, Value = key }, Column = new { Id = columns[column], Value = "" } }, Value = new { Value = value, UnitId = "RUB", Decimal = "0" } };
 
-            var added = Guid.NewGuid().ToString();
+            // Two rows in one update: the control fails for each, and each gets its result.
+            string added = Guid.NewGuid().ToString(), added2 = Guid.NewGuid().ToString();
             await UpdateAsync(id, new
             {
                 RoleName = T3,
-                UpdatedOpenValues = new Dictionary<string, Dictionary<string, string>> { [row] = new() { [added] = "ORG1" } },
-                CellValues = new[] { Cell(added, 0, "1000"), Cell(added, 1, "300") }
+                UpdatedOpenValues = new Dictionary<string, Dictionary<string, string>> { [row] = new() { [added] = "ORG1", [added2] = "ORG2" } },
+                CellValues = new[] { Cell(added, 0, "1000"), Cell(added, 1, "300"), Cell(added2, 0, "777"), Cell(added2, 1, "800") }
             });
             var cells = Cells(table = await OpenAsync(id));
-            Assert.Equal("700", cells["ORG1|" + columns[2]]);
+            Assert.Equal(("700", "-23"), (cells["ORG1|" + columns[2]], cells["ORG2|" + columns[2]]));
 
             // A changed input recomputes the stored result instead of adding a second one.
-            var key = table.GetProperty("openDimensions").GetProperty(row).EnumerateObject().Single().Name;
+            var key = table.GetProperty("openDimensions").GetProperty(row).EnumerateObject().Single(x => x.Value.GetString() == "ORG1").Name;
             await UpdateAsync(id, new { RoleName = T3, CellValues = new[] { Cell(key, 0, "1500") } });
-            Assert.Equal(new Dictionary<string, string> { ["ORG1|" + columns[0]] = "1500", ["ORG1|" + columns[1]] = "300", ["ORG1|" + columns[2]] = "1200" }, Cells(await OpenAsync(id)));
+            Assert.Equal(new Dictionary<string, string> { ["ORG1|" + columns[0]] = "1500", ["ORG1|" + columns[1]] = "300", ["ORG1|" + columns[2]] = "1200",
+                ["ORG2|" + columns[0]] = "777", ["ORG2|" + columns[1]] = "800", ["ORG2|" + columns[2]] = "-23" }, Cells(await OpenAsync(id)));
+            // The computed facts carry the unit of their inputs.
+            var xml = await AppFixture.OkAsync(await client.GetAsync($"/api/Document/GetXmlXbrlFile?reportId={id}"));
+            Assert.Equal(2, System.Text.RegularExpressions.Regex.Matches(xml, "<egc:Equity[^>]*unitRef=\"RUB\"").Count);
         }
         finally
         {

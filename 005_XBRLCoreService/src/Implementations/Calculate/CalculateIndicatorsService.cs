@@ -78,19 +78,22 @@ namespace XBRLCoreService.Implementations.Calculate
                         throw new ReportException(HttpStatusCode.InternalServerError, $"Ошибка при выполнении контроля {valueAssertion.Id}", e);
                     }
 
-                    var lastResult = formulaProcessor.EvaluationResults.Errors.LastOrDefault();
-                    // A control counts as producing a result only when the error list grew, so a
-                    // last entry left over from an earlier control is never processed twice.
-                    if (lastResult != null && countErrors != formulaProcessor.EvaluationResults.Errors.Count)
+                    // The engine puts each failure at the front of the list, one per failing
+                    // binding, so the entries in front of the ones counted before this control are
+                    // its own results.
+                    var results = formulaProcessor.EvaluationResults.Errors.Take(formulaProcessor.EvaluationResults.Errors.Count - countErrors).ToList();
+                    countErrors = formulaProcessor.EvaluationResults.Errors.Count;
+                    foreach (var result in results)
                     {
                         flag = true;
-                        countErrors = formulaProcessor.EvaluationResults.Errors.Count;
                         // The computed value is taken from the first variable whose id starts with
                         // "GEV_"; if none exists the fact gets a null value.
-                        var value = lastResult.Variables.FirstOrDefault(x => x.Id.StartsWith("GEV_", StringComparison.Ordinal))?.Value;
+                        var value = result.Variables.FirstOrDefault(x => x.Id.StartsWith("GEV_", StringComparison.Ordinal))?.Value;
+                        // The unit is that of the first "OBJFV_" variable bound to a fact with a unit.
+                        var unit = result.Variables.FirstOrDefault(x => x.Id.StartsWith("OBJFV_", StringComparison.Ordinal) && !string.IsNullOrEmpty(x.UnitName))?.UnitName;
                         // Variables must be set before filters and the context are built, because
                         // the evaluator reads them to pick dimension values.
-                        dimensionValueEvaluator.Variables = lastResult.Variables;
+                        dimensionValueEvaluator.Variables = result.Variables;
                         var filters = dimensionValueEvaluator.GetTargetFilters(valueAssertion);
 
                         var context = CreateContext(filters, dimensionValueEvaluator);
@@ -101,16 +104,19 @@ namespace XBRLCoreService.Implementations.Calculate
                         // Assumes the target filters include a concept name filter; without one
                         // the cast yields null and this line throws.
                         var concept = ((ConceptNameFilter)filters.FirstOrDefault(x => x is ConceptNameFilter)).ConceptNameValues.FirstOrDefault();
-                        var newProductionOrServiceProvision = new Fact(context.Id, concept, value, TaxonomyReader.Taxonomy.NamsepaceManager.LookupNamespace(concept.GetPrefix()));
+                        var newProductionOrServiceProvision = new Fact(context.Id, concept, unit, null, null, value, TaxonomyReader.Taxonomy.NamsepaceManager.LookupNamespace(concept.GetPrefix()));
 
                         newProductionOrServiceProvision = instance.Facts.GetAfterAdd(newProductionOrServiceProvision);
 
                         // The value is set again because GetAfterAdd may return an existing fact
                         // that still holds its old value.
                         newProductionOrServiceProvision.Value = value;
+                    }
+                    if (results.Count > 0)
+                    {
                         using var instanceData2 = instanceProvider.SaveToStream(instance);
-                        // The instance is reloaded after each added fact so the next control
-                        // evaluates against the new value.
+                        // The instance is reloaded after each control's added facts so the next
+                        // control evaluates against the new values.
                         assertionEvaluator.LoadXBRLInstance(instanceData2);
                     }
                 }
