@@ -111,12 +111,9 @@ namespace XBRLCoreService.Implementations.Calculate
                         // The value is set again because GetAfterAdd may return an existing fact
                         // that still holds its old value.
                         newProductionOrServiceProvision.Value = value;
-                    }
-                    if (results.Count > 0)
-                    {
                         using var instanceData2 = instanceProvider.SaveToStream(instance);
-                        // The instance is reloaded after each control's added facts so the next
-                        // control evaluates against the new values.
+                        // The instance is reloaded after each added fact so the next control
+                        // evaluates against the new value.
                         assertionEvaluator.LoadXBRLInstance(instanceData2);
                     }
                 }
