@@ -38,8 +38,7 @@ public class XdmAtomicType : XdmItemType
 public class XdmSequenceType
 {
     internal XdmItemType ItemType { get; }
-    internal char Occurrence { get; }
-    public XdmSequenceType(XdmItemType itemType, char occurrenceIndicator) => (ItemType, Occurrence) = (itemType, occurrenceIndicator);
+    public XdmSequenceType(XdmItemType itemType, char occurrenceIndicator) => ItemType = itemType;
 }
 
 public abstract class ExtensionFunctionDefinition

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace XBRLCore.Tests;
 
-/// <summary>J11 with recalculation: T3 of ep_calc has the AutoCalc concept egc:Equity, computed by the AGC control of t3-for.xml.</summary>
+/// <summary>Cell updates with recalculation: T3 of ep_calc has the AutoCalc concept egc:Equity, computed by the AGC control of t3-for.xml.</summary>
 [Collection("app")]
 public class CalculatedCellsTests(AppFixture app)
 {

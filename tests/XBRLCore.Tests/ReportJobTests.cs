@@ -6,7 +6,7 @@ using Xunit;
 
 namespace XBRLCore.Tests;
 
-/// <summary>J7-J14: a report's life from creation or upload through open, update, import and export.</summary>
+/// <summary>A report's life from creation or upload through open, update, import and export.</summary>
 [Collection("app")]
 public class ReportJobTests(AppFixture app)
 {

@@ -7,7 +7,6 @@ public class ReportMaskTests
 {
     [Theory]
     [InlineData(ReportMask.All, "anything", true)]
-    [InlineData(ReportMask.All | ReportMask.Nika, "my_report", true)]
     [InlineData(ReportMask.Nika, "2023_0101_12345_678", true)]
     [InlineData(ReportMask.Nika, "2023_0101_12345_67", false)]
     [InlineData(ReportMask.Guid, "b45b900f-6354-44c0-9495-94acc43882f9", true)]

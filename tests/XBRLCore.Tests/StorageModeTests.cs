@@ -72,7 +72,7 @@ public class StorageModeTests
         }
     }
 
-    /// <summary>J1, J2, J7, J10 in the started program; returns the id of the reopened report.</summary>
+    /// <summary>Registers and lists the test package, creates a report and opens it in the started program; returns the id of the reopened report.</summary>
     static async Task<string> RegisterCreateOpenAsync(HttpClient client)
     {
         var reg = await client.PostAsync("/api/Taxonomy/Register", AppFixture.FileForm("taxonomy", AppFixture.TaxonomyZip(), "pkg.zip"));

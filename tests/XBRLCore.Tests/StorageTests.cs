@@ -6,7 +6,6 @@ using XBRLCoreDomain.Table;
 using XBRLCoreDomain.Table.CellItem;
 using XBRLCoreDomain.Template;
 using XBRLCoreException.Exceptions;
-using XBRLCoreService.Helpers;
 using XBRLCoreService.Implementations.Caching;
 using XBRLCoreService.Implementations.IO;
 using Xunit;
@@ -82,17 +81,4 @@ public class StorageTests
         }
     }
 
-    [Fact]
-    public async Task NestedCallForTheSameNameAndKeyDoesNotDeadlock()
-    {
-        var manager = SemaphoreManager.Instance;
-        var call = manager.ExecuteWithSemaphoreAsync(async () =>
-        {
-            await Task.Yield();
-            return await manager.ExecuteWithSemaphoreAsync(() => Task.FromResult(42), "StorageTests", "k");
-        }, "StorageTests", "k");
-
-        Assert.Same(call, await Task.WhenAny(call, Task.Delay(5000)));
-        Assert.Equal(42, await call);
-    }
 }

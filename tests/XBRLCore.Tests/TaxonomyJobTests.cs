@@ -6,7 +6,7 @@ using Xunit;
 
 namespace XBRLCore.Tests;
 
-/// <summary>J1-J6, J16: taxonomy intake, listing, deletion, XSD store, table structure and parameters.</summary>
+/// <summary>Taxonomy intake, listing, deletion, XSD store, table structure and parameters.</summary>
 [Collection("app")]
 public class TaxonomyJobTests(AppFixture app)
 {

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace XBRLCore.Tests;
 
-/// <summary>J15: validation of instances and stored reports with the formula linkbase of the test package.</summary>
+/// <summary>Validation of instances and stored reports with the formula linkbase of the test package.</summary>
 [Collection("app")]
 public class ValidationJobTests(AppFixture app)
 {

@@ -91,7 +91,7 @@ namespace XBRLConverter.Assertion.Formula
         /// and warning flags are raised only when the severity id is exactly "ERROR" or "WARNING";
         /// any other id leaves both flags unchanged.
         /// </summary>
-        public void AddFailure(AssertionEvaluationResult evaluationResult)
+        internal void AddFailure(AssertionEvaluationResult evaluationResult)
         {
             EvaluationResults.Errors.Insert(0, evaluationResult);
             if (evaluationResult.TaxonomySeverityId == "ERROR")

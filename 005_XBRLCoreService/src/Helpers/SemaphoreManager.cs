@@ -1,19 +1,16 @@
 using System.Collections.Concurrent;
-using System.Collections.Immutable;
 using XBRLCoreException.Exceptions;
 
 namespace XBRLCoreService.Helpers;
 
 /// <summary>
-/// Выполняет операции по одной на пару (имя, ключ). Вложенный вызов с той же парой в том же
-/// асинхронном потоке выполняется сразу, без повторного ожидания.
+/// Выполняет операции по одной на пару (имя, ключ).
 /// </summary>
 public sealed class SemaphoreManager
 {
     public static SemaphoreManager Instance { get; } = new();
 
     private readonly ConcurrentDictionary<string, SemaphoreSlim> semaphores = new();
-    private readonly AsyncLocal<ImmutableHashSet<string>> held = new();
 
     private SemaphoreManager() { }
 
@@ -23,15 +20,8 @@ public sealed class SemaphoreManager
     public async Task<T> ExecuteWithSemaphoreAsync<T>(Func<Task<T>> action, string name, string? key = null,
         Func<Exception, BaseException>? mapError = null)
     {
-        var id = $"{name}\u001f{key}";
-        var heldNow = held.Value ?? ImmutableHashSet<string>.Empty;
-        var semaphore = heldNow.Contains(id) ? null : semaphores.GetOrAdd(id, _ => new SemaphoreSlim(1, 1));
-
-        if (semaphore != null)
-        {
-            await semaphore.WaitAsync();
-            held.Value = heldNow.Add(id);
-        }
+        var semaphore = semaphores.GetOrAdd($"{name}\u001f{key}", _ => new SemaphoreSlim(1, 1));
+        await semaphore.WaitAsync();
         try
         {
             return await action();
@@ -42,11 +32,7 @@ public sealed class SemaphoreManager
         }
         finally
         {
-            if (semaphore != null)
-            {
-                held.Value = heldNow;
-                semaphore.Release();
-            }
+            semaphore.Release();
         }
     }
 }

@@ -28,9 +28,6 @@ namespace XBRLCoreDomain.Table.CellItem
         PositiveInteger,
         Enum2Item,
         Enum2Set,
-        Numeric,
-        DoubleBoundaryTrue,
-        DoubleBoundaryFalse,
         Default
     }
 }

@@ -22,7 +22,7 @@ public class UnidataTemplatePreparator : IUnidataTemplatePreparator
         this.logger = logger;
     }
 
-    public void UpdateHasKey(TreeBasedTable table, XBRLCoreDomain.Report.Report report = null)
+    public void UpdateHasKey(TreeBasedTable table, XBRLCoreDomain.Report.Report report)
     {
         headers = table.ZAxies.GetAllHeaderItems().Union(table.Rows.GetAllHeaderItems())
             .Union(table.Columns.GetAllHeaderItems()).ToDictionary(x => x.Id, x => x);

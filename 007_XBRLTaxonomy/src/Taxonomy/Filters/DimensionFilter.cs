@@ -19,24 +19,15 @@ namespace XBRLTaxonomy.Taxonomy.Filters
     }
 
     /// <summary>
-    /// df:dimension: a QName, or an XPath expression that is kept as text and not evaluated.
+    /// df:dimension: its QName; an XPath expression in its place is not read.
     /// </summary>
     public class FilterDimension
     {
         internal FilterDimension(dimensionmodel model)
         {
-            if (model?.Item is XmlQualifiedName qname)
-            {
-                Qname = qname;
-            }
-            else
-            {
-                QnameExpression = model?.Item as string;
-            }
+            Qname = model?.Item as XmlQualifiedName;
         }
 
         public XmlQualifiedName Qname { get; }
-
-        public string QnameExpression { get; }
     }
 }

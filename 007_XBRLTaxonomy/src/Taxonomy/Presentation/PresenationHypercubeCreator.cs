@@ -4,7 +4,7 @@ using XBRLTaxonomy.XML.www_xbrl_org_2003_linkbase;
 namespace XBRLTaxonomy.Taxonomy.Presentation;
 
 /// <summary>
-/// Гиперкубы ролей представления: for every role that has a presentation link, one set per
+/// Hypercubes of the presentation roles: for every role that has a presentation link, one set per
 /// hypercube of the definition links of the same role, holding the hypercube and its dimension
 /// QNames.
 /// </summary>

@@ -3,7 +3,7 @@ using XBRLTaxonomy.XML.www_xbrl_org_2003_linkbase;
 namespace XBRLTaxonomy.Taxonomy.ReferenceMetadata;
 
 /// <summary>
-/// Дуга справочной (reference) связи с дополнительными атрибутами. It is indexed by FromRole and
+/// An arc of a reference link with additional attributes. It is indexed by FromRole and
 /// From in ReferenceArcByRoles; FromRole is the "FromRole"/"SourceRole" attribute, or the role of
 /// the enclosing link.
 /// </summary>

@@ -3,8 +3,8 @@ using XBRLTaxonomy.XML.www_xbrl_org_2003_linkbase;
 namespace XBRLTaxonomy.Taxonomy.ReferenceMetadata;
 
 /// <summary>
-/// Правило объединения разделов (связь MergedForms): раздел-источник (FromRole) ссылается на
-/// реестровый раздел. Values come from the arc attributes of the same names; lists are separated
+/// A rule for merging sections (the MergedForms link): the source section (FromRole) refers to
+/// the register section. Values come from the arc attributes of the same names; lists are separated
 /// by spaces, commas or semicolons.
 /// </summary>
 public class UnionReference : ReferenceElement

@@ -3,7 +3,7 @@ using XBRLTaxonomy.XML.xbrl_org_2014_table_model;
 namespace XBRLTaxonomy.Taxonomy.Table;
 
 /// <summary>
-/// Набор ограничений (правил аспектов) структурного нода; Tag is the ruleSet tag, null for the
+/// A set of constraints (aspect rules) of a structure node; Tag is the ruleSet tag, null for the
 /// node's own unnamed set.
 /// </summary>
 public class ConstraintSet

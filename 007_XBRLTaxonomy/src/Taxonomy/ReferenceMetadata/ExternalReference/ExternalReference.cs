@@ -3,7 +3,7 @@ using XBRLTaxonomy.XML.www_xbrl_org_2003_linkbase;
 namespace XBRLTaxonomy.Taxonomy.ReferenceMetadata.ExternalReference;
 
 /// <summary>
-/// Ссылка концепта на внешний справочник (связь ExtList); From is the concept name. The known
+/// A concept's reference to an external list (the ExtList link); From is the concept name. The known
 /// attributes give ExtList, Key, IsEditable and Source; every other non-XLink attribute is a column
 /// (attribute name, value as its label).
 /// </summary>
