@@ -1,4 +1,5 @@
 using System.Diagnostics;
+using System.IO.Compression;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -126,6 +127,17 @@ public class StorageModeTests
         (await app.Client.GetAsync($"/api/Document/Delete?reportId={id}")).EnsureSuccessStatusCode();
         Assert.False(Directory.Exists(Path.Combine(s3Dir, "xbrl", "reports", id)));
         Assert.True(Directory.Exists(Path.Combine(s3Dir, "xbrl", "taxonomies", "1.0")));
+        // J8, J13, J15 and the test info on an uploaded instance.
+        var form = AppFixture.FileForm("report", File.ReadAllBytes(AppFixture.DataPath("instances", "valid.xml")), "valid.xml");
+        form.Add(new StringContent("test_minio"), "PredefinedId");
+        await AppFixture.OkAsync(await app.Client.PostAsync("/api/Document/UploadFile", form));
+        Assert.True(Directory.Exists(Path.Combine(s3Dir, "xbrl", "reports", "test_minio")));
+        Assert.Contains(">ООО Ромашка<", await AppFixture.OkAsync(await app.Client.GetAsync("/api/Document/GetXmlXbrlFile?reportId=test_minio")));
+        async Task<IEnumerable<string>> Entries(string path)
+            => new ZipArchive(await app.Client.GetStreamAsync(path)).Entries.Select(e => e.FullName);
+        Assert.Contains("test_minio.xml", await Entries($"/api/Document/GetAllXmlXbrlFiles?mask=Test&date={DateTime.Now:yyyy-MM-dd}"));
+        Assert.Equal("[]", await AppFixture.OkAsync(await app.Client.GetAsync("/api/Document/ValidateById?reportId=test_minio")));
+        Assert.Contains("xbrlReport_test_minio.xml", await Entries("/api/Log/GetTestInfo?reportId=test_minio"));
         Assert.False(Directory.Exists(Path.Combine(app.Bin, "reports")));
     }
 

@@ -248,7 +248,9 @@ namespace XBRLCoreService.Implementations.IO
 
         public override string GetDirectoryName(string directoryPath) 
         {
-            // Returns the text after the last '/', or the whole string when there is none.
+            // Returns the text after the last '/', or the whole string when there is none; a trailing
+            // '/' (folder keys as MinIO lists them) is ignored.
+            directoryPath = directoryPath.TrimEnd(DirectorySeparatorChar);
             return directoryPath[(directoryPath.LastIndexOf(DirectorySeparatorChar) + 1)..];
         }
     }

@@ -6,6 +6,7 @@ using XBRLCoreDomain.Report;
 using XBRLCoreDomain.Table.CellItem;
 using XBRLCoreDomain.XbrlSchema;
 using XBRLCoreService.Implementations.Caching;
+using XBRLCoreService.Implementations.IO;
 using Newtonsoft.Json;
 using System.Xml;
 using System.Text;
@@ -79,7 +80,7 @@ public class ReportDataService : IReportDataService
     private async Task<Report> ReadReportMetadataAsync(string jsonPath)
     {
         var report = new Report();
-        using var reader = new JsonTextReader(File.OpenText(jsonPath));
+        using var reader = new JsonTextReader(new StreamReader(await IOProvider.IO.ReadAsync(jsonPath)));
         
         while (await reader.ReadAsync())
         {
@@ -115,9 +116,9 @@ public class ReportDataService : IReportDataService
     private async Task<ReportDescription?> ReadReportDescriptionAsync(string jsonPath)
     {
         // A missing description file gives null, and no description comment is written.
-        if (!File.Exists(jsonPath)) return null;
+        if (!await IOProvider.IO.FileExistsAsync(jsonPath)) return null;
         
-        using var reader = new JsonTextReader(File.OpenText(jsonPath));
+        using var reader = new JsonTextReader(new StreamReader(await IOProvider.IO.ReadAsync(jsonPath)));
         
         while (await reader.ReadAsync())
         {
@@ -511,7 +512,7 @@ public class ReportDataService : IReportDataService
     /// </summary>
     private async IAsyncEnumerable<KeyValuePair<UniData, CellValue>> StreamFactsAsync(string jsonFilePath)
     {
-        await using var stream = File.OpenRead(jsonFilePath);
+        await using var stream = await IOProvider.IO.ReadAsync(jsonFilePath);
         using var streamReader = new StreamReader(stream);
         using var reader = new JsonTextReader(streamReader);
 

@@ -176,9 +176,8 @@ namespace XBRLCoreService.Implementations.Report
             HashSet<int> serializedKeys = new HashSet<int>();
             try
             {
-                // FileMode.Create truncates any earlier data stored for this report id.
-                using (var stream = new FileStream(reportPath, FileMode.Create, FileAccess.Write, FileShare.None, bufferSize: 4096, useAsync: true))
-                using (var streamWriter = new StreamWriter(stream))
+                using var stream = new MemoryStream();
+                using (var streamWriter = new StreamWriter(stream, new UTF8Encoding(false), leaveOpen: true))
                 using (var writer = new JsonTextWriter(streamWriter))
                 {
                     writer.Formatting = Newtonsoft.Json.Formatting.Indented;
@@ -189,6 +188,9 @@ namespace XBRLCoreService.Implementations.Report
                     // which are known only after every fact has been processed.
                     boundedNum = await SerializeReportToJsonAsync(writer, report, instance, openValues, checkBelonging, serializedKeys, uploadingErrors);
                 }
+                // Stored through the IO provider, replacing any earlier data stored for this report id.
+                stream.Position = 0;
+                await IOProvider.IO.WriteStreamToFileAsync(reportPath, stream, stream.Length);
                 // The count is checked only after the writer is disposed, so the file is complete
                 // even when this warning is produced.
                 if (checkBelonging && boundedNum != instance.Facts.Count)
