@@ -127,7 +127,7 @@ public class StorageModeTests
         (await app.Client.GetAsync($"/api/Document/Delete?reportId={id}")).EnsureSuccessStatusCode();
         Assert.False(Directory.Exists(Path.Combine(s3Dir, "xbrl", "reports", id)));
         Assert.True(Directory.Exists(Path.Combine(s3Dir, "xbrl", "taxonomies", "1.0")));
-        // J8, J13, J15 and the test info on an uploaded instance.
+        // An uploaded instance is exported (one and all), validated by id and its test info served.
         var form = AppFixture.FileForm("report", File.ReadAllBytes(AppFixture.DataPath("instances", "valid.xml")), "valid.xml");
         form.Add(new StringContent("test_minio"), "PredefinedId");
         await AppFixture.OkAsync(await app.Client.PostAsync("/api/Document/UploadFile", form));
