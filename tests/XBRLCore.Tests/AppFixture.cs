@@ -98,10 +98,25 @@ public sealed class AppFixture : IDisposable
     public async Task<string> UploadAsync(string instance)
     {
         await EnsureTaxonomyAsync();
+        return await UploadAsync(Client(), instance, "job_" + Guid.NewGuid().ToString("N"));
+    }
+
+    /// <summary>Uploads an instance from tests/data/instances as the report with the given id and returns the id answered.</summary>
+    public static async Task<string> UploadAsync(HttpClient client, string instance, string id)
+    {
         var form = FileForm("report", File.ReadAllBytes(DataPath("instances", instance)), instance);
-        form.Add(new StringContent("job_" + Guid.NewGuid().ToString("N")), "PredefinedId");
-        var text = await OkAsync(await Client().PostAsync("/api/Document/UploadFile", form));
+        form.Add(new StringContent(id), "PredefinedId");
+        var text = await OkAsync(await client.PostAsync("/api/Document/UploadFile", form));
         return System.Text.Json.JsonDocument.Parse(text).RootElement.GetProperty("id").GetString();
+    }
+
+    /// <summary>The entry names of the zip that a successful GET of path answers.</summary>
+    public static async Task<string[]> ZipEntriesAsync(HttpClient client, string path)
+    {
+        var response = await client.GetAsync(path);
+        Assert.True(response.IsSuccessStatusCode, $"{path}: {(int)response.StatusCode}");
+        using var zip = new ZipArchive(await response.Content.ReadAsStreamAsync());
+        return zip.Entries.Select(e => e.FullName).ToArray();
     }
 
     public void Dispose() => Factory.Dispose();

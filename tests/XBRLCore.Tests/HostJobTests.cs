@@ -1,4 +1,3 @@
-using System.IO.Compression;
 using System.Net;
 using Xunit;
 
@@ -55,13 +54,7 @@ public class HostJobTests(AppFixture app)
     {
         var id = await app.UploadAsync("valid.xml");
         var client = app.Client();
-        async Task<string[]> Entries(string path)
-        {
-            var response = await client.GetAsync(path);
-            Assert.True(response.StatusCode == HttpStatusCode.OK, $"{path}: {(int)response.StatusCode}");
-            using var zip = new ZipArchive(await response.Content.ReadAsStreamAsync());
-            return zip.Entries.Select(e => e.FullName).ToArray();
-        }
+        Task<string[]> Entries(string path) => AppFixture.ZipEntriesAsync(client, path);
 
         Assert.NotEmpty(await Entries($"/api/Log/GetReportFile?reportId={id}"));
         Assert.NotEmpty(await Entries("/api/Log/GetCacheFiles?taxonomyId=1.0&entryPoint=" + Uri.EscapeDataString(ReportEntryPoint)));

@@ -1,5 +1,4 @@
 using System.Diagnostics;
-using System.IO.Compression;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -128,13 +127,10 @@ public class StorageModeTests
         Assert.False(Directory.Exists(Path.Combine(s3Dir, "xbrl", "reports", id)));
         Assert.True(Directory.Exists(Path.Combine(s3Dir, "xbrl", "taxonomies", "1.0")));
         // An uploaded instance is exported (one and all), validated by id and its test info served.
-        var form = AppFixture.FileForm("report", File.ReadAllBytes(AppFixture.DataPath("instances", "valid.xml")), "valid.xml");
-        form.Add(new StringContent("test_minio"), "PredefinedId");
-        await AppFixture.OkAsync(await app.Client.PostAsync("/api/Document/UploadFile", form));
+        await AppFixture.UploadAsync(app.Client, "valid.xml", "test_minio");
         Assert.True(Directory.Exists(Path.Combine(s3Dir, "xbrl", "reports", "test_minio")));
         Assert.Contains(">ООО Ромашка<", await AppFixture.OkAsync(await app.Client.GetAsync("/api/Document/GetXmlXbrlFile?reportId=test_minio")));
-        async Task<IEnumerable<string>> Entries(string path)
-            => new ZipArchive(await app.Client.GetStreamAsync(path)).Entries.Select(e => e.FullName);
+        Task<string[]> Entries(string path) => AppFixture.ZipEntriesAsync(app.Client, path);
         Assert.Contains("test_minio.xml", await Entries($"/api/Document/GetAllXmlXbrlFiles?mask=Test&date={DateTime.Now:yyyy-MM-dd}"));
         Assert.Equal("[]", await AppFixture.OkAsync(await app.Client.GetAsync("/api/Document/ValidateById?reportId=test_minio")));
         Assert.Contains("xbrlReport_test_minio.xml", await Entries("/api/Log/GetTestInfo?reportId=test_minio"));
