@@ -136,38 +136,38 @@ namespace XBRLConverter.Assertion.Formula
             if (ImplicitFiltering && variableItems.Count > 1)
             {
                 // Only with implicit filtering and more than one variable is each combination
-                // checked for matching aspects. Otherwise the count is evaluated once.
+                // checked for matching aspects; only matching ones are counted, and the count is
+                // evaluated once.
+                int matchingCount = 0;
                 foreach (List<FactItem> resultFacts in resultSet)
                 {
+                    // Each combination fills the sequence entries afresh.
+                    variableAsSequenceEntries.Clear();
                     if (ImplicitlyMatchItems(resultFacts.ToArray()))
                     {
-                        // A matching combination sees the total combination count, and a
-                        // non-matching one sees 0.
-                        XpathSelector.ContextItem = new XdmAtomicValue(resultSet.Count);
+                        matchingCount++;
                     }
-                    else
-                    {
-                        XpathSelector.ContextItem = new XdmAtomicValue(0);
-                    }
-
-                    // The test must yield a boolean; any other result makes bool.Parse throw
-                    // FormatException, which is not caught here.
-                    bool evaluation = bool.Parse(XpathSelector.Evaluate().ToString());
-
-                    // if 'builded' is false
-                    if (!builded)
-                    {
-                        // Call the build method to build the message
-                        // and create a log entry based on the result of the assertion evaluation
-                        BuildMessage4Expression(evaluation, formulaProcessor, []);
-
-                        // Mark the assertion as builded to avoid
-                        // rebuilding the same message multiple times
-                        builded = true;
-                    }
-
-                    resultEvaluation++;
                 }
+
+                XpathSelector.ContextItem = new XdmAtomicValue(matchingCount);
+
+                // The test must yield a boolean; any other result makes bool.Parse throw
+                // FormatException, which is not caught here.
+                bool evaluation = bool.Parse(XpathSelector.Evaluate().ToString());
+
+                // if 'builded' is false
+                if (!builded)
+                {
+                    // Call the build method to build the message
+                    // and create a log entry based on the result of the assertion evaluation
+                    BuildMessage4Expression(evaluation, formulaProcessor, []);
+
+                    // Mark the assertion as builded to avoid
+                    // rebuilding the same message multiple times
+                    builded = true;
+                }
+
+                resultEvaluation++;
             }
             else
             {
@@ -191,8 +191,7 @@ namespace XBRLConverter.Assertion.Formula
             }
 
 
-            // Here builded is still false only when the implicit-filtering loop had no
-            // combinations to iterate. The other branch has already built the message.
+            // Here builded is already true, since both branches have built the message.
             if (resultSet.Count == 0)
             {
                 // No Facts for this Existence Assertion
