@@ -417,14 +417,17 @@ namespace XBRLConverter.Assertion.Formula
         {
             switch (memberModel.Axis)
             {
-                // For child-or-self, the fact's context is checked for either the parent or a
-                // child as an explicit member. explicitMemberValue is not used. A parent with no
-                // outgoing arcs never matches.
+                // For child-or-self, explicitMemberValue is compared with the parent and then
+                // with each child.
                 case "child-or-self":
+                    if (conceptFrom.Name == explicitMemberValue.GetLocalName())
+                    {
+                        return true;
+                    }
                     foreach (var arc in locatorFrom.OutArcs)
                     {
                         var c = Dts.GetConceptByID(arc.ToLocator.HrefResourceId);
-                        if (HasDomainValue(conceptFrom.Name, itemToFilter) || HasDomainValue(c.Name, itemToFilter))
+                        if (c.Name == explicitMemberValue.GetLocalName())
                         {
                             return true;
                         }
@@ -462,13 +465,6 @@ namespace XBRLConverter.Assertion.Formula
                     break;
             }
             return false;
-        }
-
-        private bool HasDomainValue(string domainValue, FactItem itemToFilter)
-        {
-            // Compares local names only, so the namespace prefix on the member value is ignored.
-            return itemToFilter.ContextRef.ContextElement.Descendants().Where(e => e.Name.LocalName == "explicitMember")
-                .Any(x => x.Value.GetLocalName() == domainValue);
         }
 
         /// <summary>
