@@ -23,9 +23,15 @@ namespace XBRLConverter.Assertion.Formula.Filters
             }
             else
             {
+                List<FactItem> allItems = new List<FactItem>(itemsToFilter);
                 foreach (Filter f in SubFilters)
                 {
                     itemsToFilter = f.EvaluateFilter(variableSet, itemsToFilter, dts);
+                }
+                if (Complement)
+                {
+                    List<FactItem> matched = itemsToFilter;
+                    itemsToFilter = allItems.FindAll(item => !matched.Contains(item));
                 }
             }
             return itemsToFilter;
@@ -46,7 +52,7 @@ namespace XBRLConverter.Assertion.Formula.Filters
                 {
                     match =  match && f.CheckMatch(variableSet, itemToFilter, dependentVariableValues);
                 }
-                // Complement is applied here only; the set-based path above does not apply it.
+                // Complement is applied here for the dependent path; the set-based path above applies it separately.
                 if (Complement)
                 {
                     return !match;
