@@ -154,13 +154,15 @@ public class ConceptRelationFilter : ConceptCoverFilter
 
                     if (ApplyAxis(concept, conceptsRelationship, from, conceptFrom, conceptTo))
                     {
-                        // Matches are appended per arc, so a fact matched through several arcs
-                        // appears several times in the result.
+                        // Matches are appended per arc; repeats are dropped when the result is
+                        // returned.
                         GetMatchItems(itemsToFilter, ref itemListTemp, testResult, ref temp, conceptsRelationship);
                     }
                 }
         }
-        return itemListTemp;
+        if (Complement)
+            return itemsToFilter.Where(fact => !itemListTemp.Contains(fact)).ToList();
+        return itemListTemp.Distinct().ToList();
     }
 
 
@@ -242,8 +244,8 @@ public class ConceptRelationFilter : ConceptCoverFilter
         return null;
     }
     /// <summary>
-    /// Fills the relation map for one arc when its source end is the source concept, and returns
-    /// whether it did.
+    /// Fills the relation map for one arc when its source end (or, for some axes, its target end) is
+    /// the source concept, and returns whether it did.
     /// </summary>
     internal bool ApplyAxis(string sourceConcept, Dictionary<XmlQualifiedName, Concept> conceptsRelationship, Locator from, Concept conceptFrom, Concept conceptTo)
     {
@@ -276,7 +278,7 @@ public class ConceptRelationFilter : ConceptCoverFilter
                         var levels = GetDescendants(from, Generations);
                         foreach (var concept in levels)
                         {
-                            conceptsRelationship.Add(concept.Qname, concept);
+                            conceptsRelationship[concept.Qname] = concept;
                         }
                     }
                     else
@@ -284,7 +286,7 @@ public class ConceptRelationFilter : ConceptCoverFilter
                         var descendants = GetDescendants(from);
                         foreach (var descendant in descendants)
                         {
-                            conceptsRelationship.Add(descendant.Qname, descendant);
+                            conceptsRelationship[descendant.Qname] = descendant;
                         }
                     }
                     // Self goes in after the descendants, so a cycle back to the source throws on
@@ -301,7 +303,7 @@ public class ConceptRelationFilter : ConceptCoverFilter
                         var levels = GetDescendants(from, Generations);
                         foreach (var concept in levels)
                         {
-                            conceptsRelationship.Add(concept.Qname, concept);
+                            conceptsRelationship[concept.Qname] = concept;
                         }
                     }
                     else
@@ -309,7 +311,7 @@ public class ConceptRelationFilter : ConceptCoverFilter
                         var descendants = GetDescendants(from);
                         foreach (var descendant in descendants)
                         {
-                            conceptsRelationship.Add(descendant.Qname, descendant);
+                            conceptsRelationship[descendant.Qname] = descendant;
                         }
                     }
                     return true;
@@ -328,6 +330,12 @@ public class ConceptRelationFilter : ConceptCoverFilter
                     }
                     return true;
                 }
+                else if (sourceConcept.Equals(conceptTo.Name))
+                {
+                    conceptsRelationship[conceptFrom.Qname] = conceptFrom;
+                    conceptsRelationship[conceptTo.Qname] = conceptTo;
+                    return true;
+                }
                 break;
             case "parent":
                 var prnts = GetParents(from);
@@ -339,15 +347,31 @@ public class ConceptRelationFilter : ConceptCoverFilter
                     }
                     return true;
                 }
+                else if (sourceConcept.Equals(conceptTo.Name))
+                {
+                    conceptsRelationship[conceptFrom.Qname] = conceptFrom;
+                    return true;
+                }
                 break;
             case "ancestor-or-self":
                 if (sourceConcept.Equals(conceptFrom.Name))
                 {
-                    var ancestors = GetAncestors(from);
+                    var ancestors = Generations > 0 ? GetAncestors(from, Generations) : GetAncestors(from);
                     ancestors.Add(conceptFrom);
                     foreach (var ancestor in ancestors)
                     {
-                        conceptsRelationship.Add(ancestor.Qname, ancestor);
+                        conceptsRelationship[ancestor.Qname] = ancestor;
+                    }
+                    return true;
+                }
+                else if (sourceConcept.Equals(conceptTo.Name))
+                {
+                    var ancestors = Generations > 0 ? GetAncestors(from, Generations - 1) : GetAncestors(from);
+                    ancestors.Add(conceptFrom);
+                    ancestors.Add(conceptTo);
+                    foreach (var ancestor in ancestors)
+                    {
+                        conceptsRelationship[ancestor.Qname] = ancestor;
                     }
                     return true;
                 }
@@ -355,10 +379,20 @@ public class ConceptRelationFilter : ConceptCoverFilter
             case "ancestor":
                 if (sourceConcept.Equals(conceptFrom.Name))
                 {
-                    var ancestors = GetAncestors(from);
+                    var ancestors = Generations > 0 ? GetAncestors(from, Generations) : GetAncestors(from);
                     foreach (var ancestor in ancestors)
                     {
-                        conceptsRelationship.Add(ancestor.Qname, ancestor);
+                        conceptsRelationship[ancestor.Qname] = ancestor;
+                    }
+                    return true;
+                }
+                else if (sourceConcept.Equals(conceptTo.Name))
+                {
+                    var ancestors = Generations > 0 ? GetAncestors(from, Generations - 1) : GetAncestors(from);
+                    ancestors.Add(conceptFrom);
+                    foreach (var ancestor in ancestors)
+                    {
+                        conceptsRelationship[ancestor.Qname] = ancestor;
                     }
                     return true;
                 }
@@ -374,6 +408,18 @@ public class ConceptRelationFilter : ConceptCoverFilter
                     return true;
 
                 }
+                else if (sourceConcept.Equals(conceptTo.Name))
+                {
+                    foreach (var outArc in from.OutArcs)
+                    {
+                        Concept siblingConcept = Dts.GetConceptByID(outArc.ToLocator.HrefResourceId);
+                        if (!siblingConcept.Equals(conceptTo))
+                        {
+                            conceptsRelationship[siblingConcept.Qname] = siblingConcept;
+                        }
+                    }
+                    return true;
+                }
                 break;
             case "sibling-or-self":
                 if (sourceConcept.Equals(conceptFrom.Name))
@@ -386,17 +432,36 @@ public class ConceptRelationFilter : ConceptCoverFilter
                     }
                     return true;
                 }
+                else if (sourceConcept.Equals(conceptTo.Name))
+                {
+                    foreach (var outArc in from.OutArcs)
+                    {
+                        Concept siblingConcept = Dts.GetConceptByID(outArc.ToLocator.HrefResourceId);
+                        conceptsRelationship[siblingConcept.Qname] = siblingConcept;
+                    }
+                    return true;
+                }
                 break;
             case "sibling-or-descendant":
                 if (sourceConcept.Equals(conceptFrom.Name))
                 {
                     var sibplings_descendants = GetSiblings(from, conceptFrom);
-                    // Siblings and descendants share one list, and a concept in both throws on the
-                    // duplicate key.
                     sibplings_descendants.AddRange(GetDescendants(from));
                     foreach (var sibling_descendant in sibplings_descendants)
                     {
-                        conceptsRelationship.Add(sibling_descendant.Qname, sibling_descendant);
+                        conceptsRelationship[sibling_descendant.Qname] = sibling_descendant;
+                    }
+                    return true;
+                }
+                else if (sourceConcept.Equals(conceptTo.Name))
+                {
+                    foreach (var outArc in from.OutArcs)
+                    {
+                        Concept siblingConcept = Dts.GetConceptByID(outArc.ToLocator.HrefResourceId);
+                        if (!siblingConcept.Equals(conceptTo))
+                        {
+                            conceptsRelationship[siblingConcept.Qname] = siblingConcept;
+                        }
                     }
                     return true;
                 }
@@ -417,9 +482,9 @@ public class ConceptRelationFilter : ConceptCoverFilter
         {
             if (Complement)
             {
-                // With Complement a fact passes when the test fails or its concept is outside the
-                // relation, so the same fact can return once per arc.
-                if (!result.Equals("true") || !conceptsRelationship.TryGetValue(fact.Concept.Qname, out _))
+                // With Complement the matches are gathered the same way, and EvaluateFilter returns
+                // the facts outside all of them.
+                if (result.Equals("true") && conceptsRelationship.TryGetValue(fact.Concept.Qname, out _))
                 {
                     temp.Add(fact);
                 }
@@ -503,6 +568,21 @@ public class ConceptRelationFilter : ConceptCoverFilter
 
             ancestors.Add(conceptFrom);
             ancestors.AddRange(GetAncestors(arch.FromLocator));
+        }
+        return ancestors;
+    }
+    private List<Concept> GetAncestors(Locator fromRoot, int level)
+    {
+        List<Concept> ancestors = new List<Concept>();
+        if (level == 0)
+        {
+            return ancestors;
+        }
+        foreach (var arch in fromRoot.InArcs)
+        {
+            Concept conceptFrom = Dts.GetConceptByID(arch.FromLocator.HrefResourceId);
+            ancestors.Add(conceptFrom);
+            ancestors.AddRange(GetAncestors(arch.FromLocator, level - 1));
         }
         return ancestors;
     }
