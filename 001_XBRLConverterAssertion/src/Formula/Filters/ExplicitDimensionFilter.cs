@@ -118,8 +118,8 @@ namespace XBRLConverter.Assertion.Formula.Filters
 
 			GetVariableName(Label, variableSet);
 
-			// With members, the first member decides the result: each of the first two branches
-			// returns before later members are looked at.
+			// With members, each member is checked in turn and the facts kept for any of them
+			// are gathered.
 			if (MembersModel.Count > 0)
 			{
 				foreach (MemberModel memberModel in MembersModel)
@@ -128,7 +128,7 @@ namespace XBRLConverter.Assertion.Formula.Filters
 					// network of arcs with that linkrole and arcrole.
 					if (memberModel.Linkrole != null && memberModel.Arcrole != null && memberModel.Axis != null)
 					{
-						HashSet<Arc> networkRelationship = GetNetworkRelationship(dts, memberModel);
+						HashSet<Arc> networkRelationship = GetNetworkRelationship(dts, memberModel) ?? new HashSet<Arc>();
 
 						foreach (FactItem item in itemsToFilter)
 						{
@@ -169,7 +169,7 @@ namespace XBRLConverter.Assertion.Formula.Filters
 												// dimension differs or the axis test fails;
 												// otherwise both must hold. The break only leaves
 												// the candidate loop, so one fact can be added more
-												// than once.
+												// than once; Distinct drops the repeats.
 												if (Complement ? !contextMemberDimension.GetLocalName().Equals(Dimension.GetLocalName()) || !IsAxisSatisfied(memberModel, modelMemberLocator, modelMemberConcept, item, explicitMember.Value) : contextMemberDimension.GetLocalName().Equals(Dimension.GetLocalName()) && IsAxisSatisfied(memberModel, modelMemberLocator, modelMemberConcept, item, explicitMember.Value))
 												{
 													factItemsToInclude.Add(item);
@@ -200,7 +200,7 @@ namespace XBRLConverter.Assertion.Formula.Filters
 								}
 							}
 						}
-						return factItemsToInclude;
+						continue;
 					}
 					else if (memberModel.Variable != null)
 					{
@@ -225,9 +225,7 @@ namespace XBRLConverter.Assertion.Formula.Filters
 										&& memberModel.QName.GetLocalName().Equals(explicitMember.Value.GetLocalName()))
 									{
 										result = false;
-										// Ignored items are removed at the end, but this branch
-										// returns earlier, so the list only affects the later
-										// paths.
+										// Ignored items are removed at the end.
 										itemsToIgnore.Add(item);
 										break;
 									}
@@ -244,7 +242,7 @@ namespace XBRLConverter.Assertion.Formula.Filters
 								}
 							}
 						}
-						return factItemsToInclude;
+						continue;
 					}
 					else if (memberModel.QnameExpression != null)
 					{
