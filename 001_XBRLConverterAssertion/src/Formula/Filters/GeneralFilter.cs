@@ -102,9 +102,9 @@ namespace XBRLConverter.Assertion.Formula.Filters
 									}
 								}
 							}
-							// The retry fills factItemsToInclude but returns the unfiltered input,
-							// as does any other failure below.
-							return itemsToFilter;
+							// The retry returns the facts it kept; any other failure below
+							// returns the unfiltered input.
+							return factItemsToInclude;
 
 						}
 						throw;
