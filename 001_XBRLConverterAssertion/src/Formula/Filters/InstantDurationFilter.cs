@@ -38,8 +38,7 @@ namespace XBRLConverter.Assertion.Formula.Filters
         public override List<FactItem> EvaluateFilter(VariableSet variableSet, List<FactItem> itemsToFilter, DTS dts)
         {
             List<FactItem> result = new List<FactItem>();
-            // Instant and forever bound facts leave modelDate unchanged, so they are compared
-            // against the current time or the date taken from an earlier bound fact.
+            // Only duration bound facts set modelDate; instant and forever bound facts are skipped.
             DateTime modelDate = DateTime.Now;
            
             List<FactItem> facts;
@@ -53,9 +52,13 @@ namespace XBRLConverter.Assertion.Formula.Filters
             }
             foreach (FactItem factItem in itemsToFilter)
             {
+                bool matched = false;
                 foreach (FactItem modelFact in facts)
                 {
-                    if (modelFact.ContextRef.IsDurationPeriod)
+                    if (!modelFact.ContextRef.IsDurationPeriod)
+                    {
+                        continue;
+                    }
                     {
                         if (Boundary == "start")
                         {
@@ -72,15 +75,16 @@ namespace XBRLConverter.Assertion.Formula.Filters
                         }
                     }
                    
-                    // When complemented, non-instant facts pass, and so do instants whose date
-                    // differs from the current bound fact's date.
-                    if ((!Complement
-                        && factItem.ContextRef.IsInstantPeriod  && factItem.ContextRef.InstantDate.Equals(modelDate)) ||
-                        (Complement && (!factItem.ContextRef.IsInstantPeriod || !factItem.ContextRef.InstantDate.Equals(modelDate))))
+                    // When complemented, a fact passes only if no bound fact matches it.
+                    if (factItem.ContextRef.IsInstantPeriod && factItem.ContextRef.InstantDate.Equals(modelDate))
                     {
-                        result.Add(factItem);
+                        matched = true;
                         break;
                     }
+                }
+                if (facts.Count > 0 && matched != Complement)
+                {
+                    result.Add(factItem);
                 }
             }
             return result;
@@ -115,7 +119,7 @@ namespace XBRLConverter.Assertion.Formula.Filters
 
         /// <summary>
         /// A fact with no context matches unless the filter is complemented. A complemented filter
-        /// never returns true for a fact that has a context.
+        /// returns true for a fact with a context that does not match.
         /// </summary>
         public override bool CheckMatch(FactItem currentFact)
         {
@@ -131,7 +135,7 @@ namespace XBRLConverter.Assertion.Formula.Filters
                     return !Complement;
                 }
             }
-            return false;
+            return Complement;
         }
     }
 }
