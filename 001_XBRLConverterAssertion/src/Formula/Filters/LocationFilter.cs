@@ -57,9 +57,9 @@ namespace XBRLConverter.Assertion.Formula.Filters
                     string expression = EvaluateExpression<string>(Location, variableSet, facts[0].FactElement, null);
                     XElement xe = XElement.Parse(expression);
                     // The plain branch compares the input fact's parent structurally with the
-                    // parsed element. The complemented branch compares the first bound fact's
-                    // parent with the raw expression string instead.
-                    if(( !Complement && XNode.DeepEquals(factItem.FactElement.Parent, xe)) || (Complement && !facts[0].FactElement.Parent.Equals(expression)))
+                    // parsed element. The complemented branch keeps the input fact when its
+                    // parent does not structurally equal the parsed element.
+                    if(( !Complement && XNode.DeepEquals(factItem.FactElement.Parent, xe)) || (Complement && !XNode.DeepEquals(factItem.FactElement.Parent, xe)))
                         result.Add(factItem); }
             }
             return result;
