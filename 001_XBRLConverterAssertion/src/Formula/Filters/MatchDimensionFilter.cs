@@ -129,7 +129,7 @@ namespace XBRLConverter.Assertion.Formula.Filters
         {
             
             // When the bound fact has the dimension, the tested fact must hold the same value.
-            // When it does not, the tested fact must also lack it.
+            // When it does not, the tested fact must also lack it. Complement inverts the result.
             if (this.CurrentModelDimension != null)
             {
                 FactItemDimension? dimItem = currentFact.ContextRef.GetDimensionItemById(CurrentModelDimension.Id);
@@ -142,7 +142,7 @@ namespace XBRLConverter.Assertion.Formula.Filters
                     return !Complement;
             }
 
-            return false;
+            return Complement;
         }
     }
 }
