@@ -25,7 +25,7 @@ namespace XBRLConverter.Assertion.Formula.Filters
 
         /// <summary>
         /// Keeps a fact when its entity identifier equals that of any bound fact, or differs from
-        /// one when complemented. Variable must be bound as items, otherwise the indexer throws.
+        /// all when complemented. Variable must be bound as items, otherwise the indexer throws.
         /// </summary>
         public override List<FactItem> EvaluateFilter(VariableSet variableSet, List<FactItem> itemsToFilter, DTS dts)
         {
@@ -35,14 +35,18 @@ namespace XBRLConverter.Assertion.Formula.Filters
             foreach (FactItem factItem in itemsToFilter)
             {
                 List<FactItem> factsModel = variableSet.variableItems[Variable];
+                bool matched = false;
                 for (int i = 0; i < factsModel.Count; i++)
                 {
-                    if ((!Complement && factItem.ContextRef.Identifier.Equals(factsModel[i].ContextRef.Identifier))
-                        || (Complement && !factItem.ContextRef.Identifier.Equals(factsModel[i].ContextRef.Identifier)))
+                    if (factItem.ContextRef.Identifier.Equals(factsModel[i].ContextRef.Identifier))
                     {
-                        result.Add(factItem);
+                        matched = true;
                         break;
                     }
+                }
+                if (factsModel.Count > 0 && matched != Complement)
+                {
+                    result.Add(factItem);
                 }
             }
             return result;
