@@ -35,15 +35,17 @@ namespace XBRLConverter.Assertion.Formula.Filters
             foreach (FactItem factItem in itemsToFilter)
             {
                 List<FactItem> factsModel = variableSet.variableItems[Variable];
+                bool matched = false;
                 for (int i = 0; i < factsModel.Count; i++)
                 {
-                    if (( !Complement && factItem.FactElement.Parent.Equals(factsModel[i].FactElement.Parent)) ||
-                        (Complement  && !factItem.FactElement.Parent.Equals(factsModel[i].FactElement.Parent)))
-                    { result.Add(factItem);
+                    if (factItem.FactElement.Parent.Equals(factsModel[i].FactElement.Parent))
+                    { matched = true;
                         break;
                     }
 
                 }
+                if (factsModel.Count > 0 && matched != Complement)
+                    result.Add(factItem);
             }
             return result;
         }
