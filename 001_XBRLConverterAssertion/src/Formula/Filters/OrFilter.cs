@@ -38,7 +38,8 @@ namespace XBRLConverter.Assertion.Formula.Filters
                 // result preserves first-match order without duplicates.
                 factItemRange.AddRange(subFilter.EvaluateFilter(variableSet, itemsToFilter, dts).Except(factItemRange));
             }
-            return factItemRange;
+            // Complement is applied to the combined result, not to each subfilter.
+            return Complement ? itemsToFilter.Where(f => !factItemRange.Contains(f)).ToList() : factItemRange;
         }
 
         internal override bool CheckMatch(VariableSet variableSet, FactItem itemToFilter, FactItem[] dependentVariableValues)
