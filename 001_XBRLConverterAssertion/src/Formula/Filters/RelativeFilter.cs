@@ -32,11 +32,12 @@ namespace XBRLConverter.Assertion.Formula.Filters
             {
                 foreach (FactItem itemX in items)
                 {
-                    // A fact matching several of the variable's facts is added once per match, so
-                    // the result can hold duplicates.
+                    // A fact matching several of the variable's facts is added only once, at its
+                    // first match.
                     if (variableSet.MatchUncoveredAspect(itemX, itemToFilter, variableSet, definingVariable, relativeFilterVariable))
                     {
                         factItemRange.Add(itemToFilter);
+                        break;
                     }
                 }
             }
