@@ -30,16 +30,17 @@ namespace XBRLConverter.Assertion.Formula.Filters
                 FactVariable variable = variableSet.GetFactVariable(Variable, variableSet);
                 List<FactItem> factItems = GetItems(InstanceDocument.Instance.Facts);
                 List<FactItem> filteredFacts = variableSet.FilteringFacts(variableSet, variable, factItems);
+                bool sharesParent = false;
                 for (int i = 0; i < filteredFacts.Count; i++)
                 {
                     if (Complement)
                     {
-                        // In complement mode one differing sibling is enough, so a fact is kept
-                        // unless every selected fact shares its parent.
-                        if (!itemToFilter.FactElement.Parent.Equals(filteredFacts[i].FactElement.Parent))
+                        // In complement mode a fact is kept only when no selected fact
+                        // shares its parent.
+                        if (itemToFilter.FactElement.Parent.Equals(filteredFacts[i].FactElement.Parent))
                         {
-                            factItemRange.Add(itemToFilter);
-                            // Break keeps each fact from being added more than once.
+                            sharesParent = true;
+                            // Break stops the search at the first sibling found.
                             break;
                         }
                     }
@@ -51,6 +52,10 @@ namespace XBRLConverter.Assertion.Formula.Filters
                             break;
                         }
                     }
+                }
+                if (Complement && !sharesParent)
+                {
+                    factItemRange.Add(itemToFilter);
                 }
             }
             return factItemRange;
