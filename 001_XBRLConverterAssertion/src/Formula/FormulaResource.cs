@@ -44,7 +44,7 @@ namespace XBRLConverter.Assertion.Formula
                 // other error is rethrown.
                 if (ex.Message.StartsWith("An untyped atomic value cannot be converted to a QName or NOTATION as required for the first argument of concept-label()"))
                 {
-                    return compiler.Compile(expression.Replace("concept-label", "concept-label-string").CheckSelectorExpression()).Load();
+                    return compiler.Compile(expression.InsertXsdate().Replace("concept-label", "concept-label-string").CheckSelectorExpression()).Load();
                 }
                 throw;
             }
