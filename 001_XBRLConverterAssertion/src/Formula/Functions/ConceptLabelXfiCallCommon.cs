@@ -17,8 +17,7 @@ namespace XBRLConverter.Assertion.Formula.Functions
     {
         /// <summary>
         /// Arguments are read by position: 0 is the concept QName, 1 the role, 2 the label role or
-        /// language switch, 3 the language; indexes 1 to 3 are read without a length check once
-        /// index 0 exists.
+        /// language switch, 3 the language; indexes 2 and 3 are treated as empty when absent.
         /// </summary>
         public static XdmValue Call(XdmValue[] arguments, DTS dts)
         {
@@ -52,11 +51,11 @@ namespace XBRLConverter.Assertion.Formula.Functions
                     return XdmEmptySequence.Instance;
                 }
 
-                // Reduces a path such as "a/b/x.xsd" to "x.xsd"; a name without a slash keeps a
-                // trailing "#", so the href built below holds two of them.
+                // Reduces a path such as "a/b/x.xsd" to "x.xsd"; a name without a slash is kept
+                // as it is.
                 int last_of = concept.FileName.LastIndexOf("/");
-                string schema = concept.FileName + "#";
-                if (last_of > 0)
+                string schema = concept.FileName;
+                if (last_of >= 0)
                 {
                     schema = concept.FileName.Substring(last_of + 1, concept.FileName.Length - last_of - 1);
                 }
@@ -64,10 +63,10 @@ namespace XBRLConverter.Assertion.Formula.Functions
                 string result = "";
 
                 bool roleSpecified = arguments[1].Any();
-                bool langSpecified = arguments[2].Any();
+                bool langSpecified = arguments.Length > 2 && arguments[2].Any();
                 // Without a language argument the call returns an empty sequence even when role
                 // and label are given.
-                if (!arguments[3].Any())
+                if (arguments.Length < 4 || !arguments[3].Any())
                 {
                     return XdmEmptySequence.Instance;
                 }
@@ -96,9 +95,9 @@ namespace XBRLConverter.Assertion.Formula.Functions
                 // miss there is not retried elsewhere.
                 if (dts.TaxonomyInfo != null)
                 {
-                    // This lookup key has no "#" between schema and id, unlike hrefId, so the two
-                    // sources use different key forms.
-                    string findHref = schema + elId;
+                    // The taxonomy keys labels by the concept's full href: its file path, "#" and
+                    // the id.
+                    string findHref = concept.FileName + "#" + elId;
                     List<string> elements = dts.TaxonomyInfo.GetConceptLabelByHref(findHref);
                     if (elements.Any())
                     {
@@ -128,9 +127,11 @@ namespace XBRLConverter.Assertion.Formula.Functions
                         }
                         else
                         {
-                            // A missing role leaves result null, which is then wrapped as the
-                            // returned value.
-                            dict_conceptlabelDictionary.TryGetValue(label, out result);
+                            // A missing role yields an empty sequence.
+                            if (!dict_conceptlabelDictionary.TryGetValue(label, out result))
+                            {
+                                return XdmEmptySequence.Instance;
+                            }
                         }
                     }
                 }
@@ -160,9 +161,9 @@ namespace XBRLConverter.Assertion.Formula.Functions
                             {
                                 // If this loc points to the concept, get the label
                                 List<XAttribute> locAttributes = locElement.Attributes().ToList();
-                                // Matching by prefix and suffix, not equality, so an id that is a
-                                // suffix of another id in the same schema can match the wrong loc.
-                                if (locAttributes.FirstOrDefault(a => a.Name.LocalName == "href" && a.Value.StartsWith(schema) && a.Value.EndsWith(elId)) != null)
+                                // Matching by the schema file name of the href and its exact id
+                                // fragment, so relative paths and full URLs are accepted.
+                                if (locAttributes.FirstOrDefault(a => a.Name.LocalName == "href" && a.Value.EndsWith("#" + elId) && a.Value.Substring(0, a.Value.Length - elId.Length - 1).Split('/').Last() == schema) != null)
                                 {
                                     hrefLabel = locAttributes.FirstOrDefault(a => a.Name.LocalName == "label").Value;
                                     break;
