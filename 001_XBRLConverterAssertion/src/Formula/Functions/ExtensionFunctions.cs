@@ -103,14 +103,13 @@ namespace XBRLConverter.Assertion.Formula.Functions
         }
 
         /// <summary>
-        /// The check is on the argument array, not on the sequence inside it, so an empty first
-        /// argument still reaches the cast below.
+        /// An empty first argument returns the empty sequence before any cast is tried.
         /// </summary>
         public override XdmValue Call(XdmValue[] arguments, DynamicContext context)
         {
             bool isInstantPeriod = false;
 
-            if (arguments.Any())
+            if (arguments.Any() && !arguments[0].Empty)
             {
                 XdmNode context_object = (XdmNode)arguments[0];
 
@@ -121,7 +120,7 @@ namespace XBRLConverter.Assertion.Formula.Functions
                     isInstantPeriod = true;
                 }
 
-                // When the argument array is non-empty, the result is always a boolean, matching
+                // When the argument is non-empty, the result is always a boolean, matching
                 // the xs:boolean? result type.
                 return new XdmAtomicValue(isInstantPeriod);
             }
@@ -212,8 +211,7 @@ namespace XBRLConverter.Assertion.Formula.Functions
         {
         }
         /// <summary>
-        /// Unlike is-instant-period, an empty first argument returns the empty sequence before any
-        /// cast is tried.
+        /// An empty first argument returns the empty sequence before any cast is tried.
         /// </summary>
         public override XdmValue Call(XdmValue[] arguments, DynamicContext context)
         {
@@ -250,13 +248,13 @@ namespace XBRLConverter.Assertion.Formula.Functions
                     throw new XfiException("error xfie:PeriodIsForever");
                 }
 
-                XdmValue result = null;
+                XdmValue result = XdmEmptySequence.Instance;
 
                 // The string is checked with DateTime.TryParse, which uses the current culture
-                // rather than XML Schema date rules. When parsing fails, result stays null.
+                // rather than XML Schema date rules. When parsing fails, result stays empty.
                 if (DateTime.TryParse(start_date, out _))
                 {
-                    result = new XdmAtomicValue(new QName("http://www.w3.org/2001/XMLSchema", "dateTime"));
+                    result = new XdmAtomicValue(start_date);
                 }
 
                 return result;
@@ -378,11 +376,11 @@ namespace XBRLConverter.Assertion.Formula.Functions
                     throw new XfiException("error xfie:PeriodIsForever");
                 }
 
-                XdmValue result = null;
+                XdmValue result = XdmEmptySequence.Instance;
 
                 if (DateTime.TryParse(end_date, out _))
                 {
-                    result = new XdmAtomicValue(new QName("http://www.w3.org/2001/XMLSchema", "dateTime"));
+                    result = new XdmAtomicValue(end_date);
                 }
 
                 return result;
@@ -490,13 +488,13 @@ namespace XBRLConverter.Assertion.Formula.Functions
                 }
 
 
-                XdmValue result = null;
+                XdmValue result = XdmEmptySequence.Instance;
 
                 // TryParse on a null string returns false, so a context without an instant leaves
-                // result null.
+                // result empty.
                 if (DateTime.TryParse(instant_date, out _))
                 {
-                    result = new XdmAtomicValue(new QName("http://www.w3.org/2001/XMLSchema", "dateTime"));
+                    result = new XdmAtomicValue(instant_date);
                 }
 
                 return result;
@@ -586,14 +584,14 @@ namespace XBRLConverter.Assertion.Formula.Functions
         }
 
         /// <summary>
-        /// The result starts as a node wrapping null. That node is returned unchanged when no
+        /// The result starts as null. The empty sequence is returned when no
         /// context matches.
         /// </summary>
         public override XdmValue Call(XdmValue[] arguments, DynamicContext context)
         {
-            XdmNode entity = new XdmNode(null);
+            XdmNode entity = null;
 
-            if (arguments.Any())
+            if (arguments.Any() && !arguments[0].Empty)
             {
                 XdmNode context_object = (XdmNode)arguments[0];
 
@@ -644,7 +642,7 @@ namespace XBRLConverter.Assertion.Formula.Functions
                 }
 
 
-                return entity;
+                return (XdmValue)entity ?? XdmEmptySequence.Instance;
             }
 
             return XdmEmptySequence.Instance;
@@ -725,7 +723,7 @@ namespace XBRLConverter.Assertion.Formula.Functions
         {
         }
         /// <summary>
-        /// Unlike EntityXfiCall, the argument itself is searched for xbrli:context children. No
+        /// Unlike EntityXfiCall, the argument itself is taken as the xbrli:context. No
         /// contextRef lookup is done.
         /// </summary>
         public override XdmValue Call(XdmValue[] arguments, DynamicContext context)
@@ -737,7 +735,7 @@ namespace XBRLConverter.Assertion.Formula.Functions
                 XdmNode context_object = (XdmNode)arguments[0];
 
                 // contextノードから取得
-                IEnumerator context_list = context_object.EnumerateAxis(XdmAxis.Child, new QName("http://www.xbrl.org/2003/instance", "context"));
+                IEnumerator context_list = new[] { context_object }.Where(n => new QName("http://www.xbrl.org/2003/instance", "context").Equals(n.NodeName)).GetEnumerator();
                 while (context_list.MoveNext())
                 {
                     XdmNode node_context = (XdmNode)context_list.Current;
@@ -745,7 +743,7 @@ namespace XBRLConverter.Assertion.Formula.Functions
                     // entityを取得
                     IEnumerator entity_list = node_context.EnumerateAxis(XdmAxis.Child, new QName("http://www.xbrl.org/2003/instance", "entity"));
                     // The inner break keeps only the first entity of each context. The outer loop
-                    // does not stop, so the entity of the last context child is the one returned.
+                    // does not stop, so the entity of the last context visited is the one returned.
                     while (entity_list.MoveNext())
                     {
                         entity = (XdmNode)entity_list.Current;
@@ -846,9 +844,9 @@ namespace XBRLConverter.Assertion.Formula.Functions
         /// </summary>
         public override XdmValue Call(XdmValue[] arguments, DynamicContext context)
         {
-            XdmNode identifier = new XdmNode(null);
+            XdmNode identifier = null;
 
-            if (arguments.Any())
+            if (arguments.Any() && !arguments[0].Empty)
             {
                 XdmNode context_object = (XdmNode)arguments[0];
 
@@ -895,7 +893,7 @@ namespace XBRLConverter.Assertion.Formula.Functions
                 }
 
 
-                return identifier;
+                return (XdmValue)identifier ?? XdmEmptySequence.Instance;
             }
 
             return XdmEmptySequence.Instance;
@@ -980,7 +978,7 @@ namespace XBRLConverter.Assertion.Formula.Functions
         {
         }
         /// <summary>
-        /// The argument is searched for xbrli:context children, and for each one the first
+        /// The argument is taken as the xbrli:context, and for it the first
         /// identifier under its entity is taken.
         /// </summary>
         public override XdmValue Call(XdmValue[] arguments, DynamicContext context)
@@ -992,7 +990,7 @@ namespace XBRLConverter.Assertion.Formula.Functions
                 var context_nodes = (XdmNode)arguments[0];
 
                 // contextノードから取得
-                IEnumerator context_list = context_nodes.EnumerateAxis(XdmAxis.Child, new QName("http://www.xbrl.org/2003/instance", "context"));
+                IEnumerator context_list = new[] { context_nodes }.Where(n => new QName("http://www.xbrl.org/2003/instance", "context").Equals(n.NodeName)).GetEnumerator();
                 while (context_list.MoveNext())
                 {
                     XdmNode node_context = (XdmNode)context_list.Current;
