@@ -14,9 +14,9 @@ public class FactDimensionSequal2XfiCall : ExtensionFunctionCall
         XdmNode dim1, dim2;
 
         // The dimension is compared by its string form against each dimension attribute's text.
-        var dimension = arguments[2].ToString();
+        var dimension = arguments.Length > 2 ? arguments[2].ToString() : null;
 
-        if (arguments.Any())
+        if (arguments.Length > 2)
         {
             var node1 = (XdmNode) arguments[0];
             var expamE = GetContextOfItem(context, node1).EnumerateAxis(XdmAxis.Descendant, new QName(
