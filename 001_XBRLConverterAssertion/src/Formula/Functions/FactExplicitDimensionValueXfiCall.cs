@@ -17,7 +17,7 @@ public class FactExplicitDimensionValueXfiCall : ExtensionFunctionCall
 
         // Uses the string form of the second argument, so it must match the dimension attribute
         // text exactly.
-        var dimension = arguments[1].ToString();
+        var dimension = arguments.Length > 1 ? arguments[1].ToString() : null;
 
         if (arguments.Any())
         {
