@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Xml;
 using System.Xml.Serialization;
+using XBRLConverter.Assertion.Expression;
 using XBRLConverter.Assertion.Utilities;
 using XPathParser.Api;
 
@@ -577,8 +578,10 @@ namespace XBRLConverter.Assertion.Formula.Functions
                 XdmNode measure = (XdmNode)arguments[0];
 
                 // The string value is the element's text, often a prefixed name such as
-                // "iso4217:USD". It is wrapped as it stands, without namespace resolution.
-                return new XdmAtomicValue(measure.StringValue);
+                // "iso4217:USD". Its prefix is resolved against the element's in-scope namespaces.
+                XPathSelector selector = XPath2Processor.Instance.Processor.NewXPathCompiler().Compile("resolve-QName(normalize-space(.), .)").Load();
+                selector.ContextItem = measure;
+                return selector.Evaluate();
             }
             else return XdmEmptySequence.Instance;
         }
