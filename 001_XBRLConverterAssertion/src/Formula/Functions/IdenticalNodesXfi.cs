@@ -20,7 +20,7 @@ namespace XBRLConverter.Assertion.Formula.Functions
 		{
 			get
 			{
-				return 1;
+				return 2;
 			}
 		}
 
@@ -28,7 +28,7 @@ namespace XBRLConverter.Assertion.Formula.Functions
 		{
 			get
 			{
-				return 1;
+				return 2;
 			}
 		}
 
@@ -36,7 +36,7 @@ namespace XBRLConverter.Assertion.Formula.Functions
 		{
 			get
 			{
-				return new XdmSequenceType[] { new XdmSequenceType(XdmNodeKind.Element, '*') };
+				return new XdmSequenceType[] { new XdmSequenceType(XdmNodeKind.Element, '*'), new XdmSequenceType(XdmNodeKind.Element, '*') };
 			}
 		}
 
@@ -68,7 +68,7 @@ namespace XBRLConverter.Assertion.Formula.Functions
 			if (arguments.Any())
 			{
 				var a = arguments[0];
-				// Reads a second argument even though the definition declares at most one.
+				// Reads the second argument declared by the definition.
 				var b = arguments[1];
 				if(a.Count != b.Count)
 				{
