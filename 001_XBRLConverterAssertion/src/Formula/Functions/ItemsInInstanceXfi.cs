@@ -44,7 +44,7 @@ namespace XBRLConverter.Assertion.Formula.Functions
 
 		public override XdmSequenceType ResultType(XdmSequenceType[] ArgumentTypes)
 		{
-			return new XdmSequenceType(XdmNodeKind.Element, '?');
+			return new XdmSequenceType(XdmNodeKind.Element, '*');
 		}
 		public override bool TrustResultType
 		{
@@ -74,9 +74,9 @@ namespace XBRLConverter.Assertion.Formula.Functions
 				while(nextResultNodes.MoveNext())
 				{
 					var nextResultNode = (XdmNode)nextResultNodes.Current;
-					// The attribute is looked up with a namespace, so a contextRef with no
-					// namespace does not count here.
-					if(nextResultNode.NodeType == XmlNodeType.Element && nextResultNode.EnumerateAxis(XdmAxis.Attribute, new QName("http://www.xbrl.org/2003/instance", "contextRef")).MoveNext())
+					// The attribute is looked up with no namespace, as contextRef is
+					// unqualified on items.
+					if(nextResultNode.NodeType == XmlNodeType.Element && nextResultNode.EnumerateAxis(XdmAxis.Attribute, new QName("", "contextRef")).MoveNext())
 					{
 						XdmNodes.Add(nextResultNode);
 
