@@ -75,9 +75,9 @@ namespace XBRLConverter.Assertion.Formula.Functions
 				while(nextResultNodes.MoveNext())
 				{
 					var nextResultNode = (XdmNode)nextResultNodes.Current;
-					// Attribute match is namespace-qualified; a contextRef with no namespace is
-					// treated as absent.
-					if(nextResultNode.NodeType == XmlNodeType.Element && nextResultNode.EnumerateAxis(XdmAxis.Attribute, new QName(Namespaces.XbrlInstanceNamespace, "contextRef")).MoveNext())
+					// Attribute match is on the unqualified contextRef attribute, as it appears on
+					// items.
+					if(nextResultNode.NodeType == XmlNodeType.Element && nextResultNode.EnumerateAxis(XdmAxis.Attribute, new QName("", "contextRef")).MoveNext())
 					{
 						XdmNodes.Add(nextResultNode);
 
