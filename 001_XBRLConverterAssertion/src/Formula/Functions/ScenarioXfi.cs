@@ -90,9 +90,8 @@ namespace XBRLConverter.Assertion.Formula.Functions
 		}
 		public override XdmValue Call(XdmValue[] arguments, DynamicContext context)
 		{
-			// Returned unchanged when nothing matches, giving an empty node rather than an empty
-			// sequence.
-			XdmNode finalNode = new XdmNode(null);
+			// Stays null when nothing matches, giving an empty sequence.
+			XdmNode? finalNode = null;
 			if (arguments.Any())
 			{
 				IEnumerator childNodes = ((XdmNode)arguments[0]).EnumerateAxis(XdmAxis.Attribute);
@@ -158,7 +157,7 @@ namespace XBRLConverter.Assertion.Formula.Functions
 						}
 					}
 				}	
-				return finalNode;
+				return finalNode ?? (XdmValue)XdmEmptySequence.Instance;
 			}
 			return XdmEmptySequence.Instance;
 		}
