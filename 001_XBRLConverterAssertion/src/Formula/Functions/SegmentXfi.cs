@@ -25,9 +25,8 @@ namespace XBRLConverter.Assertion.Formula.Functions
 
 		public override XdmValue Call(XdmValue[] arguments, DynamicContext context)
 		{
-			// Returned as is when no segment is found, so callers get this empty node rather than
-			// an empty sequence.
-			XdmNode finalNode = new XdmNode(null);
+			// Returned as is when no segment is found, so callers get an empty sequence.
+			XdmValue finalNode = XdmEmptySequence.Instance;
 			if (arguments.Any())
 			{
 				IEnumerator childNodes = ((XdmNode)arguments[0]).EnumerateAxis(XdmAxis.Attribute);
