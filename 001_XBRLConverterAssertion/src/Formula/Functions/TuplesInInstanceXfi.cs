@@ -45,7 +45,7 @@ namespace XBRLConverter.Assertion.Formula.Functions
 
 		public override XdmSequenceType ResultType(XdmSequenceType[] ArgumentTypes)
 		{
-			return new XdmSequenceType(XdmNodeKind.Element, '?');
+			return new XdmSequenceType(XdmNodeKind.Element, '*');
 		}
 		public override bool TrustResultType
 		{
@@ -77,7 +77,7 @@ namespace XBRLConverter.Assertion.Formula.Functions
 					var nextResultNode = (XdmNode)nextResultNodes.Current;
 					// Both namespace tests are needed, since contexts and units also lack
 					// contextRef and would otherwise be counted.
-					if(nextResultNode.NodeType == XmlNodeType.Element && !nextResultNode.EnumerateAxis(XdmAxis.Attribute, new QName(Namespaces.XbrlInstanceNamespace, "contextRef")).MoveNext() && 
+					if(nextResultNode.NodeType == XmlNodeType.Element && !nextResultNode.EnumerateAxis(XdmAxis.Attribute, new QName("", "contextRef")).MoveNext() && 
 					!nextResultNode.NodeName.ToXmlQualifiedName().Namespace.Equals(Namespaces.XbrlInstanceNamespace) && !nextResultNode.NodeName.ToXmlQualifiedName().Namespace.Equals(Namespaces.XbrlLinkNameSpace))
 					{
 						XdmNodes.Add(nextResultNode);
