@@ -77,7 +77,7 @@ namespace XBRLConverter.Assertion.Formula.Functions
 					var nextResultNode = (XdmNode)nextResultNodes.Current;
 					// Unlike tuples-in-instance, there is no namespace filter here; any child
 					// element without contextRef is returned.
-					if(nextResultNode.NodeType == XmlNodeType.Element && !nextResultNode.EnumerateAxis(XdmAxis.Attribute, new QName(Namespaces.XbrlInstanceNamespace, "contextRef")).MoveNext())
+					if(nextResultNode.NodeType == XmlNodeType.Element && !nextResultNode.EnumerateAxis(XdmAxis.Attribute, new QName("", "contextRef")).MoveNext())
 					{
 						XdmNodes.Add(nextResultNode);
 
