@@ -74,10 +74,15 @@ public class UEqualXfiCall : ExtensionFunctionCall
                 // Each fact is resolved to its unit element in the context item before comparison.
                 var x = GetUnit(context, node1);
                 var y = GetUnit(context, node2);
+                // Items without a unit are u-equal only to each other.
+                if (x == null || y == null)
+                {
+                    return x == null && y == null;
+                }
                 var mngr = new XmlNamespaceManager(new NameTable());
                 mngr.AddNamespace(node1.NodeName.Prefix, "");
                 var xElement1 = ParseElement(x.OuterXml, mngr);
-                var xElement2 = XElement.Parse(y.OuterXml);
+                var xElement2 = ParseElement(y.OuterXml, mngr);
                 if (!XNode.DeepEquals(xElement1, xElement2))
                 {
                     return false;
@@ -95,7 +100,7 @@ public class UEqualXfiCall : ExtensionFunctionCall
     private static XdmNode GetUnit(DynamicContext context, XdmNode nodeA)
     {
         var attributesUnit = nodeA.EnumerateAxis(XdmAxis.Attribute, new QName(
-            "http://www.xbrl.org/2003/instance", "unitRef"));
+            "", "unitRef"));
         // A fact without unitRef keeps an empty id, so only a unit with an empty id attribute can
         // match.
         string idA = "";
