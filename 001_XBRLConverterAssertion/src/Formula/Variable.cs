@@ -1,4 +1,5 @@
 using System;
+using System.Xml;
 using System.Xml.Linq;
 using XBRLConverter.Assertion.Expression;
 using XBRLConverter.Assertion.Formula;
@@ -19,9 +20,11 @@ namespace XBRLConverter.Assertion.Formula {
             {
                 if (attr.Name.LocalName.Equals("bindAsSequence"))
                 {
-                    // Boolean.Parse accepts only "true" or "false", ignoring case, so other values
-                    // such as "1" throw here.
-                    BindAsSequence = Boolean.Parse(attr.Value);
+                    // "true" or "false" are read ignoring case; other values are read as XML
+                    // booleans, so "1" and "0" are accepted as well.
+                    BindAsSequence = Boolean.TryParse(attr.Value, out var bindAsSequence)
+                        ? bindAsSequence
+                        : XmlConvert.ToBoolean(attr.Value);
                     break;
                 }
             }
