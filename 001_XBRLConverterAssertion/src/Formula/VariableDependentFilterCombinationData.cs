@@ -15,6 +15,7 @@ namespace XBRLConverter.Assertion.Formula
         public VariableDependentFilterCombinationData(VariableDependentFilter filter)
         {
             this.Filter = filter;
+            this.ModelVariableIndex = -1;
         }
     }
 }
