@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Text.RegularExpressions;
 using System.Xml.Linq;
 using XBRLConverter.Assertion.Expression;
@@ -259,7 +260,7 @@ namespace XBRLConverter.Assertion.Formula
         /// <summary>
         /// Binds the value of each parameter targeted by an arc onto the selector under the arc's
         /// name. Values that parse as double are bound as numbers, so "100" becomes the double 100;
-        /// anything else is bound as a string. Parsing uses the current culture.
+        /// anything else is bound as a string. Parsing uses the invariant culture.
         /// </summary>
         internal void BindParameters(XPathSelector selector, VariableSet variableSet)
         {
@@ -275,7 +276,7 @@ namespace XBRLConverter.Assertion.Formula
                             string prefix = varSetArc.Name.GetPrefix();
                             if (prefix.Length > 0)
                             {
-                                if (double.TryParse(param.Value, out doubleValue))
+                                if (double.TryParse(param.Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out doubleValue))
                                 {
                                     selector.SetVariable(new QName(variableSet.namespaces[prefix], varSetArc.Name), new XdmAtomicValue(doubleValue));
                                 }
@@ -286,7 +287,7 @@ namespace XBRLConverter.Assertion.Formula
                             }
                             else
                             {
-                                if (double.TryParse(param.Value, out doubleValue))
+                                if (double.TryParse(param.Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out doubleValue))
                                 {
                                     selector.SetVariable(new QName(varSetArc.Name), new XdmAtomicValue(doubleValue));
                                 }
