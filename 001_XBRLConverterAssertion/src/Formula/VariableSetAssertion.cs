@@ -239,11 +239,11 @@ namespace XBRLConverter.Assertion.Formula
             }
 
             string currentFactVarName = string.Empty;
-            // One try covers all fact variables, so an exception stops filter collection for the
-            // variable that failed and for every variable after it.
-            try
+            // Each fact variable has its own try, so an exception stops filter collection only
+            // for the variable that failed.
+            foreach (FactVariable factVar in this.FactVariables)
             {
-                foreach (FactVariable factVar in this.FactVariables)
+                try
                 {
                     currentFactVarName = factVar.Id;
                     factVar.ExtLink.DictArcs.TryGetValue(factVar.Label, out var _tmpArcs);
@@ -301,10 +301,10 @@ namespace XBRLConverter.Assertion.Formula
                         }
                     }
                 }
-            }
-            catch (Exception ex)
-            {
-                Console.WriteLine("FactVariable build " + Label + " FactId=" + currentFactVarName + "\n " + ex.Message);
+                catch (Exception ex)
+                {
+                    Console.WriteLine("FactVariable build " + Label + " FactId=" + currentFactVarName + "\n " + ex.Message);
+                }
             }
 
             // Variable-set filters such as context and unit filters are read only after the
@@ -364,9 +364,9 @@ namespace XBRLConverter.Assertion.Formula
                 }
                 else if (xatt.Name.LocalName.Equals("implicitFiltering")) //не имеет смысла, т.к. все равно используем 14 xpath
                 {
-                    // bool.Parse accepts only "true" or "false", ignoring case. Any other value
-                    // throws and stops construction.
-                    this.ImplicitFiltering = bool.Parse(xatt.Value); //see  2.9.3.2.1.2	Total Explicit Dimension Information Set
+                    // The schema boolean values "true", "false", "1" and "0" are accepted, ignoring
+                    // case. Any other value throws and stops construction.
+                    this.ImplicitFiltering = XmlConvert.ToBoolean(xatt.Value.ToLowerInvariant()); //see  2.9.3.2.1.2	Total Explicit Dimension Information Set
                 }
                 else if (xatt.Name.LocalName.Equals("test"))
                 {
