@@ -159,8 +159,8 @@ namespace XBRLConverter.Assertion.Instance
                 numDigitsLeftOfDecimal = GetNegativeNumberOfLeadingZerosToRightOfDecimalPoint();
             }
             int exponentValue = GetExponentValue();
-            // For example, precision 5 with "123.45" gives 5 - 3 + 0 = 2.
-            Decimals = Precision - numDigitsLeftOfDecimal + exponentValue;
+            // For example, precision 5 with "123.45" gives 5 - 3 - 0 = 2.
+            Decimals = Precision - numDigitsLeftOfDecimal - exponentValue;
         }
 
         /// <summary>
@@ -306,7 +306,7 @@ namespace XBRLConverter.Assertion.Instance
 
         public override string ToString()
         {
-            return $@"{ContextRefName}  {Concept.Name} {Value}";
+            return $@"{ContextRefName}  {Concept?.Name} {Value}";
         }
 
         public bool IsFactElement { get => FactElement != null; }
