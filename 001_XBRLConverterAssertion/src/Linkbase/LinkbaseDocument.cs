@@ -239,7 +239,7 @@ public class LinkbaseDocument : XbrlDocument
                                                     // Despite its name, xmllang holds the label role;
                                                     // TextLang holds xml:lang. The table is href ->
                                                     // language -> role -> text.
-                                                    string xmllang = attrLabel.FirstOrDefault(a => a.Name.LocalName == "role").Value;
+                                                    string xmllang = attrLabel.FirstOrDefault(a => a.Name.LocalName == "role")?.Value ?? "http://www.xbrl.org/2003/role/label";
                                                     string TextLang = attrLabel.FirstOrDefault(a => a.Name.LocalName == "lang").Value;
 
                                                     if (attrLabel.FirstOrDefault(a => a.Name.LocalName == "label").Value == el_labelid)
