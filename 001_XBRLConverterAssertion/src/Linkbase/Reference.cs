@@ -14,7 +14,7 @@ public class Reference : Resource
     internal Reference(XElement referenceElement, string label, string roleName, ExtendedLink extendedLink) : base(referenceElement, label, roleName, extendedLink)
     {
         Id = label;
-        XNamespace ns = referenceElement.GetNamespaceOfPrefix("xlink");
+        XNamespace ns = "http://www.w3.org/1999/xlink";
         this.Role = (string)referenceElement.Attribute(ns + "role") ?? String.Empty;
     }
 
