@@ -514,7 +514,7 @@ namespace XBRLConverter.Assertion.Taxonomy
 
         /// <summary>
         /// Each reference is opened as a local file path; the Resolver is only passed on to the
-        /// linkbase parser. An XmlException ends the whole loop, so the references after the
+        /// linkbase parser. An XmlException is logged and rethrown, so the references after the
         /// failing one are not loaded.
         /// </summary>
         public void LoadAllLinkbases()
@@ -532,8 +532,8 @@ namespace XBRLConverter.Assertion.Taxonomy
                         }
                         catch (XmlException xmlException)
                         {
-                            Console.WriteLine("Validation error on create linkbase", xmlException);
-                            return;
+                            Console.WriteLine("Validation error on create linkbase " + entry + "\n " + xmlException.Message);
+                            throw;
                         }
 
                         // A root element other than "linkbase" is only logged. The document is
