@@ -261,11 +261,10 @@ namespace XBRLConverter.Assertion.Taxonomy
         {
             if (arcRoleType.Equals("http://xbrl.org/int/dim/arcrole/dimension-default"))
             {
-                // One default entry is shared by every arc in the network, so after the loop it
-                // holds the dimension, role and arc of the last matching arc only.
-                DimensionDefault dd = new DimensionDefault();
+                // Each arc that names a known dimension gets its own default entry.
                 foreach (var arc in networkGraph.NetworkRelationships)
                 {
+                    DimensionDefault dd = new DimensionDefault();
                     Concept defaultConcept = dts.GetConceptByID(arc.ToLocator.HrefResourceId);
                     Dimension d = GetDimensionById(arc.FromLocator.HrefResourceId);
                     if (d != null)
@@ -276,11 +275,9 @@ namespace XBRLConverter.Assertion.Taxonomy
                         // The default is also written onto the dimension itself, so each dimension
                         // keeps the default from the last arc that named it.
                         d.DefaultConcept = defaultConcept;
+                        DimensionDefaults.Add(networkGraph.TupleNG.Item2, dd);
                     }
                 }
-                // The shared entry is added once per network, even when no arc named a known
-                // dimension.
-                DimensionDefaults.Add(networkGraph.TupleNG.Item2, dd);
             }
         }
 
@@ -504,10 +501,10 @@ namespace XBRLConverter.Assertion.Taxonomy
 
                                         drs.ArcRelationshipSet.Add(domainMember.ArcCR);
 
-                                        // Descendants are expanded within the current role only
-                                        // for usable arcs with no target role; an unusable arc
-                                        // still adds its own member above.
-                                        if (domainMember.TargetRole == null && domainMember.Usable)
+                                        // Descendants are expanded within the current role for
+                                        // arcs with no target role; an unusable arc still adds
+                                        // its own member above.
+                                        if (domainMember.TargetRole == null)
                                         {
                                             crs.DomainMembers.AddRange(GetAllDescendents(domainMember.Member, domainMembers));
                                             crs.Members.AddRange(GetAllDescendents2(domainMember.Member, domainMembers));
@@ -516,14 +513,14 @@ namespace XBRLConverter.Assertion.Taxonomy
                                         if (domainMember.TargetRole != null)
                                         {
                                             // With a target role, the chain moves to that role's
-                                            // domain-member arcs, taking every usable arc there,
-                                            // not only those under this member.
+                                            // domain-member arcs, taking the usable arcs there
+                                            // that start at this member.
                                             if (DomainMembers.Keys.Contains(domainMember.TargetRole.AbsoluteUri))
                                             {
                                                 List<DomainMember> domainMembersTargetRole = DomainMembers[domainMember.TargetRole.AbsoluteUri];
                                                 foreach (DomainMember domainMemberTarget in domainMembersTargetRole)
                                                 {
-                                                    if (domainMemberTarget.Usable)
+                                                    if (domainMemberTarget.Usable && domainMemberTarget.Domain.Id.Equals(domainMember.Member.Id))
                                                     {
                                                         crs.DomainMembers.Add(domainMemberTarget);
                                                         crs.DomainMembers.AddRange(GetAllDescendents(domainMemberTarget.Member, domainMembersTargetRole));
