@@ -69,9 +69,9 @@ namespace XBRLConverter.Assertion.Utilities
             // caught as a cycle.
             unresolved.Add(currentVertex);
 
-            // Heavier dependencies are visited first, which fixes their position in resolved. A
-            // null edge from AddEdge would fail here.
-            foreach (var edge in currentVertex.outEdges.Select(v => v.destination).OrderByDescending(v => v.weight).ToList())
+            // Heavier dependencies are visited first, which fixes their position in resolved. The
+            // null edges left by AddEdge are skipped.
+            foreach (var edge in currentVertex.outEdges.Where(v => v != null).Select(v => v.destination).OrderByDescending(v => v.weight).ToList())
             {
                 if (!resolved.Contains(edge))
                 {
@@ -112,7 +112,7 @@ namespace XBRLConverter.Assertion.Utilities
                 // for loop added to calculate the number of out edege exists in current vertices
                 foreach (Edge edge in item.outEdges)
                 {
-                    Vertex destination = edge.destination;
+                    Vertex destination = edge?.destination;
                     // Skips the null edges left by AddEdge when the target name was missing.
                     if (destination != null)
                         ++destination.inDegree;
