@@ -156,21 +156,16 @@ namespace XBRLConverter.Assertion.Utilities
                 int i = 0;
                 while (i < expression.Length)
                 {
-                    // "max" is searched first; "min" is tried only when no further "max" exists.
+                    // "max" and "min" are both searched, and the nearer hit is taken.
                     var nextIndex = expression.IndexOf(terms[0], i);
                     string termFn = terms[0];
-                    if (nextIndex == -1)
+                    for (int j = 1; j < terms.Length; ++j)
                     {
-                        for (int j = 1; j < terms.Length; ++j)
+                        var tempNextIndex = expression.IndexOf(terms[j], i);
+                        if (tempNextIndex != -1 && (nextIndex == -1 || tempNextIndex < nextIndex))
                         {
-                            nextIndex = expression.IndexOf(terms[j], i);
-                            var tempNextIndex = expression.IndexOf(terms[j], i);
-                            if (tempNextIndex != -1 && tempNextIndex <= nextIndex)
-                            {
-                                nextIndex = tempNextIndex;
-                                termFn = terms[j];
-                                break;
-                            }
+                            nextIndex = tempNextIndex;
+                            termFn = terms[j];
                         }
                     }
                     
@@ -199,6 +194,10 @@ namespace XBRLConverter.Assertion.Utilities
                                 break;
                             }
                         }
+
+                        // Not a call with balanced brackets; the search resumes after the name.
+                        if (prevBracketsIndex == i)
+                            continue;
 
                         var currentBracketsIndex = prevBracketsIndex;
                         // Walks back over trailing spaces before the ")" so the suffix check sees
@@ -264,9 +263,9 @@ namespace XBRLConverter.Assertion.Utilities
         {
             XdmValue sValue = xdmValue;
             // For a node, the string value of its first child node is used; a node with no
-            // children would fail here.
+            // children gives an empty string.
             if (xdmValue is XdmNode node)
-                sValue = new XdmAtomicValue(node.EnumerateAxis(XdmAxis.Child).GetFirst<XdmNode>().StringValue);
+                sValue = new XdmAtomicValue(node.EnumerateAxis(XdmAxis.Child).GetFirst<XdmNode>()?.StringValue ?? string.Empty);
 
             if (xdmValue is XdmAtomicValue value)
                 sValue = new XdmAtomicValue(value.StringValue);
