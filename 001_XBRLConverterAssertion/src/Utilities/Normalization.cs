@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Xml.Linq;
 using System.Xml.Schema;
@@ -183,19 +184,19 @@ namespace XBRLConverter.Assertion.Utilities
                 switch (a.GetSchemaInfo().SchemaType.TypeCode)
                 {
                     case XmlTypeCode.Decimal:
-                        return Decimal.Parse(a.Value) == Decimal.Parse(b.Value);
+                        return Decimal.Parse(a.Value, CultureInfo.InvariantCulture) == Decimal.Parse(b.Value, CultureInfo.InvariantCulture);
                     case XmlTypeCode.Double:
                         if (!a.Value.Contains("INF"))
                         {
                             // Numeric equality, so "1.0" and "1" match.
-                            return Double.Parse(a.Value) == Double.Parse(b.Value);
+                            return Double.Parse(a.Value, CultureInfo.InvariantCulture) == Double.Parse(b.Value, CultureInfo.InvariantCulture);
                         }
                         else
                         {
                             return a.Value == b.Value;
                         }
                     case XmlTypeCode.Float:
-                        return float.Parse(a.Value) == float.Parse(b.Value);
+                        return float.Parse(a.Value, CultureInfo.InvariantCulture) == float.Parse(b.Value, CultureInfo.InvariantCulture);
                     case XmlTypeCode.Int:
                         return int.Parse(a.Value) == int.Parse(b.Value);
                     case XmlTypeCode.Integer:
@@ -208,8 +209,8 @@ namespace XBRLConverter.Assertion.Utilities
                     case XmlTypeCode.UnsignedInt:
                     case XmlTypeCode.UnsignedShort:
                     case XmlTypeCode.PositiveInteger:
-                        // These integer types count as equal without looking at the values.
-                        return true;
+                        // These integer types are compared by numeric value.
+                        return Decimal.Parse(a.Value, CultureInfo.InvariantCulture) == Decimal.Parse(b.Value, CultureInfo.InvariantCulture);
                     default:
                         // Any non-numeric type, or an element with no schema info, is reported as
                         // unequal.
