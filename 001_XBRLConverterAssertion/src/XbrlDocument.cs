@@ -76,9 +76,9 @@ namespace XBRLConverter.Assertion
                     // The base URI and line info are kept so that later errors can point to a
                     // location in the file.
                     ThisXDocument = System.Xml.Linq.XDocument.Load(reader, LoadOptions.SetBaseUri | LoadOptions.SetLineInfo);
-                    // The target namespace is taken from the root element's own namespace, not
-                    // from a targetNamespace attribute.
-                    TargetNamespace = ThisXDocument.Root.Name.NamespaceName;
+                    // The target namespace is taken from the root's targetNamespace attribute,
+                    // or from the root element's own namespace when that attribute is absent.
+                    TargetNamespace = (string)ThisXDocument.Root.Attribute("targetNamespace") ?? ThisXDocument.Root.Name.NamespaceName;
 					// Only the prefixes declared on the root element are registered.
 					namespaceManager = ThisXDocument.CreateNamespaceManager();
 				}
