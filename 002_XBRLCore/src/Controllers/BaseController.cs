@@ -53,7 +53,7 @@ namespace XBRLCore.Controllers
         protected async Task<V> AspectFuncRequestWithoutHttpCodeAsync<V>(string restName, string controllerName, Func<IState, Task<V>> controllerAction)
         {
             var trakerId = Guid.NewGuid();
-            var performanceTraker = PerformanceTracker.Take(trakerId, new State(restName));
+            var performanceTraker = PerformanceTracker.Take(trakerId, HttpContext.Items["IState"] as State ?? new State(restName));
             LogRequest($"restName={restName}", controllerName, restName, performanceTraker.Id);
             performanceTraker.StartTimer();
 
