@@ -30,8 +30,8 @@ public record ExternalReferenceDTO
     }
 
     /// <summary>
-    /// The hash comes from the record base, which does not read Columns, so equal references keep
+    /// The hash comes from the scalar fields and does not read Columns, so equal references keep
     /// equal hashes.
     /// </summary>
-    public override int GetHashCode() => base.GetHashCode();
+    public override int GetHashCode() => HashCode.Combine(Key, ExtList, Source, IsEditable);
 }
