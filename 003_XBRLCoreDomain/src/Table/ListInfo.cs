@@ -105,7 +105,9 @@ namespace XBRLCoreDomain.Table
                 && DictionaryComparer.DictionaryStringHashSetEquals(DisabledCells, other.DisabledCells)
                 && (Constraint?.Equals(other.Constraint) ?? other.Constraint == null)
                 && (ExternalReference?.Equals(other.ExternalReference) ?? other.ExternalReference == null)
-                && (ExpressionIds.Count > 0 || Label == other.Label);
+                && (ExpressionIds.Count > 0
+                    ? other.ExpressionIds.Count > 0
+                    : other.ExpressionIds.Count == 0 && Label == other.Label);
         }
 
         public override int GetHashCode()
@@ -121,9 +123,8 @@ namespace XBRLCoreDomain.Table
             hashCode.Add(DisabledCells.Count);
             hashCode.Add(Constraint?.GetHashCode() ?? 0);
             hashCode.Add(ExternalReference?.GetHashCode() ?? 0);
-            // Label is hashed even when Equals skips it for items with ExpressionIds, so items
-            // that compare equal may hash differently in sets and dictionaries.
-            hashCode.Add(Label);
+            // Label is hashed only for items without ExpressionIds, matching Equals.
+            hashCode.Add(ExpressionIds.Count > 0 ? null : Label);
             return hashCode.ToHashCode();
         }
 
