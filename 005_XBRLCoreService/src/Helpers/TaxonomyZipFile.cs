@@ -287,9 +287,10 @@ internal sealed class TaxonomyZipFile : IDisposable
                     }
                     else
                     {
+                        Directory.CreateDirectory(Path.GetDirectoryName(destinationPath)!);
                         using FileStream wrightStream = new(destinationPath, FileMode.Create);
-                        // Assumes the parent directory already exists, which holds only when the
-                        // archive lists the directory entry before its files.
+                        // The parent directory is created above, so the archive need not list
+                        // directory entries before their files.
                         entries[i].Open().CopyTo(wrightStream);
                     }
                 }
