@@ -53,7 +53,7 @@ namespace XBRLCoreService.Implementations.IO
         public async Task WriteWithRecconnect(string path, Stream value, Func<string, Stream, long?, Task> write, long? length = null)
         {
             string connectionErrorMessage = "Ошибка при записи файла";
-            int writeTime = GetConnectionDelay;
+            int writeTime = Math.Min(GetConnectionDelay, MAXCONNECTIONDELAY);
 
             while (writeTime <= MAXCONNECTIONDELAY)
             {
@@ -67,8 +67,8 @@ namespace XBRLCoreService.Implementations.IO
                     if (writeTime <= MAXCONNECTIONDELAY)
                     {
                         // The underlying message is kept only when the wait is exactly 16000,
-                        // which happens only if the start delay times a power of two lands on it;
-                        // otherwise the generic message is thrown.
+                        // which happens if the start delay times a power of two lands on it or the
+                        // start delay is capped there; otherwise the generic message is thrown.
                         if (writeTime == MAXCONNECTIONDELAY)
                         {
                             connectionErrorMessage = ex.Message;
@@ -79,6 +79,10 @@ namespace XBRLCoreService.Implementations.IO
                 catch
                 {
                     throw;
+                }
+                if (writeTime == 0)
+                {
+                    break;
                 }
                 writeTime *= 2;
             }
@@ -93,7 +97,7 @@ namespace XBRLCoreService.Implementations.IO
         public async Task<Stream> ReadWithRecconnect(string path, Func<string, Task<Stream>> read)
         {
             string connectionErrorMessage = "ошибка при чтении файла";
-            int readtTime = GetConnectionDelay;
+            int readtTime = Math.Min(GetConnectionDelay, MAXCONNECTIONDELAY);
 
             while (readtTime <= MAXCONNECTIONDELAY)
             {
@@ -115,6 +119,10 @@ namespace XBRLCoreService.Implementations.IO
                 catch
                 {
                     throw;
+                }
+                if (readtTime == 0)
+                {
+                    break;
                 }
                 readtTime *= 2;
             }
