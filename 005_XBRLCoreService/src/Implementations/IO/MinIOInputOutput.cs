@@ -191,9 +191,9 @@ namespace XBRLCoreService.Implementations.IO
                 return string.IsNullOrEmpty(CurrentDirectory) ? path : CurrentDirectory + "/" + path;
             }
             string[] currentDirs = CurrentDirectory.Split(new char[] { '/', '\\' });
-            // Union drops repeated segments, so a segment name already in the kept prefix is left
-            // out of the result.
-            return string.Join('/', Enumerable.Union(currentDirs.Take(currentDirs.Length - countSteps), partPath.Where(x => !x.Equals("..", StringComparison.InvariantCulture))));
+            // Segments are joined in order, so a segment name already in the kept prefix is still
+            // kept in the result.
+            return string.Join('/', Enumerable.Concat(currentDirs.Take(currentDirs.Length - countSteps), partPath.Where(x => !x.Equals("..", StringComparison.InvariantCulture))));
         }
 
         public override async Task<Stream> ReadAsync(string path)
