@@ -250,13 +250,15 @@ namespace XBRLCoreService.Implementations.Report
                 }
                 else
                 {
-                    // The imported GUID is added only when unused in the target, so a colliding
-                    // GUID never overwrites another value; in that case the ref still carries the
-                    // imported GUID.
-                    if (!values.ContainsKey(openRef.Guid))
-                        values[openRef.Guid] = openRef.Value;
+                    // The imported GUID is kept only when unused in the target; a colliding GUID
+                    // is replaced by a new one, so it never overwrites another value and the ref
+                    // carries the GUID actually stored.
+                    var guid = openRef.Guid;
+                    while (values.ContainsKey(guid))
+                        guid = Guid.NewGuid().ToString();
+                    values[guid] = openRef.Value;
 
-                    result.Add(openRef);
+                    result.Add(openRef with { Guid = guid });
                 }
             }
 
