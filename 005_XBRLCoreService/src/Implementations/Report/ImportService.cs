@@ -24,8 +24,8 @@ namespace XBRLCoreService.Implementations.Report
 {
 	/// <summary>
 	/// Imports content from stored or uploaded reports into a base report and saves it; the
-	/// structure tables loaded for the belonging check are cached in a field and reused by later
-	/// calls on the same instance.
+	/// structure tables loaded for the belonging check are held in a field and reloaded for the
+	/// base report of each call.
 	/// </summary>
 	public class ImportService : IImportService
 	{
@@ -128,7 +128,7 @@ namespace XBRLCoreService.Implementations.Report
 			state.Next($"Поиск импортируемых отчетов");
 			var importedReports = await Task.WhenAll(importedReportIds.Select(x => reportStorage.FindObjectAsync<XBRLCoreDomain.Report.Report>(x)));
 			// Merging stored reports skips the belonging check, overwrites existing values and
-			// replaces periods, so the cached tables are not loaded here.
+			// replaces periods, so the structure tables are not loaded here.
 			var importDto = new ImportDto { CheckBelonging = false, Rewrite = true, ReplacePeriods = true };
 			var importErrors = await ImportReportsContentAsync(baseReport, importedReports, importDto, state);
 			await reportStorage.SaveObjectAsync(baseReport, baseReport.Id);
@@ -147,10 +147,10 @@ namespace XBRLCoreService.Implementations.Report
 		{
 			List<string> importErrors = new List<string>();
 
-			// Tables are loaded only when belonging is checked and none are cached yet; a later
-			// call for a base report with another entry point reuses tables loaded for the first
-			// one.
-			if (importDto.CheckBelonging && tables.Count == 0)
+			// Tables are loaded only when belonging is checked, and always for the current base
+			// report; otherwise no tables are passed on.
+			tables = new List<TreeBasedTable>();
+			if (importDto.CheckBelonging)
 			{
 				state.Next("Загрузка структур всех разделов для исходного отчета");
 				tables = (await structureTableService.StructureTablesAsync(baseReport.EntryPoint, baseReport.ContextPeriod, baseReport.Parameters)).ToList();
