@@ -133,6 +133,7 @@ public class OpenerService : IOpenerService
         table = openMatcherService.Match(table, report, state);
 
         HashSet<string> rolesForReestrFiler = roleNames?.Any() == true ? new HashSet<string>(roleNames) : new();
+        object matchLock = new();
         // Each union control's register subtable is built concurrently, and the results are added
         // only after all of them finish. A duplicate control Id makes Dictionary-style Add throw
         // and abandons the whole table.
@@ -152,8 +153,9 @@ public class OpenerService : IOpenerService
                          // against the report's values. Otherwise only the listed register roles
                          // are matched, and the rest keep their structure with no values.
                          if (!rolesForReestrFiler.Any() || rolesForReestrFiler.Contains(unionControl.ReestrRoleName))
-                             return new KeyValuePair<string, TreeBasedTable>(
-                                 unionControl.Id, openMatcherService.Match(reestrTable, report, state));
+                             lock (matchLock)
+                                 return new KeyValuePair<string, TreeBasedTable>(
+                                     unionControl.Id, openMatcherService.Match(reestrTable, report, state));
                          return new KeyValuePair<string, TreeBasedTable>(unionControl.Id, reestrTable);
                      })))
             table.ReestrTables.Add(keyValuePair.Key, keyValuePair.Value);
