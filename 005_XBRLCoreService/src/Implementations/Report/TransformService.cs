@@ -220,6 +220,7 @@ namespace XBRLCoreService.Implementations.Report
             StringBuilder uploadingErrors)
         {
             int factCounter = 0;
+            var writtenKeys = new HashSet<UniData>();
             var serializer = new JsonSerializer
             {
                 NullValueHandling = NullValueHandling.Ignore
@@ -235,6 +236,7 @@ namespace XBRLCoreService.Implementations.Report
                 // The pooled instance may still hold members from an earlier fact, so both member
                 // lists are cleared before reuse; Concept and Period are overwritten below.
                 var uniData = uniDataPool.Get();
+                bool kept = false;
                 try
                 {
                     uniData.TypedMembers.Clear();
@@ -252,16 +254,18 @@ namespace XBRLCoreService.Implementations.Report
                         ProcessScenario(openValues, context, uniData);
                     }
 
-                    // Duplicates are detected by hash code alone, so two distinct keys that share
-                    // a hash also count as duplicates and only the first of them is written.
+                    // Duplicates are detected by key equality, so two distinct keys that share
+                    // a hash are both written.
                     var key = uniData.GetHashCode();
+                    serializedKeys.Add(key);
                     // A duplicate key is reported and skipped rather than written, so the JSON
                     // array holds at most one entry per key, as the in-memory dictionary would.
-                    if (!serializedKeys.Add(key))
+                    if (!writtenKeys.Add(uniData))
                     {
                         uploadingErrors.AppendLine($"Дубликат ключа UniData: {key}");
                         continue;
                     }
+                    kept = true;
 
                     // Сериализуем пару «KeyValuePair»
                     var pair = new KeyValuePair<UniData, CellItem.CellValue>(
@@ -296,8 +300,12 @@ namespace XBRLCoreService.Implementations.Report
                 finally
                 {
                     // Returned in finally so the instance goes back to the pool on every path,
-                    // including the skips, the duplicate-key continue and the rethrow.
-                    uniDataPool.Return(uniData);
+                    // including the skips, the duplicate-key continue and the rethrow, unless it
+                    // is held as a written key.
+                    if (!kept)
+                    {
+                        uniDataPool.Return(uniData);
+                    }
                 }
             }
 
