@@ -26,7 +26,7 @@ public class UnidataTemplatePreparator : IUnidataTemplatePreparator
     {
         headers = table.ZAxies.GetAllHeaderItems().Union(table.Rows.GetAllHeaderItems())
             .Union(table.Columns.GetAllHeaderItems()).ToDictionary(x => x.Id, x => x);
-        if (report != null) openMembersValues = report.OpenDimensions.ToDictionary(x => x.Key, x => x.Value.Values.ToHashSet());
+        openMembersValues = report?.OpenDimensions.ToDictionary(x => x.Key, x => x.Value.Values.ToHashSet());
         foreach (var uniData in table.UniDataTemplates.Values)
         {
             // Templates without a period get no keys.
