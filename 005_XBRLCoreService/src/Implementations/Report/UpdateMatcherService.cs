@@ -83,10 +83,30 @@ namespace XBRLCoreService.Implementations.Report
                 // При delete — ищем по shape: concept + period + набор измерений,
                 // но игнорируем значения открытых членов, чтобы найти старый UniData
                 // даже вместе со временным открытым значением.
-                return report.Data.Keys.FirstOrDefault(k => AreSameByShapeIgnoringOpenValues(k, uniData));
+                return report.Data.Keys.FirstOrDefault(k => AreSameByShapeIgnoringOpenValues(k, uniData) && HaveSameClosedExplicitMembers(report, k, uniData));
             }
 
             return null;
+        }
+
+        private static bool HaveSameClosedExplicitMembers(XBRLCoreDomain.Report.Report report, UniData left, UniData right)
+        {
+            foreach (var member in left.ExplicitMembers)
+            {
+                var dimension = member.Dimension.ToString();
+                if (report.OpenDimensions.ContainsKey(dimension))
+                {
+                    continue;
+                }
+
+                if (!right.ExplicitMembers.Any(x => string.Equals(x.Dimension.ToString(), dimension, StringComparison.Ordinal) &&
+                                                    string.Equals(x.Value.Name, member.Value.Name, StringComparison.Ordinal)))
+                {
+                    return false;
+                }
+            }
+
+            return true;
         }
 
         /// <summary>
