@@ -169,7 +169,7 @@ namespace XBRLCoreService.Implementations.XRBL
 
         public async Task<TreeBasedTable> StructureTableAsync(string taxonomyVersion ,string entryPoint, Role role, ContextPeriod contextPeriod, Dictionary<string, string> repParams)
         {
-            var roles = await GetRolesAsync(entryPoint);
+            var roles = await GetRolesAsync(taxonomyVersion, entryPoint);
             // Role names are checked against the entry point's roles before reading the table, so
             // an unknown section gives NotFound rather than a cache error.
             if(!roles.Any(x=>x.Name==role.Name))
