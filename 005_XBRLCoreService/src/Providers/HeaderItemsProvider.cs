@@ -88,7 +88,7 @@ internal sealed class HeaderItemsProvider
             .Label(string.Join(", ", node.Labels.Where(p => string.IsNullOrEmpty(p.Role)).Select(x => x.Value)).Trim())
             .IsAbstract((node as SMRuleNode)?.Abstract ?? false)
             .ExpressionIds(node.ExpressionIds)
-            .RcCode(string.Join(", ", node.Labels.Where(p => p.Role.Equals("http://www.eurofiling.info/xbrl/role/rc-code")).Select(x => x.Value)))
+            .RcCode(string.Join(", ", node.Labels.Where(p => p.Role == "http://www.eurofiling.info/xbrl/role/rc-code").Select(x => x.Value)))
             .Order(order)
             .Parent(parent)
             .BlockedCells(node.Documentations.Where(d => new Regex(@"Axis_(?<id>\d+)(_Blocked)?").IsMatch(d)));
@@ -191,7 +191,7 @@ internal sealed class HeaderItemsProvider
                     NativeType = domainRefItem?.Type.Name,
                     ExtensionListName = openNodeConcept.ExtensionListName,
                     InputType = string.IsNullOrEmpty(openNodeConcept.ExtensionListName) ? constraintProvider.GetInputType(domainRefItem) : CellItem.CellType.Default,
-                    Restrictions = domainRefItem.SimpleRestrictions,
+                    Restrictions = domainRefItem?.SimpleRestrictions.ToDictionary(x => x.Key, x => x.Value) ?? new(),
                 };
                 foreach (var restriction in openNodeConcept.SimpleRestrictions)
                 {
