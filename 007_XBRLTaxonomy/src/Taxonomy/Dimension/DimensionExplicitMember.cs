@@ -79,7 +79,7 @@ namespace XBRLTaxonomy.Taxonomy.Dimension
                                 if (locators != null && locators.Any())
                                 {
                                     dimensionMember =
-                                        dimensionMembers.GetDM(taxonomy, link, Qname, concept.Qname);
+                                        dimensionMembers.GetDM(taxonomy, link, DimensionQname, concept.Qname);
                                     break;
                                 }
                             }
@@ -100,7 +100,7 @@ namespace XBRLTaxonomy.Taxonomy.Dimension
                         {
                             // With no targetRole the child is read from the same link as this
                             // member.
-                            AddMember(dimensionMembers.GetDM(taxonomy, Link, Qname, concept.Qname));
+                            AddMember(dimensionMembers.GetDM(taxonomy, Link, DimensionQname, concept.Qname));
                         }
 
                         break;
