@@ -122,11 +122,12 @@ namespace XBRLTaxonomy.Taxonomy.Dimension
         }
 
         /// <summary>
-        /// Adds the member and, depth first, all explicit descendants; Add throws if one qname is
-        /// reached twice, such as two domains sharing a member.
+        /// Adds the member and, depth first, all explicit descendants; a qname reached twice, such
+        /// as two domains sharing a member, is skipped.
         /// </summary>
         public void AddAllMember(DimensionExplicitMember member)
         {
+            if (EffectiveMembers.ContainsKey(member.Qname)) return;
             EffectiveMembers.Add(member.Qname, member);
             foreach (DimensionMember childMember in member.Members)
             {
