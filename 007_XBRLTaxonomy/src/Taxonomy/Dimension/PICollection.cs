@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using XBRLTaxonomy.XML.www_xbrl_org_2003_linkbase;
@@ -45,6 +46,9 @@ namespace XBRLTaxonomy.Taxonomy.Dimension
         private readonly Dictionary<Link, Dictionary<IConcept, PrimaryItem>> linktoPiDict =
             new Dictionary<Link, Dictionary<IConcept, PrimaryItem>>();
 
+        private readonly Dictionary<Link, HashSet<IConcept>> linkToBuildingDict =
+            new Dictionary<Link, HashSet<IConcept>>();
+
         /// <summary>
         /// Cached per link and concept; a new item reads its children in the constructor, before it
         /// is stored.
@@ -59,7 +63,26 @@ namespace XBRLTaxonomy.Taxonomy.Dimension
                 }
             }
 
-            var piItem = new PrimaryItem(taxonomy, this, link, concept);
+            if (!linkToBuildingDict.TryGetValue(link, out var building))
+            {
+                building = new HashSet<IConcept>();
+                linkToBuildingDict.Add(link, building);
+            }
+
+            if (!building.Add(concept))
+            {
+                throw new InvalidOperationException("Domain-member arcs lead back to a concept that is still being built in this link.");
+            }
+
+            PrimaryItem piItem;
+            try
+            {
+                piItem = new PrimaryItem(taxonomy, this, link, concept);
+            }
+            finally
+            {
+                building.Remove(concept);
+            }
 
             if (!linktoPiDict.TryGetValue(link, out var savedPiByLink))
             {
@@ -67,8 +90,8 @@ namespace XBRLTaxonomy.Taxonomy.Dimension
                 linktoPiDict.Add(link, savedPiByLink);
             }
 
-            // Add throws if reading children reached the same concept in this link and already
-            // cached it through recursion.
+            // Reading children that reach the same concept in this link throws above, before
+            // it is cached.
             savedPiByLink.Add(concept, piItem);
 
             if (!conceptToPiDict.TryGetValue(concept, out var piItemByLink))
