@@ -12,6 +12,7 @@ namespace XBRLTaxonomy.Taxonomy.Dimension
     {
         private List<HypercubeBase> effectiveHypercubes;
         private readonly ITaxonomyXBRL taxonomy;
+        private readonly List<PrimaryItem> parentItems = new List<PrimaryItem>();
 
         public IParentChild Parent { get; set; }
 
@@ -19,12 +20,20 @@ namespace XBRLTaxonomy.Taxonomy.Dimension
         {
             Children.Add(newChild);
             newChild.Parent = this;
+            if (newChild is PrimaryItem childItem && !childItem.parentItems.Contains(this))
+            {
+                childItem.parentItems.Add(this);
+            }
         }
 
         public void RemoveChild(IParentChild newChild)
         {
             Children.Remove(newChild);
             newChild.Parent = null;
+            if (newChild is PrimaryItem childItem)
+            {
+                childItem.parentItems.Remove(this);
+            }
         }
 
         /// <summary>
@@ -43,6 +52,10 @@ namespace XBRLTaxonomy.Taxonomy.Dimension
                     if (this.Parent is PrimaryItem pitem)
                     {
                         effectiveHypercubes = effectiveHypercubes.Union(pitem.EffectiveHypercubes).ToList();
+                    }
+                    foreach (PrimaryItem parentItem in parentItems)
+                    {
+                        effectiveHypercubes = effectiveHypercubes.Union(parentItem.EffectiveHypercubes).ToList();
                     }
                 }
 
