@@ -12,6 +12,11 @@ namespace XBRLTaxonomy.Taxonomy
         /// </summary>
         internal static void Populate(Dictionary<string, string> simpleRestrictions, restrictionType restriction)
         {
+            if (restriction.Items == null)
+            {
+                return;
+            }
+
             for (int i = 0; i < restriction.Items.Length; i++)
             {
                 var child = (facet)restriction.Items[i];
