@@ -529,7 +529,7 @@ namespace XBRLTaxonomy.Taxonomy
         }
 
         /// <summary>
-        /// Recursive schema loader. A schema is processed only the first time its targetNamespace
+        /// Recursive schema loader. A schema file is processed only the first time its full path
         /// is seen, which also prevents endless import cycles. Returns whether the schema was new.
         /// </summary>
         private bool ReadRefsFromXsdInt(string file, IParentChild parent)
@@ -560,12 +560,12 @@ namespace XBRLTaxonomy.Taxonomy
                 {
                     var schema = (schema)serializer.Deserialize(r);
 
-                    // Deduplication is by targetNamespace, so a second file with the same
-                    // namespace is skipped entirely, including its concepts and imports.
-                    if (!schemas.ContainsKey(schema.targetNamespace))
+                    // Deduplication is by full file path, so a file reached a second time is
+                    // skipped entirely, including its concepts and imports.
+                    if (!schemas.ContainsKey(fullPath))
                     {
                         isNewSchema = true;
-                        schemas.Add(schema.targetNamespace, schema);
+                        schemas.Add(fullPath, schema);
 
                         // загружаем импорт
 
@@ -696,7 +696,7 @@ namespace XBRLTaxonomy.Taxonomy
                 GC.WaitForPendingFinalizers();
 
                 // Imports are loaded only after this schema is registered, so a cycle back to its
-                // namespace ends at the ContainsKey check.
+                // file ends at the ContainsKey check.
                 if (isNewSchema)
                 {
                     foreach (var import in imports)
@@ -974,8 +974,10 @@ namespace XBRLTaxonomy.Taxonomy
             using (var sr = new StringReader(element))
             using (var reader = GetXmlReader(sr))
             {
-                while (reader.Read())
+                bool positioned = false;
+                while (positioned || reader.Read())
                 {
+                    positioned = false;
                     if (reader.NodeType == XmlNodeType.Element)
                     {
                         string type = reader.NamespaceURI + "#" + reader.LocalName;
@@ -984,6 +986,7 @@ namespace XBRLTaxonomy.Taxonomy
                             // ReadOuterXml moves the reader past the element, so the outer loop
                             // continues after it instead of visiting its children twice.
                             string outStr = reader.ReadOuterXml();
+                            positioned = true;
 
                             var linkbase = Deserialize(outStr, t);
                             IElement newTElement = (IElement)CreateTaxonomyElement(linkbase, parent);
