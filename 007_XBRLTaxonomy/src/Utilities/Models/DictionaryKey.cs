@@ -11,8 +11,10 @@ public class DictionaryKey<TKey, TValue> : DictionatyWithDefaultValue<TKey, TVal
 
     public override bool Equals(object obj)
     {
-        // Equality needs the same enumeration order as well as the same entries.
-        return obj is Dictionary<TKey, TValue> dictionary && this.SequenceEqual(dictionary);
+        // Equality needs the same entries, in any enumeration order.
+        return obj is Dictionary<TKey, TValue> dictionary && Count == dictionary.Count
+            && this.All(item => dictionary.TryGetValue(item.Key, out var value)
+                && EqualityComparer<TValue>.Default.Equals(item.Value, value));
     }
 
     public override int GetHashCode()
