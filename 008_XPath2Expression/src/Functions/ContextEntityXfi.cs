@@ -30,10 +30,9 @@ public class ContextEntityXfiCall : ExtensionFunctionCall
     public override XdmValue Call(XdmValue[] arguments, DynamicContext context)
     {
         //先找到context
-        XdmNode result = new XdmNode(default(NodeInfo));
-        // An empty argument sequence may still pass this check, since the array holds one entry
-        // for it.
-        if (arguments.Any() == false)
+        XdmNode? result = null;
+        // An empty argument sequence holds one array entry, so the entry itself is checked too.
+        if (arguments.Any() == false || arguments[0] is not XdmNode)
             return XdmEmptySequence.Instance;
         var c = ((XdmNode)arguments[0]).EnumerateAxis(XdmAxis.Child, new QName("http://www.xbrl.org/2003/instance", "context"));
         // When several contexts are present, the last one with an entity wins.
@@ -43,6 +42,8 @@ public class ContextEntityXfiCall : ExtensionFunctionCall
             if(entity.MoveNext())
                 result = (XdmNode)entity.Current;
         }
+        if (result is null)
+            return XdmEmptySequence.Instance;
         return result;
     }
 }
