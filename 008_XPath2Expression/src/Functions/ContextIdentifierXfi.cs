@@ -30,11 +30,10 @@ public class ContextIdentifierXfiCall : ExtensionFunctionCall
     public override XdmValue Call(XdmValue[] arguments, DynamicContext context)
     {
         //先找到context
-        XdmNode result = new XdmNode(default(NodeInfo));
-        if (arguments.Any() == false)
+        XdmNode result = null;
+        if (arguments.Any() == false || arguments[0] is not XdmNode)
             return XdmEmptySequence.Instance;
-        // If the argument has no context child, the default-constructed node made above is
-        // returned rather than an empty sequence.
+        // If the argument has no context child, an empty sequence is returned.
         var c = ((XdmNode)arguments[0]).EnumerateAxis(XdmAxis.Child, new QName("http://www.xbrl.org/2003/instance", "context"));
         // When several contexts are present, the last one with an identifier wins.
         while(c.MoveNext())
@@ -43,6 +42,6 @@ public class ContextIdentifierXfiCall : ExtensionFunctionCall
             if(id.MoveNext())
                 result=(XdmNode)id.Current;
         }
-        return result;
+        return result ?? (XdmValue)XdmEmptySequence.Instance;
     }
 }
