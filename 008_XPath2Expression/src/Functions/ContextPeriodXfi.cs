@@ -60,7 +60,7 @@ namespace XPath2Expression.Functions
 
             // With no argument supplied the result is the empty sequence, not a null-wrapping
             // node.
-            if (!arguments.Any())
+            if (!arguments.Any() || arguments[0] is XdmEmptySequence)
             {
                 return XdmEmptySequence.Instance;
             }
