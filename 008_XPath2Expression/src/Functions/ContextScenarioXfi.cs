@@ -54,11 +54,11 @@ namespace XPath2Expression.Functions
     {
         public override XdmValue Call(XdmValue[] arguments, DynamicContext context)
         {
-            // Stays as a null-wrapping node when no xbrli:scenario is found anywhere below the
-            // argument.
-            XdmNode returnValue = new XdmNode(null);
+            // Stays null, giving the empty sequence, when no xbrli:scenario is found anywhere
+            // below the argument.
+            XdmNode returnValue = null;
 
-            if (!arguments.Any())
+            if (!arguments.Any() || !(arguments[0] is XdmNode))
             {
                 return XdmEmptySequence.Instance;
             }
@@ -71,7 +71,7 @@ namespace XPath2Expression.Functions
                 returnValue = (XdmNode)nodeEnumerator.Current;
             }
 
-            return returnValue;
+            return returnValue != null ? (XdmValue)returnValue : XdmEmptySequence.Instance;
         }
     }
 }
