@@ -57,7 +57,7 @@ namespace XPath2Expression.Functions
             // Stays as a null-wrapping node when no xbrli:segment is found below the argument.
             XdmNode returnValue = new XdmNode(null);
 
-            if (!arguments.Any())
+            if (!arguments.Any() || arguments[0] is XdmEmptySequence)
             {
                 return XdmEmptySequence.Instance;
             }
