@@ -58,7 +58,7 @@ namespace XPath2Expression.Functions
             // the empty sequence.
             XdmNode? returnValue = null;
 
-            if (!arguments.Any())
+            if (!arguments.Any() || !(arguments[0] is XdmNode))
             {
                 return XdmEmptySequence.Instance;
             }
