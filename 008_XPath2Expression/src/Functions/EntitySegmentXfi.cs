@@ -57,7 +57,7 @@ namespace XPath2Expression.Functions
             // Stays as a null-wrapping node when no xbrli:segment child exists.
             XdmNode returnValue = new XdmNode(null);
 
-            if (!arguments.Any())
+            if (!arguments.Any() || !(arguments[0] is XdmNode))
             {
                 return XdmEmptySequence.Instance;
             }
