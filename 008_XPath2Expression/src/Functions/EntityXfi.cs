@@ -58,7 +58,7 @@ namespace XPath2Expression.Functions
             // no entity.
             XdmNode returnValue = new XdmNode(null);
 
-            if (!arguments.Any())
+            if (!arguments.Any() || !(arguments[0] is XdmNode))
             {
                 return XdmEmptySequence.Instance;
             }
