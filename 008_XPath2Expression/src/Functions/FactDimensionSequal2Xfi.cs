@@ -78,8 +78,12 @@ namespace XPath2Expression.Functions
                 var item2 = (XdmNode)arguments[1];
                 var explicitDimensionElementsItem2 = GetContextOfItem(context, item2)?.EnumerateAxis(XdmAxis.Descendant, new QName("http://xbrl.org/2006/xbrldi", "explicitMember"));
                 var dimensionItem2 = GetDimension(dimension, explicitDimensionElementsItem2);
-                // A fact whose context lacks the dimension makes the result false, even if both
-                // lack it.
+                // When both contexts lack the dimension, both take the default member and are
+                // equal. When only one lacks it, the result is false.
+                if (dimensionXdmNode == null && dimensionItem2 == null)
+                {
+                    return new XdmAtomicValue(true);
+                }
                 if (dimensionXdmNode == null || dimensionItem2 == null)
                 {
                     return new XdmAtomicValue(false);
