@@ -128,8 +128,9 @@ namespace XPath2Expression.Functions
                 }
             }
 
-            // A null value is wrapped when no member matches, rather than returning the empty
-            // sequence.
+            // The empty sequence is returned when no member matches.
+            if (returnValue == null)
+                return XdmEmptySequence.Instance;
             return new XdmAtomicValue(returnValue);
         }
     }
