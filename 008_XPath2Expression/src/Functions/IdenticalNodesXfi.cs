@@ -17,19 +17,19 @@ namespace XPath2Expression.Functions
 
         public override int MinimumNumberOfArguments
         {
-            get { return 1; }
+            get { return 2; }
         }
 
         public override int MaximumNumberOfArguments
         {
-            get { return 1; }
+            get { return 2; }
         }
 
         public override XdmSequenceType[] ArgumentTypes
         {
             get
             {
-                return new XdmSequenceType[] { new XdmSequenceType(XdmNodeKind.Element, '*') };
+                return new XdmSequenceType[] { new XdmSequenceType(XdmNodeKind.Element, '*'), new XdmSequenceType(XdmNodeKind.Element, '*') };
             }
         }
 
@@ -59,8 +59,7 @@ namespace XPath2Expression.Functions
             }
 
             XdmValue arg1xdmvalue = arguments[0];
-            // Index 1 is read although the declared maximum is one argument, so calls must in
-            // practice supply two.
+            // Index 1 holds the second sequence; the declaration requires two arguments.
             XdmValue arg2xdmvalue = arguments[1];
             // A count mismatch means false right away. Equal counts with one duplicate on each
             // side, such as (a,a) against (a,b), return false because b is never checked; (a,b)
