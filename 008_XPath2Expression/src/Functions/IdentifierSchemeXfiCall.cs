@@ -14,7 +14,7 @@ namespace XPath2Expression.Functions
         {
             string str1 = (string)null;
             // An absent argument yields the empty sequence rather than a string.
-            if (!arguments.Any<XdmValue>())
+            if (!arguments.Any<XdmValue>() || arguments[0].Count == 0)
                 return (XdmValue)XdmEmptySequence.Instance;
             IEnumerator enumerator = ((XdmNode)arguments[0]).EnumerateAxis(XdmAxis.Attribute);
             while (enumerator.MoveNext())
