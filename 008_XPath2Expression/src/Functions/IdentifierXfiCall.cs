@@ -15,8 +15,8 @@ namespace XPath2Expression.Functions
     {
         public override XdmValue Call(XdmValue[] arguments, DynamicContext context)
         {
-            // Returned as is when no matching context or identifier is found.
-            XdmNode node = new XdmNode(null);
+            // Stays null when no matching context or identifier is found.
+            XdmNode node = null;
             if (!arguments.Any<XdmValue>())
                 return (XdmValue)XdmEmptySequence.Instance;
             var enumerator1 = ((XdmNode)arguments[0]).EnumerateAxis(XdmAxis.Attribute);
@@ -58,6 +58,8 @@ namespace XPath2Expression.Functions
                     }
                 }
             }
+            if (node == null)
+                return (XdmValue)XdmEmptySequence.Instance;
             return (XdmValue)node;
         }
     }
