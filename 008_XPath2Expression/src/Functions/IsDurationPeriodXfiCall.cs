@@ -13,7 +13,7 @@ namespace XPath2Expression.Functions
         public override XdmValue Call(XdmValue[] arguments, DynamicContext context)
         {
             bool flag = false;
-            if (!arguments.Any<XdmValue>())
+            if (!arguments.Any<XdmValue>() || arguments[0] is XdmEmptySequence)
                 return (XdmValue)XdmEmptySequence.Instance;
             XdmNode xdmNode = (XdmNode)arguments[0];
             // The && binds tighter than ||, so forever alone is enough.
