@@ -42,7 +42,7 @@ namespace XPath2Expression.Functions
             DateTime result;
             // When the text does not parse, a null value is returned.
             if (DateTime.TryParse(dateStr, out result))
-                xdmAtomicValue = new XdmAtomicValue(new QName("http://www.w3.org/2001/XMLSchema", "dateTime"));
+                xdmAtomicValue = new XdmAtomicValue(result);
             return (XdmValue)xdmAtomicValue;
         }
     }
