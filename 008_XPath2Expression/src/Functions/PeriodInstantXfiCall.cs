@@ -17,14 +17,12 @@ namespace XPath2Expression.Functions
             if (!arguments.Any<XdmValue>())
                 return (XdmValue)XdmEmptySequence.Instance;
             IEnumerator enumerator = ((XdmNode)arguments[0]).EnumerateAxis(XdmAxis.Child, new QName("http://www.xbrl.org/2003/instance", "instant"));
-            if (enumerator == null)
+            if (enumerator == null || !enumerator.MoveNext())
             {
                 throw new XfiException("error xfie:PeriodIsNotInstant");
             }
-            // With no instant child, the string stays null, TryParse fails, and a null value is
-            // returned.
-            if (enumerator.MoveNext())
-                str = ((XdmItem)(XdmNode)enumerator.Current).StringValue;
+            // With no instant child, the PeriodIsNotInstant error is raised.
+            str = ((XdmItem)(XdmNode)enumerator.Current).StringValue;
             XdmAtomicValue xdmAtomicValue = (XdmAtomicValue)null;
             DateTime result;
             // TryParse follows .NET culture rules rather than the XML Schema lexical form.
