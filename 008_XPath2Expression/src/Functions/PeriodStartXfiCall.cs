@@ -47,7 +47,7 @@ public class PeriodStartXfiCall : ExtensionFunctionCall
 		{
 			return result;
 		}
-		result = new XdmAtomicValue(new QName("http://www.w3.org/2001/XMLSchema", "dateTime"));
+		result = new XdmAtomicValue(result2);
 		return result;
 	}
 }
