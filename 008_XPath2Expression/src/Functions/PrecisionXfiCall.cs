@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using XPathParser.Api;
 
@@ -23,6 +24,10 @@ public class PrecisionXfiCall : ExtensionFunctionCall
 		if (string.IsNullOrEmpty(text))
 		{
 			throw new XfiException("xfie:ItemIsNotNumeric");
+		}
+		if (long.TryParse(text.Trim(), NumberStyles.Integer, CultureInfo.InvariantCulture, out var precision))
+		{
+			return new XdmAtomicValue(precision);
 		}
 		return new XdmAtomicValue(text);
 	}
