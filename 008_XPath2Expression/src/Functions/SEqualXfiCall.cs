@@ -69,13 +69,14 @@ public class SEqualXfiCall : ExtensionFunctionCall
 			var xdmNode = (XdmNode)item1.Simplify();
 			var xdmNode2 = (XdmNode)item2.Simplify();
 			var xmlNamespaceManager = new XmlNamespaceManager(new NameTable());
-			// The first node's prefix is bound to an empty namespace so that its serialised XML
+			// Each node's prefix is bound to its own namespace so that its serialised XML
 			// can be parsed without its original namespace declarations.
-			xmlNamespaceManager.AddNamespace(xdmNode.NodeName.Prefix, "");
-			// Only the left node is parsed with this context; the right one is parsed plainly, so
-			// unbound prefixes there make parsing fail.
+			xmlNamespaceManager.AddNamespace(xdmNode.NodeName.Prefix, xdmNode.NodeName.ToXmlQualifiedName().Namespace);
+			var xmlNamespaceManager2 = new XmlNamespaceManager(new NameTable());
+			xmlNamespaceManager2.AddNamespace(xdmNode2.NodeName.Prefix, xdmNode2.NodeName.ToXmlQualifiedName().Namespace);
+			// Both nodes are parsed the same way, each with its own context.
 			var node = ParseElement(xdmNode.OuterXml, xmlNamespaceManager);
-			var other = XElement.Parse(xdmNode2.OuterXml);
+			var other = ParseElement(xdmNode2.OuterXml, xmlNamespaceManager2);
 			var flag = !XNode.DeepEquals(node, other);
 			if (flag)
 			{
