@@ -3,8 +3,8 @@ using XPathParser.Api;
 namespace XPath2Expression.Functions;
 
 /// <summary>
-/// Registers xfi:tuples-in-tuple; it takes one optional element argument and returns at most one
-/// element.
+/// Registers xfi:tuples-in-tuple; it takes one optional element argument and returns zero or more
+/// elements.
 /// </summary>
 public class TuplesInTupleXfi : ExtensionFunctionDefinition
 {
@@ -45,8 +45,8 @@ public class TuplesInTupleXfi : ExtensionFunctionDefinition
 
 	public override XdmSequenceType ResultType(XdmSequenceType[] ArgumentTypes)
 	{
-		// Although at most one element is declared, the call can return several nodes.
-		return new XdmSequenceType(XdmNodeKind.Element, '?');
+		// The call can return several nodes, so zero or more elements are declared.
+		return new XdmSequenceType(XdmNodeKind.Element, '*');
 	}
 
 	public override bool TrustResultType =>
