@@ -18,8 +18,8 @@ public class UEqualXfiCall : ExtensionFunctionCall
 			return XdmEmptySequence.Instance;
 		}
 		var xdmValue = arguments[0];
-		// Index 1 is read unconditionally, so a call with only one argument throws here.
-		var xdmValue2 = arguments[1];
+		// A call with only one argument compares it against the empty sequence.
+		var xdmValue2 = arguments.Length > 1 ? arguments[1] : XdmEmptySequence.Instance;
 		// Sequences of different length are unequal, and this check guards the positional indexing
 		// below.
 		var flag = xdmValue.Count != xdmValue2.Count;
@@ -64,10 +64,14 @@ public class UEqualXfiCall : ExtensionFunctionCall
 		{
 			var xdmNode = (XdmNode)item1.Simplify();
 			var xdmNode2 = (XdmNode)item2.Simplify();
-			// GetUnit returns null when no unit matches, and reading OuterXml below would then
-			// throw.
+			// GetUnit returns null when no unit matches; such items are equal only if neither has
+			// a unit.
 			var unit = GetUnit(context, xdmNode);
 			var unit2 = GetUnit(context, xdmNode2);
+			if (unit == null || unit2 == null)
+			{
+				return unit == null && unit2 == null;
+			}
 			var xmlNamespaceManager = new XmlNamespaceManager(new NameTable());
 			// The prefix of the fact, not of its unit, is bound to an empty namespace before the
 			// unit XML is parsed.
