@@ -17,11 +17,11 @@ public class UnitDenominatorXfiCall : ExtensionFunctionCall
 		}
 		var xdmNode = (XdmNode)arguments[0];
 		var enumerator = xdmNode.EnumerateAxis(XdmAxis.Child, new QName("http://www.xbrl.org/2003/instance", "measure"));
-		// A unit that has a direct measure child returns that first measure, not an empty
-		// denominator.
+		// A unit that has a direct measure child has no denominator, so the result is the empty
+		// sequence.
 		if (enumerator.MoveNext())
 		{
-			return (XdmNode)enumerator.Current;
+			return XdmEmptySequence.Instance;
 		}
 		var enumerator2 = xdmNode.EnumerateAxis(XdmAxis.Child, new QName("http://www.xbrl.org/2003/instance", "divide"));
 		while (enumerator2.MoveNext())
