@@ -65,6 +65,7 @@ namespace XPath2Expression.Functions
                             enumerator3 = e.EnumerateAxis(XdmAxis.Child, new QName("http://www.xbrl.org/2003/instance", "unit"));
                             if (!enumerator3.MoveNext())
                             {
+                                result = e;
                                 break;
                             }
                             else
