@@ -9,7 +9,7 @@ public static class MyExtensions
     /// Matches the text after "$", allowing one optional prefix and hyphens, e.g. "$ns:my-var"
     /// gives "ns:my-var".
     /// </summary>
-    const string variableMatch = @"(?<=\$)(\w+\:*\w*\-*\w*)";
+    const string variableMatch = @"(?<=\$)(\w+\:*[\w\-]*)";
 
     public static string CheckSelectorExpression(this string expression) 
     {
