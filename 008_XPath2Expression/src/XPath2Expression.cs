@@ -62,11 +62,11 @@ public class XPath2Expression : IExpression
                 else
                     throw;
                 endIndex = e.Message.IndexOf('\"', startIndex + 1);
-                var parts=e.Message.Substring(startIndex + 1, endIndex - startIndex - 1).Split('-');
-                // The whole expression is replaced by just the quoted date, padded, e.g.
-                // "2019-1-31" becomes xs:date("2019-01-31"); the rest of the expression is not
-                // compiled.
-                selector = compiler.Compile($"xs:date(\"{parts[0]}-{parts[1].PadLeft(2, '0')}-{parts[2].PadLeft(2, '0')}\")").Load();
+                var date = e.Message.Substring(startIndex + 1, endIndex - startIndex - 1);
+                var parts=date.Split('-');
+                // The quoted date is padded in place, e.g. "2019-1-31" becomes "2019-01-31", and
+                // the whole expression is compiled again.
+                selector = compiler.Compile(expression.InsertXsdate().CheckSelectorExpression().Replace(date, $"{parts[0]}-{parts[1].PadLeft(2, '0')}-{parts[2].PadLeft(2, '0')}")).Load();
             }
         }
     }
@@ -170,15 +170,21 @@ public class XPath2Expression : IExpression
                 else
                     throw;
                 endIndex = e.Message.IndexOf('\"', startIndex + 1);
-                var parts = e.Message.Substring(startIndex + 1, endIndex - startIndex - 1).Split('-');
-                // Like the compile-time fallback, a fresh selector over only the padded date
-                // literal is compiled, and matching variables are rebound onto it.
-                var newSelector = compiler.Compile($"xs:date(\"{parts[0]}-{parts[1].PadLeft(2, '0')}-{parts[2].PadLeft(2, '0')}\")").Load();
+                var date = e.Message.Substring(startIndex + 1, endIndex - startIndex - 1);
+                var parts = date.Split('-');
+                var paddedDate = $"{parts[0]}-{parts[1].PadLeft(2, '0')}-{parts[2].PadLeft(2, '0')}";
+                // Like the compile-time fallback, a fresh selector over the whole expression with
+                // the date padded is compiled, and matching variables are rebound onto it, a
+                // variable holding the date with the date padded.
+                var newSelector = compiler.Compile(expression.InsertXsdate().CheckSelectorExpression().Replace(date, paddedDate)).Load();
+                newSelector.ContextItem = selector.ContextItem;
                 foreach (var variable in expressionVariables ?? new List<IExpressionVariable>())
                 {
                     if (variableNames.Contains(variable.Name))
                     {
                         var xdmValue = variable.GetXdmValue();
+                        if (xdmValue.ToString() == date)
+                            xdmValue = new XdmAtomicValue(paddedDate);
                         newSelector.SetVariable(new QName(namespaces.LookupPrefix(variable.Name.Namespace), variable.Name.Namespace, variable.Name.Name), xdmValue);
                     }
                 }
