@@ -40,12 +40,8 @@ namespace XBRLConverter.Assertion.Formula.Filters
             if (dependentVariableValue == null)
                 return defaultRes;
             this.SetModelFact(dependentVariableValue);
-            defaultRes = CheckMatch(itemToFilter);
-            // Subclasses that already apply Complement inside CheckMatch(FactItem) are inverted a
-            // second time here.
-            if (Complement)
-                return !defaultRes;
-            return defaultRes;
+            // CheckMatch(FactItem) applies Complement itself, as it is also called directly.
+            return CheckMatch(itemToFilter);
         }
 
     }
