@@ -75,8 +75,7 @@ namespace XBRLConverter.Assertion.Formula.Filters
         public override bool CheckMatch(FactItem currentFact)
         {
            
-            // A complemented filter never returns true here.
-            return (conceptId != null) && currentFact.Concept.Id.Equals(conceptId)&& !Complement;
+            return (conceptId != null) && currentFact.Concept.Id.Equals(conceptId) != Complement;
         }
     }
 }
