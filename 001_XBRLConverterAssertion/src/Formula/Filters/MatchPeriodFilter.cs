@@ -34,19 +34,21 @@ namespace XBRLConverter.Assertion.Formula.Filters
             foreach (FactItem factItem in itemsToFilter)
             {
                 List<FactItem> factsModel = variableSet.variableItems[Variable];
+                bool matched = false;
                 for (int i = 0; i < factsModel.Count; i++)
                 {
                     // Structural XML comparison, so identical dates written differently, such as
                     // with and without a time part, do not match.
-                    if ((!Complement && XNode.DeepEquals(factItem.ContextRef.PeriodElement, factsModel[i].ContextRef.PeriodElement))||
-                        (Complement && !XNode.DeepEquals(factItem.ContextRef.PeriodElement, factsModel[i].ContextRef.PeriodElement))   )
+                    if (XNode.DeepEquals(factItem.ContextRef.PeriodElement, factsModel[i].ContextRef.PeriodElement))
                     {
-                        result.Add(factItem);
+                        matched = true;
                         break;
                     }
 
 
                 }
+                if (factsModel.Count > 0 && matched != Complement)
+                    result.Add(factItem);
             }
             return result;
         }
