@@ -36,14 +36,16 @@ namespace XBRLConverter.Assertion.Formula.Filters
             foreach (FactItem factItem in itemsToFilter)
             {
                 List<FactItem> factsModel = variableSet.variableItems[Variable];
+                bool matched = false;
                 for (int i = 0; i < factsModel.Count; i++)
                 {
-                    if ((!Complement && XNode.DeepEquals(factItem.ContextRef.ScenarioElement, factsModel[i].ContextRef.ScenarioElement))
-                        || (Complement && !XNode.DeepEquals(factItem.ContextRef.ScenarioElement, factsModel[i].ContextRef.ScenarioElement)))
-                    { result.Add(factItem);
+                    if (XNode.DeepEquals(factItem.ContextRef.ScenarioElement, factsModel[i].ContextRef.ScenarioElement))
+                    { matched = true;
                         break;
                     }
                 }
+                if (factsModel.Count > 0 && matched != Complement)
+                    result.Add(factItem);
             }
             return result;
         }
