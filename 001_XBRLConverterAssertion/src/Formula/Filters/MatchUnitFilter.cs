@@ -23,7 +23,7 @@ namespace XBRLConverter.Assertion.Formula.Filters
             }
         }
         /// <summary>
-        /// Keeps a fact when UnitEquals holds against any bound fact, or fails for one when
+        /// Keeps a fact when UnitEquals holds against any bound fact, or fails for all when
         /// complemented. An empty binding yields nothing.
         /// </summary>
         public override List<FactItem> EvaluateFilter(VariableSet variableSet, List<FactItem> itemsToFilter, DTS dts)
@@ -34,14 +34,17 @@ namespace XBRLConverter.Assertion.Formula.Filters
             foreach (FactItem factItem in itemsToFilter)
             {
                 List<FactItem> factsModel = variableSet.variableItems[Variable];
+                bool matched = false;
                 for (int i = 0; i < factsModel.Count; i++)
                 {
-                    if ((!Complement && factItem.UnitEquals(factsModel[i])) || (Complement && !factItem.UnitEquals(factsModel[i])))
+                    if (factItem.UnitEquals(factsModel[i]))
                     {
-                        result.Add(factItem);
+                        matched = true;
                         break;
                     }
                 }
+                if (factsModel.Count > 0 && matched != Complement)
+                    result.Add(factItem);
             }
             return result;
         }
