@@ -45,6 +45,7 @@ namespace XBRLConverter.Assertion.Formula.Filters
                 // Null when the context has no scenario. Two nulls compare as equal, so facts
                 // without scenarios match each other.
                 XElement extTestScenario = testScenario.Descendants(XNamespace.Get("http://www.xbrl.org/2003/instance") + "scenario").FirstOrDefault();
+                bool matched = false;
                 for (int i = 0; i < factsModel.Count; i++)
                 {
 
@@ -54,14 +55,14 @@ namespace XBRLConverter.Assertion.Formula.Filters
                     modelScenario.Descendants(XNamespace.Get("http://xbrl.org/2006/xbrldi") + "typedMember").Remove();
                     XElement extModelScenarion = modelScenario.Descendants(XNamespace.Get("http://www.xbrl.org/2003/instance") + "scenario").FirstOrDefault();
 
-                    if ((!Complement
-                        && XNode.DeepEquals(extTestScenario, extModelScenarion)) ||
-                        (Complement && !XNode.DeepEquals(extTestScenario, extModelScenarion)))
+                    if (XNode.DeepEquals(extTestScenario, extModelScenarion))
                     {
-                        result.Add(factItem);
+                        matched = true;
                         break;
                     }
                 }
+                if (factsModel.Count > 0 && matched != Complement)
+                    result.Add(factItem);
             }
             return result;
         }
