@@ -42,6 +42,7 @@ namespace XBRLConverter.Assertion.Formula.Filters
                 testSegment.Descendants(XNamespace.Get("http://xbrl.org/2006/xbrldi") + "typedMember").Remove();
                 // Null when the context has no segment. DeepEquals treats two nulls as equal.
                 XElement extTestSegment = testSegment.Descendants(XNamespace.Get("http://www.xbrl.org/2003/instance") + "segment").FirstOrDefault();
+                bool matched = false;
 
                 for (int i = 0; i < factsModel.Count; i++)
                 {
@@ -51,14 +52,14 @@ namespace XBRLConverter.Assertion.Formula.Filters
                     modelSegment.Descendants(XNamespace.Get("http://xbrl.org/2006/xbrldi") + "typedMember").Remove();
                     XElement extModelSegment = modelSegment.Descendants(XNamespace.Get("http://www.xbrl.org/2003/instance") + "segment").FirstOrDefault();
 
-                    if ((!Complement
-                            && XNode.DeepEquals(extTestSegment, extModelSegment)) ||
-                            (Complement && !XNode.DeepEquals(extTestSegment, extModelSegment)))
+                    if (XNode.DeepEquals(extTestSegment, extModelSegment))
                     {
-                        result.Add(factItem);
+                        matched = true;
                         break;
                     }
                 }
+                if (factsModel.Count > 0 && matched != Complement)
+                    result.Add(factItem);
             }
             return result;
         }
