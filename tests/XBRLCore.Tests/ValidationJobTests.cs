@@ -19,6 +19,7 @@ public class ValidationJobTests(AppFixture app)
     [Fact]
     public async Task Instances_validate_against_the_value_and_existence_assertions()
     {
+        // va_other_numeric takes the facts outside a complemented orFilter of OrgName and Status: only numbers.
         var (code, body) = await ValidateFileAsync("valid.xml");
         Assert.Equal(HttpStatusCode.OK, code);
         Assert.Equal(0, body.GetArrayLength());
