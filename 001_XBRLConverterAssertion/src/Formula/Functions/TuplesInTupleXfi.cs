@@ -45,7 +45,7 @@ namespace XBRLConverter.Assertion.Formula.Functions
 
 		public override XdmSequenceType ResultType(XdmSequenceType[] ArgumentTypes)
 		{
-			return new XdmSequenceType(XdmNodeKind.Element, '?');
+			return new XdmSequenceType(XdmNodeKind.Element, '*');
 		}
 		public override bool TrustResultType
 		{
