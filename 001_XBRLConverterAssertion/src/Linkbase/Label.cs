@@ -15,7 +15,7 @@ public class Label : Resource
         base(labelElement, label, roleName, extendedLink)
     {
         Id = label;
-        XNamespace ns = labelElement.GetNamespaceOfPrefix("xlink");
+        XNamespace ns = "http://www.w3.org/1999/xlink";
         // An absent xlink:role becomes an empty string rather than the link role the base fell
         // back to.
         this.Role = (string)labelElement.Attribute(ns + "role") ?? string.Empty;
