@@ -8,7 +8,7 @@ using XBRLConverter.Assertion.Utilities;
 namespace XBRLConverter.Assertion.Formula.Functions
 {
 	/// <summary>
-	/// Declares s-equal with one or two arguments and a boolean result.
+	/// Declares s-equal with two arguments and a boolean result.
 	/// </summary>
 	public class SEqualXfi : ExtensionFunctionDefinition
 	{
@@ -24,7 +24,7 @@ namespace XBRLConverter.Assertion.Formula.Functions
 		{
 			get
 			{
-				return 1;
+				return 2;
 			}
 		}
 
