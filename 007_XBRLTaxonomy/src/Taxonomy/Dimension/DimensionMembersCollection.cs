@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Xml;
 using XBRLTaxonomy.XML.www_xbrl_org_2003_linkbase;
@@ -16,6 +17,9 @@ namespace XBRLTaxonomy.Taxonomy.Dimension
         private readonly Dictionary<Link, Dictionary<XmlQualifiedName, Dictionary<XmlQualifiedName, DimensionMember>>>
             dmByLink
                 = new Dictionary<Link, Dictionary<XmlQualifiedName, Dictionary<XmlQualifiedName, DimensionMember>>>();
+
+        private readonly HashSet<(Link, XmlQualifiedName, XmlQualifiedName)> building =
+            new HashSet<(Link, XmlQualifiedName, XmlQualifiedName)>();
 
         /// <summary>
         /// Returns the cached member or builds a new one; a new member reads its own children,
@@ -55,10 +59,24 @@ namespace XBRLTaxonomy.Taxonomy.Dimension
             }
 
             // The constructor can recurse into GetDM before the member is cached below, so a cycle
-            // of domain-member arcs would not end here.
-            var newDimensionMember = new DimensionExplicitMember(taxonomy, this, link, dimConceptQname, memConceptQname);
-            // Add throws if a recursive call has already cached the same member qname for this
-            // link and dimension.
+            // of domain-member arcs is stopped here by the members still being built.
+            if (!building.Add((link, dimConceptQname, memConceptQname)))
+            {
+                throw new InvalidOperationException("Domain-member arcs lead back to a member that is still being built in this link.");
+            }
+
+            DimensionExplicitMember newDimensionMember;
+            try
+            {
+                newDimensionMember = new DimensionExplicitMember(taxonomy, this, link, dimConceptQname, memConceptQname);
+            }
+            finally
+            {
+                building.Remove((link, dimConceptQname, memConceptQname));
+            }
+
+            // Reading children that reach the same member in this link throws above, before it
+            // is cached.
             dictionary.Add(newDimensionMember.Qname, newDimensionMember);
 
             return newDimensionMember;
