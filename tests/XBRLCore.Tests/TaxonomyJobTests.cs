@@ -53,6 +53,14 @@ public class TaxonomyJobTests(AppFixture app)
         await Status(HttpStatusCode.NotFound, client.PostAsync("/api/Taxonomy/Update", AppFixture.FileForm("taxonomy", AppFixture.TaxonomyZip("9.1"), "t.zip")));
         await Status(HttpStatusCode.OK, client.GetAsync("/api/Taxonomy/Delete?taxonomyId=2.1"));
 
+        // Only META-INF has a folder entry of its own; the other folders are made while unpacking.
+        byte[] sparse;
+        using (var full = new ZipArchive(new MemoryStream(AppFixture.TaxonomyZip("2.2"))))
+            sparse = Zip(full.Entries.Where(e => !e.FullName.EndsWith('/') || e.FullName == "pkg/META-INF/")
+                .Select(e => (e.FullName, e.FullName.EndsWith('/') ? null : new StreamReader(e.Open()).ReadToEnd())).ToArray());
+        await Status(HttpStatusCode.OK, Register(sparse));
+        await Status(HttpStatusCode.OK, client.GetAsync("/api/Taxonomy/Delete?taxonomyId=2.2"));
+
         // A package without description.xml fails inside ReadTaxonomyDescription, which maps to 500;
         // a zip with neither META-INF nor an XSD is refused by the XSD branch with 400.
         await Status(HttpStatusCode.InternalServerError, Register(Zip(("pkg/", null), ("pkg/META-INF/", null), ("pkg/META-INF/catalog.xml", "<c/>"))));
