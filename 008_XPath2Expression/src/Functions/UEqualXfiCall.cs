@@ -77,7 +77,7 @@ public class UEqualXfiCall : ExtensionFunctionCall
 			// unit XML is parsed.
 			xmlNamespaceManager.AddNamespace(xdmNode.NodeName.Prefix, "");
 			var node = ParseElement(unit.OuterXml, xmlNamespaceManager);
-			var other = XElement.Parse(unit2.OuterXml);
+			var other = ParseElement(unit2.OuterXml, xmlNamespaceManager);
 			var flag = !XNode.DeepEquals(node, other);
 			if (flag)
 			{
@@ -93,7 +93,7 @@ public class UEqualXfiCall : ExtensionFunctionCall
 	/// </summary>
 	private static XdmNode GetUnit(DynamicContext context, XdmNode nodeA)
 	{
-		var enumerator = nodeA.EnumerateAxis(XdmAxis.Attribute, new QName("http://www.xbrl.org/2003/instance", "unitRef"));
+		var enumerator = nodeA.EnumerateAxis(XdmAxis.Attribute, new QName("", "unitRef"));
 		string text = "";
 		while (enumerator.MoveNext())
 		{
