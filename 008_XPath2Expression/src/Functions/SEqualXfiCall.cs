@@ -18,8 +18,8 @@ public class SEqualXfiCall : ExtensionFunctionCall
 			return XdmEmptySequence.Instance;
 		}
 		var xdmValue = arguments[0];
-		// Index 1 is read unconditionally, so a call with only one argument throws here.
-		var xdmValue2 = arguments[1];
+		// A call with only one argument compares it against the empty sequence.
+		var xdmValue2 = arguments.Length > 1 ? arguments[1] : XdmEmptySequence.Instance;
 		// Sequences of different length are never equal, and this check makes the index-based loop
 		// safe.
 		var flag = xdmValue.Count != xdmValue2.Count;
