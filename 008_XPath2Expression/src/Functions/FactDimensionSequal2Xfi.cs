@@ -34,8 +34,8 @@ namespace XPath2Expression.Functions
         {
             get
             {
-                // The arguments are fact 1, fact 2 and the dimension QName. Indexes 0 to 2 are
-                // read directly in Call, so all three must be present at runtime.
+                // The arguments are fact 1, fact 2 and the dimension QName. Call reads indexes 0
+                // to 2 only when all three are present.
                 return new XdmSequenceType[] { new XdmSequenceType(XdmNodeKind.Element, '?'),
                 new XdmSequenceType(XdmNodeKind.Element, '?'),
                 new XdmSequenceType(XdmAtomicType.BuiltInAtomicType(QName.XS_QNAME), '?')};
@@ -62,14 +62,12 @@ namespace XPath2Expression.Functions
     {
         public override XdmValue Call(XdmValue[] arguments, DynamicContext context)
         {
-            bool any = arguments.Any();
-            // Read before the emptiness check, so three arguments are required even for a call
-            // that would otherwise return empty. The dimension is compared as text against the
-            // dimension attribute, so its string form must match the attribute literally, prefix
-            // included.
-            string dimension = ((object)arguments[2]).ToString();
-            if (!any)
+            // A call with fewer than three arguments returns empty. The dimension is compared as
+            // text against the dimension attribute, so its string form must match the attribute
+            // literally, prefix included.
+            if (arguments.Length < 3)
                 return XdmEmptySequence.Instance;
+            string dimension = ((object)arguments[2]).ToString();
             {
                 var item1 = (XdmNode)arguments[0];
                 var explicitDimensionElements = GetContextOfItem(context, item1)?.EnumerateAxis(XdmAxis.Descendant, new QName("http://xbrl.org/2006/xbrldi", "explicitMember"));
