@@ -61,9 +61,9 @@ namespace XPath2Expression.Functions
             string? returnValue = null;
 
             bool any = arguments.Any();
-            // Read before the emptiness check, so a second argument is required at runtime. Its
-            // string form is matched literally against the dimension attribute text.
-            string dimension = ((object)arguments[1]).ToString();
+            // Without a second argument no member matches. Its string form is matched literally
+            // against the dimension attribute text.
+            string dimension = arguments.Length > 1 ? ((object)arguments[1]).ToString() : null;
             if (!any)
                 return XdmEmptySequence.Instance;
             var item1AttributeEnumerator = ((XdmNode)arguments[0]).EnumerateAxis(XdmAxis.Attribute);
