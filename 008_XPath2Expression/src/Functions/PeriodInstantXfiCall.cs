@@ -27,7 +27,7 @@ namespace XPath2Expression.Functions
             DateTime result;
             // TryParse follows .NET culture rules rather than the XML Schema lexical form.
             if (DateTime.TryParse(str, out result))
-                xdmAtomicValue = new XdmAtomicValue(new QName("http://www.w3.org/2001/XMLSchema", "dateTime"));
+                xdmAtomicValue = new XdmAtomicValue(result);
             return (XdmValue)xdmAtomicValue;
         }
     }
