@@ -65,7 +65,7 @@ namespace XPath2Expression.Functions
             // A call with fewer than three arguments returns empty. The dimension is compared as
             // text against the dimension attribute, so its string form must match the attribute
             // literally, prefix included.
-            if (arguments.Length < 3)
+            if (arguments.Length < 3 || arguments[0] is XdmEmptySequence || arguments[1] is XdmEmptySequence)
                 return XdmEmptySequence.Instance;
             string dimension = ((object)arguments[2]).ToString();
             {
