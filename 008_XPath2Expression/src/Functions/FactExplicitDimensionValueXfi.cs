@@ -64,7 +64,7 @@ namespace XPath2Expression.Functions
             // Without a second argument no member matches. Its string form is matched literally
             // against the dimension attribute text.
             string dimension = arguments.Length > 1 ? ((object)arguments[1]).ToString() : null;
-            if (!any)
+            if (!any || arguments[0] is XdmEmptySequence)
                 return XdmEmptySequence.Instance;
             var item1AttributeEnumerator = ((XdmNode)arguments[0]).EnumerateAxis(XdmAxis.Attribute);
             string item1ContextRef = "";
