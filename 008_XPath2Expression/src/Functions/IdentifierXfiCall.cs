@@ -17,7 +17,7 @@ namespace XPath2Expression.Functions
         {
             // Stays null when no matching context or identifier is found.
             XdmNode node = null;
-            if (!arguments.Any<XdmValue>())
+            if (!arguments.Any<XdmValue>() || arguments[0] is XdmEmptySequence)
                 return (XdmValue)XdmEmptySequence.Instance;
             var enumerator1 = ((XdmNode)arguments[0]).EnumerateAxis(XdmAxis.Attribute);
             string str1 = "";
