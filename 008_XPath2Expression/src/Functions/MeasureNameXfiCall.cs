@@ -12,7 +12,7 @@ namespace XPath2Expression.Functions
     {
         public override XdmValue Call(XdmValue[] arguments, DynamicContext context)
         {
-            return !arguments.Any<XdmValue>() ? (XdmValue)XdmEmptySequence.Instance : (XdmValue)new XdmAtomicValue(((XdmItem)(XdmNode)arguments[0]).StringValue);
+            return !arguments.Any<XdmValue>() || arguments[0] is XdmEmptySequence ? (XdmValue)XdmEmptySequence.Instance : (XdmValue)new XdmAtomicValue(((XdmItem)(XdmNode)arguments[0]).StringValue);
         }
     }
 }
