@@ -16,7 +16,7 @@ namespace XPath2Expression.Functions
         public override XdmValue Call(XdmValue[] arguments, DynamicContext context)
         {
             string dateStr = (string)null;
-            if (!arguments.Any<XdmValue>())
+            if (!arguments.Any<XdmValue>() || arguments[0] is XdmEmptySequence)
                 return (XdmValue)XdmEmptySequence.Instance;
             IEnumerator enumerator = ((XdmNode)arguments[0]).EnumerateAxis(XdmAxis.Child);
             while (enumerator.MoveNext())
