@@ -14,7 +14,7 @@ namespace XPath2Expression.Functions
         public override XdmValue Call(XdmValue[] arguments, DynamicContext context)
         {
             string str = (string)null;
-            if (!arguments.Any<XdmValue>())
+            if (!arguments.Any<XdmValue>() || arguments[0] is XdmEmptySequence)
                 return (XdmValue)XdmEmptySequence.Instance;
             IEnumerator enumerator = ((XdmNode)arguments[0]).EnumerateAxis(XdmAxis.Child, new QName("http://www.xbrl.org/2003/instance", "instant"));
             if (enumerator == null || !enumerator.MoveNext())
