@@ -14,8 +14,8 @@ public class PeriodStartXfiCall : ExtensionFunctionCall
 	public override XdmValue Call(XdmValue[] arguments, DynamicContext context)
 	{
 		string flag = null;
-		// An empty argument array yields the empty sequence rather than an error.
-		if (!arguments.Any())
+		// No argument, or an empty one, yields the empty sequence rather than an error.
+		if (!arguments.Any() || arguments[0] is XdmEmptySequence)
 		{
 			return XdmEmptySequence.Instance;
 		}
