@@ -13,7 +13,7 @@ public class PeriodXfiCall : ExtensionFunctionCall
 	public override XdmValue Call(XdmValue[] arguments, DynamicContext context)
 	{
 		var result = new XdmNode(null);
-		if (!arguments.Any())
+		if (!arguments.Any() || arguments[0] is XdmEmptySequence)
 		{
 			return XdmEmptySequence.Instance;
 		}
