@@ -10,7 +10,7 @@ public class PrecisionXfiCall : ExtensionFunctionCall
 	public override XdmValue Call(XdmValue[] arguments, DynamicContext context)
 	{
 		var text = string.Empty;
-		if (!arguments.Any())
+		if (!arguments.Any() || arguments[0] is XdmEmptySequence)
 		{
 			return XdmEmptySequence.Instance;
 		}
