@@ -13,7 +13,7 @@ public class TuplesInTupleXfiCall : ExtensionFunctionCall
 {
 	public override XdmValue Call(XdmValue[] arguments, DynamicContext context)
 	{
-		if (!arguments.Any())
+		if (!arguments.Any() || arguments[0] is XdmEmptySequence)
 		{
 			return XdmEmptySequence.Instance;
 		}
