@@ -11,7 +11,7 @@ public class UnitNumeratorXfiCall : ExtensionFunctionCall
 	public override XdmValue Call(XdmValue[] arguments, DynamicContext context)
 	{
 		var result = new XdmNode(null);
-		if (!arguments.Any())
+		if (!arguments.Any() || arguments[0] is XdmEmptySequence)
 		{
 			return XdmEmptySequence.Instance;
 		}
