@@ -31,7 +31,7 @@ namespace XPath2Expression.Functions
         public override XdmValue Call(XdmValue[] arguments, DynamicContext context)
         {
             XdmNode result = new XdmNode(null);
-            if (arguments.Any())
+            if (arguments.Any() && !(arguments[0] is XdmEmptySequence))
             {
                 IEnumerator enumerator;
                 enumerator = ((XdmNode)arguments[0]).EnumerateAxis(XdmAxis.Attribute);
@@ -79,7 +79,7 @@ namespace XPath2Expression.Functions
             }
             else
             {
-                // With no arguments at all the call yields the empty sequence rather than a node.
+                // With no argument, or an empty one, the call yields the empty sequence, not a node.
                 return XdmEmptySequence.Instance;
             }
             return result;
