@@ -54,12 +54,10 @@ namespace XPath2Expression.Functions
     {
         public override XdmValue Call(XdmValue[] arguments, DynamicContext context)
         {
-            // Returned when the context has no xbrli:period child, so callers get an XdmNode
-            // wrapping null rather than the empty sequence.
-            XdmNode returnValue = new XdmNode(null);
+            // Stays null, giving the empty sequence, when the context has no xbrli:period child.
+            XdmNode returnValue = null;
 
-            // With no argument supplied the result is the empty sequence, not a null-wrapping
-            // node.
+            // With no argument supplied the result is the empty sequence.
             if (!arguments.Any() || arguments[0] is XdmEmptySequence)
             {
                 return XdmEmptySequence.Instance;
@@ -72,7 +70,7 @@ namespace XPath2Expression.Functions
                 returnValue = (XdmNode)nodeEnumerator.Current;
             }
 
-            return returnValue;
+            return returnValue ?? (XdmValue)XdmEmptySequence.Instance;
         }
     }
 }
