@@ -54,8 +54,9 @@ namespace XPath2Expression.Functions
     {
         public override XdmValue Call(XdmValue[] arguments, DynamicContext context)
         {
-            // Stays as a null-wrapping node when no xbrli:segment is found below the argument.
-            XdmNode returnValue = new XdmNode(null);
+            // Stays null, giving the empty sequence, when no xbrli:segment is found below the
+            // argument.
+            XdmNode returnValue = null;
 
             if (!arguments.Any() || arguments[0] is XdmEmptySequence)
             {
@@ -70,7 +71,7 @@ namespace XPath2Expression.Functions
                 returnValue = (XdmNode)nodeEnumerator.Current;
             }
 
-            return returnValue;
+            return returnValue ?? (XdmValue)XdmEmptySequence.Instance;
         }
     }
 }
