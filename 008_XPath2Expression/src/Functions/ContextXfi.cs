@@ -54,8 +54,7 @@ namespace XPath2Expression.Functions
     {
         public override XdmValue Call(XdmValue[] arguments, DynamicContext context)
         {
-            // Stays null when no context matches, so the caller gets a null XdmValue rather than
-            // the empty sequence.
+            // Stays null, giving the empty sequence, when no context matches.
             XdmNode? returnValue = null;
 
             if (!arguments.Any() || !(arguments[0] is XdmNode))
@@ -106,7 +105,7 @@ namespace XPath2Expression.Functions
                 }
             }
 
-            return returnValue;
+            return returnValue ?? (XdmValue)XdmEmptySequence.Instance;
         }
     }
 }
