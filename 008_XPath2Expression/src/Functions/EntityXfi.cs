@@ -54,9 +54,9 @@ namespace XPath2Expression.Functions
     {
         public override XdmValue Call(XdmValue[] arguments, DynamicContext context)
         {
-            // Returned as a null-wrapping node when no context matches or the matched context has
-            // no entity.
-            XdmNode returnValue = new XdmNode(null);
+            // Stays null, giving the empty sequence, when no context matches or the matched
+            // context has no entity.
+            XdmNode returnValue = null;
 
             if (!arguments.Any() || !(arguments[0] is XdmNode))
             {
@@ -111,7 +111,7 @@ namespace XPath2Expression.Functions
                 }
             }
 
-            return returnValue;
+            return returnValue ?? (XdmValue)XdmEmptySequence.Instance;
         }
     }
 }
