@@ -12,7 +12,7 @@ public class PeriodXfiCall : ExtensionFunctionCall
 {
 	public override XdmValue Call(XdmValue[] arguments, DynamicContext context)
 	{
-		var result = new XdmNode(null);
+		XdmNode result = null;
 		if (!arguments.Any() || arguments[0] is XdmEmptySequence)
 		{
 			return XdmEmptySequence.Instance;
@@ -67,6 +67,6 @@ public class PeriodXfiCall : ExtensionFunctionCall
 				}
 			}
 		}
-		return result;
+		return result ?? (XdmValue)XdmEmptySequence.Instance;
 	}
 }
