@@ -10,7 +10,7 @@ public class UnitNumeratorXfiCall : ExtensionFunctionCall
 {
 	public override XdmValue Call(XdmValue[] arguments, DynamicContext context)
 	{
-		var result = new XdmNode(null);
+		XdmNode result = null;
 		if (!arguments.Any() || arguments[0] is XdmEmptySequence)
 		{
 			return XdmEmptySequence.Instance;
@@ -36,7 +36,7 @@ public class UnitNumeratorXfiCall : ExtensionFunctionCall
 				}
 			}
 		}
-		// When no measure is found, the result is the null-wrapping node created at the start.
-		return result;
+		// When no measure is found, the result is the empty sequence.
+		return result ?? (XdmValue)XdmEmptySequence.Instance;
 	}
 }
