@@ -30,7 +30,7 @@ namespace XPath2Expression.Functions
     {
         public override XdmValue Call(XdmValue[] arguments, DynamicContext context)
         {
-            XdmNode result = new XdmNode(null);
+            XdmNode result = null;
             if (arguments.Any() && !(arguments[0] is XdmEmptySequence))
             {
                 IEnumerator enumerator;
@@ -82,7 +82,7 @@ namespace XPath2Expression.Functions
                 // With no argument, or an empty one, the call yields the empty sequence, not a node.
                 return XdmEmptySequence.Instance;
             }
-            return result;
+            return result ?? (XdmValue)XdmEmptySequence.Instance;
         }
     }
 }
