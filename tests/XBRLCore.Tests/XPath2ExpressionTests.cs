@@ -46,7 +46,10 @@ public class XPath2ExpressionTests
 
     [Fact]
     public void Xfi_period_functions_follow_the_fact_context()
-        => Assert.True(Evaluate<bool>("xfi:is-instant-period(xfi:period(e:A)) and not(xfi:is-instant-period(xfi:period(e:B))) and e:A * 2 = 21"));
+    {
+        Assert.True(Evaluate<bool>("xfi:is-instant-period(xfi:period(e:A)) and not(xfi:is-instant-period(xfi:period(e:B))) and e:A * 2 = 21"));
+        Assert.True(Evaluate<bool>("xfi:period-end(xfi:period(e:B)) = xs:date('2019-12-31') and xfi:period-instant(xfi:period(e:A)) = xs:date('2019-01-31')"));
+    }
 
     [Fact]
     public void A_variable_without_value_is_bound_to_an_empty_string()
@@ -54,5 +57,8 @@ public class XPath2ExpressionTests
 
     [Fact]
     public void A_date_without_two_digit_month_is_padded()
-        => Assert.Equal("2019-01-31", Evaluate<string>("xs:date('2019-1-31')"));
+    {
+        Assert.Equal("2019-01-31", Evaluate<string>("xs:date('2019-1-31')"));
+        Assert.Equal("2019", Evaluate<string>("string(year-from-date(xs:date('2019-1-31')))"));
+    }
 }
