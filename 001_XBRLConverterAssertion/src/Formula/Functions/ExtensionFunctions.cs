@@ -730,7 +730,7 @@ namespace XBRLConverter.Assertion.Formula.Functions
         {
             XdmNode entity = new XdmNode(null);
 
-            if (arguments.Any())
+            if (arguments.Any() && !arguments[0].Empty)
             {
                 XdmNode context_object = (XdmNode)arguments[0];
 
@@ -985,7 +985,7 @@ namespace XBRLConverter.Assertion.Formula.Functions
         {
             XdmNode identifier = new XdmNode(null);
 
-            if (arguments.Any())
+            if (arguments.Any() && !arguments[0].Empty)
             {
                 var context_nodes = (XdmNode)arguments[0];
 
@@ -1096,7 +1096,7 @@ namespace XBRLConverter.Assertion.Formula.Functions
         {
             XdmNode identifier = new XdmNode(null);
 
-            if (arguments.Any())
+            if (arguments.Any() && !arguments[0].Empty)
             {
                 XdmNode context_object = (XdmNode)arguments[0];
 
@@ -1198,7 +1198,7 @@ namespace XBRLConverter.Assertion.Formula.Functions
         /// </summary>
         public override XdmValue Call(XdmValue[] arguments, DynamicContext context)
         {
-            if (arguments.Any())
+            if (arguments.Any() && !arguments[0].Empty)
             {
                 XdmNode context_object = (XdmNode)arguments[0];
 
@@ -1289,7 +1289,7 @@ namespace XBRLConverter.Assertion.Formula.Functions
         {
             string scheme = null;
 
-            if (arguments.Any())
+            if (arguments.Any() && !arguments[0].Empty)
             {
                 XdmNode context_object = (XdmNode)arguments[0];
 
