@@ -74,8 +74,8 @@ namespace XBRLConverter.Assertion.Formula.Functions
         {
             String returnString = null;
 
-            // With no arguments the result is the empty sequence.
-            if (arguments.Any())
+            // With no argument, or an empty one, the result is the empty sequence.
+            if (arguments.Any() && !arguments[0].Empty)
             {
                 // Only the unqualified "precision" attribute is read. An attribute with the same
                 // local name in another namespace does not match.
@@ -161,7 +161,7 @@ namespace XBRLConverter.Assertion.Formula.Functions
         {
             XdmNode result = null;
 
-            if (arguments.Any())
+            if (arguments.Any() && !arguments[0].Empty)
             {
                 // The contextRef attribute is matched by local name only, so its namespace is
                 // ignored. The first match ends the scan.
@@ -272,7 +272,7 @@ namespace XBRLConverter.Assertion.Formula.Functions
             // id matches.
             XdmNode result = new XdmNode((XPathParser.Hej.om.NodeInfo)null);
 
-            if (arguments.Any())
+            if (arguments.Any() && !arguments[0].Empty)
             {
                 // Same lookup as for context: the unitRef attribute by local name, first
                 // occurrence.
@@ -377,7 +377,7 @@ namespace XBRLConverter.Assertion.Formula.Functions
         {
             XdmNode result = new XdmNode((XPathParser.Hej.om.NodeInfo)null);
 
-            if (arguments.Any())
+            if (arguments.Any() && !arguments[0].Empty)
             {
                 // The argument is taken to be a unit element.
                 XdmNode unit = (XdmNode)arguments[0];
@@ -476,7 +476,7 @@ namespace XBRLConverter.Assertion.Formula.Functions
         {
             XdmNode result = new XdmNode((XPathParser.Hej.om.NodeInfo)null);
 
-            if (arguments.Any())
+            if (arguments.Any() && !arguments[0].Empty)
             {
                 XdmNode unit = (XdmNode)arguments[0];
 
@@ -572,7 +572,7 @@ namespace XBRLConverter.Assertion.Formula.Functions
         /// <returns>result object</returns>
         public override XdmValue Call(XdmValue[] arguments, DynamicContext context)
         {
-            if (arguments.Any())
+            if (arguments.Any() && !arguments[0].Empty)
             {
                 // The argument is taken to be a measure element.
                 XdmNode measure = (XdmNode)arguments[0];
@@ -648,7 +648,7 @@ namespace XBRLConverter.Assertion.Formula.Functions
         {
             XdmNode result = null;
 
-            if (arguments.Any())
+            if (arguments.Any() && !arguments[0].Empty)
             {
                 // The contextRef is read as in context: by local name, first occurrence.
                 IEnumerator andChildNodesEnum = ((XdmNode)arguments[0]).EnumerateAxis(XdmAxis.Attribute);
@@ -760,7 +760,7 @@ namespace XBRLConverter.Assertion.Formula.Functions
         {
             XdmNode result = new XdmNode((XPathParser.Hej.om.NodeInfo)null);
 
-            if (arguments.Any())
+            if (arguments.Any() && !arguments[0].Empty)
             {
                 // The argument is taken to be a context element. Only its own children are
                 // searched.
@@ -846,7 +846,7 @@ namespace XBRLConverter.Assertion.Formula.Functions
             // than the empty sequence.
             Boolean result = false;
 
-            if (arguments.Any())
+            if (arguments.Any() && !arguments[0].Empty)
             {
                 // The argument is taken to be a period element.
                 XdmNode period = (XdmNode)arguments[0];
@@ -930,7 +930,7 @@ namespace XBRLConverter.Assertion.Formula.Functions
             // Defaults to false, so any period without a forever child gives false.
             Boolean result = false;
 
-            if (arguments.Any())
+            if (arguments.Any() && !arguments[0].Empty)
             {
                 XdmNode period = (XdmNode)arguments[0];
                 IEnumerator andChildNodesEnum =
@@ -1009,7 +1009,7 @@ namespace XBRLConverter.Assertion.Formula.Functions
             // Defaults to false, so an instant period gives false.
             Boolean result = false;
 
-            if (arguments.Any())
+            if (arguments.Any() && !arguments[0].Empty)
             {
                 XdmNode period = (XdmNode)arguments[0];
 
