@@ -28,7 +28,12 @@ public class FactDimensionSequal2XfiCall : ExtensionFunctionCall
                 "http://xbrl.org/2006/xbrldi", "explicitMember"));
             dim2 = GetDimension(dimension, expamE);
 
-            // If either fact lacks the dimension, the result is false rather than empty.
+            // When both facts lack the dimension, both take the default member and are equal.
+            // When only one lacks it, the result is false.
+            if (dim1 is null && dim2 is null)
+            {
+                return new XdmAtomicValue(true);
+            }
             if (dim1 is not null && dim2 is not null)
             {
 
