@@ -61,7 +61,7 @@ public class FactExplicitDimensionValueXfiCall : ExtensionFunctionCall
                 }
             }
 
-            // If no context matched, the enumerator stays null and the result holds a null value.
+            // If no context matched, the enumerator stays null and the result is the empty sequence.
             while (expamE != null && expamE.MoveNext())
             {
                 nodeA = (XdmNode)expamE.Current;
@@ -80,6 +80,9 @@ public class FactExplicitDimensionValueXfiCall : ExtensionFunctionCall
 
             }
 
+            // The empty sequence is returned when no member matches.
+            if (value == null)
+                return XdmEmptySequence.Instance;
             return new XdmAtomicValue(value);
 
 
