@@ -85,11 +85,13 @@ public class SEqualXfiCall : ExtensionFunctionCall
                 XdmNode x = (XdmNode)((XdmValue)item1).Simplify();
                 XdmNode y = (XdmNode)((XdmValue)item2).Simplify();
                 var mngr = new XmlNamespaceManager(new NameTable());
-                // Binds the left node's prefix to an empty namespace so its outer XML can be
-                // parsed on its own.
-                mngr.AddNamespace(x.NodeName.Prefix, "");
+                // Binds each node's prefix to its own namespace so its outer XML can be parsed on
+                // its own; both nodes are parsed the same way.
+                mngr.AddNamespace(x.NodeName.Prefix, x.NodeName.ToXmlQualifiedName().Namespace);
+                var mngr2 = new XmlNamespaceManager(new NameTable());
+                mngr2.AddNamespace(y.NodeName.Prefix, y.NodeName.ToXmlQualifiedName().Namespace);
                 var xElement1 = ParseElement(x.OuterXml, mngr);
-                var xElement2 = XElement.Parse(y.OuterXml);
+                var xElement2 = ParseElement(y.OuterXml, mngr2);
                 if (!XNode.DeepEquals(xElement1, xElement2))
                 {
                     return false;
