@@ -3,8 +3,8 @@ using XPathParser.Hej.om;
 
 namespace XPath2Expression.Functions;
 /// <summary>
-/// Returns the entity element of the context found under the given element, or the empty sequence
-/// when no argument is given.
+/// Returns the entity element of the given xbrli:context, or the empty sequence when no argument
+/// is given.
 /// </summary>
 public class ContextEntityXfi : ExtensionFunctionDefinition
 {
@@ -34,8 +34,7 @@ public class ContextEntityXfiCall : ExtensionFunctionCall
         // An empty argument sequence holds one array entry, so the entry itself is checked too.
         if (arguments.Any() == false || arguments[0] is not XdmNode)
             return XdmEmptySequence.Instance;
-        var c = ((XdmNode)arguments[0]).EnumerateAxis(XdmAxis.Child, new QName("http://www.xbrl.org/2003/instance", "context"));
-        // When several contexts are present, the last one with an entity wins.
+        var c = new[] { (XdmNode)arguments[0] }.Where(n => new QName("http://www.xbrl.org/2003/instance", "context").Equals(n.NodeName)).GetEnumerator();
         while (c.MoveNext())
         {
             var entity = ((XdmNode)c.Current).EnumerateAxis(XdmAxis.Child, new QName("http://www.xbrl.org/2003/instance", "entity"));
