@@ -4,7 +4,7 @@ using XPathParser.Hej.om;
 
 namespace XPath2Expression.Functions;
 /// <summary>
-/// Returns the first identifier among the descendants of the context found under the given element.
+/// Returns the first identifier among the descendants of the given xbrli:context.
 /// </summary>
 public class ContextIdentifierXfi : ExtensionFunctionDefinition
 {
@@ -33,9 +33,8 @@ public class ContextIdentifierXfiCall : ExtensionFunctionCall
         XdmNode result = null;
         if (arguments.Any() == false || arguments[0] is not XdmNode)
             return XdmEmptySequence.Instance;
-        // If the argument has no context child, an empty sequence is returned.
-        var c = ((XdmNode)arguments[0]).EnumerateAxis(XdmAxis.Child, new QName("http://www.xbrl.org/2003/instance", "context"));
-        // When several contexts are present, the last one with an identifier wins.
+        // If the argument is no xbrli:context, an empty sequence is returned.
+        var c = new[] { (XdmNode)arguments[0] }.Where(n => new QName("http://www.xbrl.org/2003/instance", "context").Equals(n.NodeName)).GetEnumerator();
         while(c.MoveNext())
         {
             var id = ((XdmNode)c.Current).EnumerateAxis(XdmAxis.Descendant, new QName("http://www.xbrl.org/2003/instance", "identifier"));
