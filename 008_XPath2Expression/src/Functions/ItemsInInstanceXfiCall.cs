@@ -23,7 +23,7 @@ namespace XPath2Expression.Functions
             {
                 XdmNode current = (XdmNode)enumerator.Current;
                 // Only children are searched, so items nested inside tuples are not included.
-                if (current.NodeType == XmlNodeType.Element && current.EnumerateAxis(XdmAxis.Attribute, new QName("http://www.xbrl.org/2003/instance", "contextRef")).MoveNext())
+                if (current.NodeType == XmlNodeType.Element && current.EnumerateAxis(XdmAxis.Attribute, new QName("", "contextRef")).MoveNext())
                     xdmNodeList.Add(current);
             }
             return new XdmValue(xdmNodeList);
