@@ -26,7 +26,7 @@ namespace XPath2Expression.Functions
                 XdmNode current = (XdmNode)enumerator.Current;
                 // Nested tuples are not descended into, and a tuple with no items gives an empty
                 // list.
-                if (current.NodeType == XmlNodeType.Element && current.EnumerateAxis(XdmAxis.Attribute, new QName("http://www.xbrl.org/2003/instance", "contextRef")).MoveNext())
+                if (current.NodeType == XmlNodeType.Element && current.EnumerateAxis(XdmAxis.Attribute, new QName("", "contextRef")).MoveNext())
                     xdmNodeList.Add(current);
             }
             return new XdmValue(xdmNodeList);
