@@ -24,9 +24,9 @@ public class TuplesInInstanceXfiCall : ExtensionFunctionCall
 			var current = (XdmNode)enumerator.Current;
 			if (current.NodeType == XmlNodeType.Element)
 			{
-				// A contextRef attribute in the XBRL instance namespace marks an item, so its
+				// An unqualified contextRef attribute marks an item, so its
 				// absence marks a tuple candidate.
-				var flag = !current.EnumerateAxis(XdmAxis.Attribute, new QName("http://www.xbrl.org/2003/instance", "contextRef")).MoveNext();
+				var flag = !current.EnumerateAxis(XdmAxis.Attribute, new QName("", "contextRef")).MoveNext();
 				if (flag)
 				{
 					// Children in the instance and linkbase namespaces, such as context and unit,
