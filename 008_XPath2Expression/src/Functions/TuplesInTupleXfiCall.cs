@@ -27,7 +27,7 @@ public class TuplesInTupleXfiCall : ExtensionFunctionCall
 			{
 				// Unlike tuples-in-instance, this applies no namespace filter, because a tuple
 				// holds no context or unit elements.
-				var flag = !current.EnumerateAxis(XdmAxis.Attribute, new QName("http://www.xbrl.org/2003/instance", "contextRef")).MoveNext();
+				var flag = !current.EnumerateAxis(XdmAxis.Attribute, new QName("", "contextRef")).MoveNext();
 				if (flag)
 				{
 					list.Add(current);
