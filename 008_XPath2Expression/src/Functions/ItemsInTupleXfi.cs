@@ -23,7 +23,7 @@ namespace XPath2Expression.Functions
         public override XdmSequenceType ResultType(
           XdmSequenceType[] ArgumentTypes)
         {
-            return new XdmSequenceType((XdmItemType)XdmNodeKind.Element, '?');
+            return new XdmSequenceType((XdmItemType)XdmNodeKind.Element, '*');
         }
 
         /// <summary>
