@@ -3,8 +3,8 @@ using XPathParser.Api;
 namespace XPath2Expression.Functions;
 
 /// <summary>
-/// Registers xfi:tuples-in-instance; it takes one optional element argument and returns at most one
-/// element.
+/// Registers xfi:tuples-in-instance; it takes one optional element argument and returns zero or more
+/// elements.
 /// </summary>
 public class TuplesInInstanceXfi : ExtensionFunctionDefinition
 {
@@ -45,9 +45,8 @@ public class TuplesInInstanceXfi : ExtensionFunctionDefinition
 
 	public override XdmSequenceType ResultType(XdmSequenceType[] ArgumentTypes)
 	{
-		// Although at most one element is declared, the call returns a list and the declared type
-		// is trusted.
-		return new XdmSequenceType(XdmNodeKind.Element, '?');
+		// The call can return several nodes, so zero or more elements are declared.
+		return new XdmSequenceType(XdmNodeKind.Element, '*');
 	}
 
 	public override bool TrustResultType =>
