@@ -5,14 +5,18 @@ using XPath2Expression.Functions;
 namespace XPath2Expression.Functions
 {
     /// <summary>
-    /// Wraps the measure element's text as an atomic value; no prefix is resolved against
-    /// namespaces here.
+    /// Resolves the measure element's text, a prefixed name, to a QName against the element's
+    /// in-scope namespaces.
     /// </summary>
     public class MeasureNameXfiCall : ExtensionFunctionCall
     {
         public override XdmValue Call(XdmValue[] arguments, DynamicContext context)
         {
-            return !arguments.Any<XdmValue>() || arguments[0] is XdmEmptySequence ? (XdmValue)XdmEmptySequence.Instance : (XdmValue)new XdmAtomicValue(((XdmItem)(XdmNode)arguments[0]).StringValue);
+            if (!arguments.Any<XdmValue>() || arguments[0] is XdmEmptySequence)
+                return XdmEmptySequence.Instance;
+            XPathSelector selector = XPath2Processor.Instance.Processor.NewXPathCompiler().Compile("resolve-QName(normalize-space(.), .)").Load();
+            selector.ContextItem = (XdmNode)arguments[0];
+            return selector.Evaluate();
         }
     }
 }
