@@ -3,8 +3,8 @@ using XPathParser.Hej.om;
 
 namespace XPath2Expression.Functions;
 /// <summary>
-/// Returns the entity element of the context found under the given element, or the empty sequence
-/// when no argument is given.
+/// Returns the entity element of the given xbrli:context, or the empty sequence when no argument
+/// is given.
 /// </summary>
 public class ContextEntityXfi : ExtensionFunctionDefinition
 {
@@ -30,19 +30,19 @@ public class ContextEntityXfiCall : ExtensionFunctionCall
     public override XdmValue Call(XdmValue[] arguments, DynamicContext context)
     {
         //先找到context
-        XdmNode result = new XdmNode(default(NodeInfo));
-        // An empty argument sequence may still pass this check, since the array holds one entry
-        // for it.
-        if (arguments.Any() == false)
+        XdmNode? result = null;
+        // An empty argument sequence holds one array entry, so the entry itself is checked too.
+        if (arguments.Any() == false || arguments[0] is not XdmNode)
             return XdmEmptySequence.Instance;
-        var c = ((XdmNode)arguments[0]).EnumerateAxis(XdmAxis.Child, new QName("http://www.xbrl.org/2003/instance", "context"));
-        // When several contexts are present, the last one with an entity wins.
+        var c = new[] { (XdmNode)arguments[0] }.Where(n => new QName("http://www.xbrl.org/2003/instance", "context").Equals(n.NodeName)).GetEnumerator();
         while (c.MoveNext())
         {
             var entity = ((XdmNode)c.Current).EnumerateAxis(XdmAxis.Child, new QName("http://www.xbrl.org/2003/instance", "entity"));
             if(entity.MoveNext())
                 result = (XdmNode)entity.Current;
         }
+        if (result is null)
+            return XdmEmptySequence.Instance;
         return result;
     }
 }

@@ -4,7 +4,7 @@ using XPathParser.Hej.om;
 
 namespace XPath2Expression.Functions;
 /// <summary>
-/// Returns the first identifier among the descendants of the context found under the given element.
+/// Returns the first identifier among the descendants of the given xbrli:context.
 /// </summary>
 public class ContextIdentifierXfi : ExtensionFunctionDefinition
 {
@@ -30,19 +30,17 @@ public class ContextIdentifierXfiCall : ExtensionFunctionCall
     public override XdmValue Call(XdmValue[] arguments, DynamicContext context)
     {
         //先找到context
-        XdmNode result = new XdmNode(default(NodeInfo));
-        if (arguments.Any() == false)
+        XdmNode result = null;
+        if (arguments.Any() == false || arguments[0] is not XdmNode)
             return XdmEmptySequence.Instance;
-        // If the argument has no context child, the default-constructed node made above is
-        // returned rather than an empty sequence.
-        var c = ((XdmNode)arguments[0]).EnumerateAxis(XdmAxis.Child, new QName("http://www.xbrl.org/2003/instance", "context"));
-        // When several contexts are present, the last one with an identifier wins.
+        // If the argument is no xbrli:context, an empty sequence is returned.
+        var c = new[] { (XdmNode)arguments[0] }.Where(n => new QName("http://www.xbrl.org/2003/instance", "context").Equals(n.NodeName)).GetEnumerator();
         while(c.MoveNext())
         {
             var id = ((XdmNode)c.Current).EnumerateAxis(XdmAxis.Descendant, new QName("http://www.xbrl.org/2003/instance", "identifier"));
             if(id.MoveNext())
                 result=(XdmNode)id.Current;
         }
-        return result;
+        return result ?? (XdmValue)XdmEmptySequence.Instance;
     }
 }

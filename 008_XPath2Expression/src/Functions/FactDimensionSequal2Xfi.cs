@@ -34,8 +34,8 @@ namespace XPath2Expression.Functions
         {
             get
             {
-                // The arguments are fact 1, fact 2 and the dimension QName. Indexes 0 to 2 are
-                // read directly in Call, so all three must be present at runtime.
+                // The arguments are fact 1, fact 2 and the dimension QName. Call reads indexes 0
+                // to 2 only when all three are present.
                 return new XdmSequenceType[] { new XdmSequenceType(XdmNodeKind.Element, '?'),
                 new XdmSequenceType(XdmNodeKind.Element, '?'),
                 new XdmSequenceType(XdmAtomicType.BuiltInAtomicType(QName.XS_QNAME), '?')};
@@ -62,14 +62,12 @@ namespace XPath2Expression.Functions
     {
         public override XdmValue Call(XdmValue[] arguments, DynamicContext context)
         {
-            bool any = arguments.Any();
-            // Read before the emptiness check, so three arguments are required even for a call
-            // that would otherwise return empty. The dimension is compared as text against the
-            // dimension attribute, so its string form must match the attribute literally, prefix
-            // included.
-            string dimension = ((object)arguments[2]).ToString();
-            if (!any)
+            // A call with fewer than three arguments returns empty. The dimension is compared as
+            // text against the dimension attribute, so its string form must match the attribute
+            // literally, prefix included.
+            if (arguments.Length < 3 || arguments[0] is XdmEmptySequence || arguments[1] is XdmEmptySequence)
                 return XdmEmptySequence.Instance;
+            string dimension = ((object)arguments[2]).ToString();
             {
                 var item1 = (XdmNode)arguments[0];
                 var explicitDimensionElements = GetContextOfItem(context, item1)?.EnumerateAxis(XdmAxis.Descendant, new QName("http://xbrl.org/2006/xbrldi", "explicitMember"));
@@ -78,8 +76,12 @@ namespace XPath2Expression.Functions
                 var item2 = (XdmNode)arguments[1];
                 var explicitDimensionElementsItem2 = GetContextOfItem(context, item2)?.EnumerateAxis(XdmAxis.Descendant, new QName("http://xbrl.org/2006/xbrldi", "explicitMember"));
                 var dimensionItem2 = GetDimension(dimension, explicitDimensionElementsItem2);
-                // A fact whose context lacks the dimension makes the result false, even if both
-                // lack it.
+                // When both contexts lack the dimension, both take the default member and are
+                // equal. When only one lacks it, the result is false.
+                if (dimensionXdmNode == null && dimensionItem2 == null)
+                {
+                    return new XdmAtomicValue(true);
+                }
                 if (dimensionXdmNode == null || dimensionItem2 == null)
                 {
                     return new XdmAtomicValue(false);

@@ -61,10 +61,10 @@ namespace XPath2Expression.Functions
             string? returnValue = null;
 
             bool any = arguments.Any();
-            // Read before the emptiness check, so a second argument is required at runtime. Its
-            // string form is matched literally against the dimension attribute text.
-            string dimension = ((object)arguments[1]).ToString();
-            if (!any)
+            // Without a second argument no member matches. Its string form is matched literally
+            // against the dimension attribute text.
+            string dimension = arguments.Length > 1 ? ((object)arguments[1]).ToString() : null;
+            if (!any || arguments[0] is XdmEmptySequence)
                 return XdmEmptySequence.Instance;
             var item1AttributeEnumerator = ((XdmNode)arguments[0]).EnumerateAxis(XdmAxis.Attribute);
             string item1ContextRef = "";
@@ -128,8 +128,9 @@ namespace XPath2Expression.Functions
                 }
             }
 
-            // A null value is wrapped when no member matches, rather than returning the empty
-            // sequence.
+            // The empty sequence is returned when no member matches.
+            if (returnValue == null)
+                return XdmEmptySequence.Instance;
             return new XdmAtomicValue(returnValue);
         }
     }

@@ -16,7 +16,7 @@ namespace XPath2Expression.Functions
         public override XdmValue Call(XdmValue[] arguments, DynamicContext context)
         {
             string dateStr = (string)null;
-            if (!arguments.Any<XdmValue>())
+            if (!arguments.Any<XdmValue>() || arguments[0] is XdmEmptySequence)
                 return (XdmValue)XdmEmptySequence.Instance;
             IEnumerator enumerator = ((XdmNode)arguments[0]).EnumerateAxis(XdmAxis.Child);
             while (enumerator.MoveNext())
@@ -42,7 +42,7 @@ namespace XPath2Expression.Functions
             DateTime result;
             // When the text does not parse, a null value is returned.
             if (DateTime.TryParse(dateStr, out result))
-                xdmAtomicValue = new XdmAtomicValue(new QName("http://www.w3.org/2001/XMLSchema", "dateTime"));
+                xdmAtomicValue = new XdmAtomicValue(result);
             return (XdmValue)xdmAtomicValue;
         }
     }

@@ -14,8 +14,8 @@ public class PeriodStartXfiCall : ExtensionFunctionCall
 	public override XdmValue Call(XdmValue[] arguments, DynamicContext context)
 	{
 		string flag = null;
-		// An empty argument array yields the empty sequence rather than an error.
-		if (!arguments.Any())
+		// No argument, or an empty one, yields the empty sequence rather than an error.
+		if (!arguments.Any() || arguments[0] is XdmEmptySequence)
 		{
 			return XdmEmptySequence.Instance;
 		}
@@ -47,7 +47,7 @@ public class PeriodStartXfiCall : ExtensionFunctionCall
 		{
 			return result;
 		}
-		result = new XdmAtomicValue(new QName("http://www.w3.org/2001/XMLSchema", "dateTime"));
+		result = new XdmAtomicValue(result2);
 		return result;
 	}
 }

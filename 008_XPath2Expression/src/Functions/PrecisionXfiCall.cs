@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using XPathParser.Api;
 
@@ -9,7 +10,7 @@ public class PrecisionXfiCall : ExtensionFunctionCall
 	public override XdmValue Call(XdmValue[] arguments, DynamicContext context)
 	{
 		var text = string.Empty;
-		if (!arguments.Any())
+		if (!arguments.Any() || arguments[0] is XdmEmptySequence)
 		{
 			return XdmEmptySequence.Instance;
 		}
@@ -23,6 +24,10 @@ public class PrecisionXfiCall : ExtensionFunctionCall
 		if (string.IsNullOrEmpty(text))
 		{
 			throw new XfiException("xfie:ItemIsNotNumeric");
+		}
+		if (long.TryParse(text.Trim(), NumberStyles.Integer, CultureInfo.InvariantCulture, out var precision))
+		{
+			return new XdmAtomicValue(precision);
 		}
 		return new XdmAtomicValue(text);
 	}

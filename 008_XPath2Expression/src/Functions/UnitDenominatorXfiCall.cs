@@ -10,18 +10,18 @@ public class UnitDenominatorXfiCall : ExtensionFunctionCall
 {
 	public override XdmValue Call(XdmValue[] arguments, DynamicContext context)
 	{
-		var result = new XdmNode(null);
-		if (!arguments.Any())
+		XdmNode result = null;
+		if (!arguments.Any() || arguments[0] is XdmEmptySequence)
 		{
 			return XdmEmptySequence.Instance;
 		}
 		var xdmNode = (XdmNode)arguments[0];
 		var enumerator = xdmNode.EnumerateAxis(XdmAxis.Child, new QName("http://www.xbrl.org/2003/instance", "measure"));
-		// A unit that has a direct measure child returns that first measure, not an empty
-		// denominator.
+		// A unit that has a direct measure child has no denominator, so the result is the empty
+		// sequence.
 		if (enumerator.MoveNext())
 		{
-			return (XdmNode)enumerator.Current;
+			return XdmEmptySequence.Instance;
 		}
 		var enumerator2 = xdmNode.EnumerateAxis(XdmAxis.Child, new QName("http://www.xbrl.org/2003/instance", "divide"));
 		while (enumerator2.MoveNext())
@@ -38,8 +38,7 @@ public class UnitDenominatorXfiCall : ExtensionFunctionCall
 				}
 			}
 		}
-		// When no measure is found, the result is the null-wrapping node created at the start, not
-		// the empty sequence.
-		return result;
+		// When no measure is found, the result is the empty sequence.
+		return result ?? (XdmValue)XdmEmptySequence.Instance;
 	}
 }

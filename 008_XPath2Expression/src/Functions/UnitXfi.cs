@@ -30,8 +30,8 @@ namespace XPath2Expression.Functions
     {
         public override XdmValue Call(XdmValue[] arguments, DynamicContext context)
         {
-            XdmNode result = new XdmNode(null);
-            if (arguments.Any())
+            XdmNode result = null;
+            if (arguments.Any() && !(arguments[0] is XdmEmptySequence))
             {
                 IEnumerator enumerator;
                 enumerator = ((XdmNode)arguments[0]).EnumerateAxis(XdmAxis.Attribute);
@@ -65,6 +65,7 @@ namespace XPath2Expression.Functions
                             enumerator3 = e.EnumerateAxis(XdmAxis.Child, new QName("http://www.xbrl.org/2003/instance", "unit"));
                             if (!enumerator3.MoveNext())
                             {
+                                result = e;
                                 break;
                             }
                             else
@@ -78,10 +79,10 @@ namespace XPath2Expression.Functions
             }
             else
             {
-                // With no arguments at all the call yields the empty sequence rather than a node.
+                // With no argument, or an empty one, the call yields the empty sequence, not a node.
                 return XdmEmptySequence.Instance;
             }
-            return result;
+            return result ?? (XdmValue)XdmEmptySequence.Instance;
         }
     }
 }

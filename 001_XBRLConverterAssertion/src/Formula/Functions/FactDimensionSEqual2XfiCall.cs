@@ -14,9 +14,9 @@ public class FactDimensionSequal2XfiCall : ExtensionFunctionCall
         XdmNode dim1, dim2;
 
         // The dimension is compared by its string form against each dimension attribute's text.
-        var dimension = arguments[2].ToString();
+        var dimension = arguments.Length > 2 ? arguments[2].ToString() : null;
 
-        if (arguments.Any())
+        if (arguments.Length > 2)
         {
             var node1 = (XdmNode) arguments[0];
             var expamE = GetContextOfItem(context, node1).EnumerateAxis(XdmAxis.Descendant, new QName(
@@ -28,7 +28,12 @@ public class FactDimensionSequal2XfiCall : ExtensionFunctionCall
                 "http://xbrl.org/2006/xbrldi", "explicitMember"));
             dim2 = GetDimension(dimension, expamE);
 
-            // If either fact lacks the dimension, the result is false rather than empty.
+            // When both facts lack the dimension, both take the default member and are equal.
+            // When only one lacks it, the result is false.
+            if (dim1 is null && dim2 is null)
+            {
+                return new XdmAtomicValue(true);
+            }
             if (dim1 is not null && dim2 is not null)
             {
 

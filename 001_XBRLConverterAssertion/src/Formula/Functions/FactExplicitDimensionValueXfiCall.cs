@@ -17,7 +17,7 @@ public class FactExplicitDimensionValueXfiCall : ExtensionFunctionCall
 
         // Uses the string form of the second argument, so it must match the dimension attribute
         // text exactly.
-        var dimension = arguments[1].ToString();
+        var dimension = arguments.Length > 1 ? arguments[1].ToString() : null;
 
         if (arguments.Any())
         {
@@ -61,7 +61,7 @@ public class FactExplicitDimensionValueXfiCall : ExtensionFunctionCall
                 }
             }
 
-            // If no context matched, the enumerator stays null and the result holds a null value.
+            // If no context matched, the enumerator stays null and the result is the empty sequence.
             while (expamE != null && expamE.MoveNext())
             {
                 nodeA = (XdmNode)expamE.Current;
@@ -80,6 +80,9 @@ public class FactExplicitDimensionValueXfiCall : ExtensionFunctionCall
 
             }
 
+            // The empty sequence is returned when no member matches.
+            if (value == null)
+                return XdmEmptySequence.Instance;
             return new XdmAtomicValue(value);
 
 

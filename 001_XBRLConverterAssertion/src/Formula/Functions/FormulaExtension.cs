@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Xml;
 using System.Xml.Serialization;
+using XBRLConverter.Assertion.Expression;
 using XBRLConverter.Assertion.Utilities;
 using XPathParser.Api;
 
@@ -73,8 +74,8 @@ namespace XBRLConverter.Assertion.Formula.Functions
         {
             String returnString = null;
 
-            // With no arguments the result is the empty sequence.
-            if (arguments.Any())
+            // With no argument, or an empty one, the result is the empty sequence.
+            if (arguments.Any() && !arguments[0].Empty)
             {
                 // Only the unqualified "precision" attribute is read. An attribute with the same
                 // local name in another namespace does not match.
@@ -160,7 +161,7 @@ namespace XBRLConverter.Assertion.Formula.Functions
         {
             XdmNode result = null;
 
-            if (arguments.Any())
+            if (arguments.Any() && !arguments[0].Empty)
             {
                 // The contextRef attribute is matched by local name only, so its namespace is
                 // ignored. The first match ends the scan.
@@ -271,7 +272,7 @@ namespace XBRLConverter.Assertion.Formula.Functions
             // id matches.
             XdmNode result = new XdmNode((XPathParser.Hej.om.NodeInfo)null);
 
-            if (arguments.Any())
+            if (arguments.Any() && !arguments[0].Empty)
             {
                 // Same lookup as for context: the unitRef attribute by local name, first
                 // occurrence.
@@ -376,7 +377,7 @@ namespace XBRLConverter.Assertion.Formula.Functions
         {
             XdmNode result = new XdmNode((XPathParser.Hej.om.NodeInfo)null);
 
-            if (arguments.Any())
+            if (arguments.Any() && !arguments[0].Empty)
             {
                 // The argument is taken to be a unit element.
                 XdmNode unit = (XdmNode)arguments[0];
@@ -475,7 +476,7 @@ namespace XBRLConverter.Assertion.Formula.Functions
         {
             XdmNode result = new XdmNode((XPathParser.Hej.om.NodeInfo)null);
 
-            if (arguments.Any())
+            if (arguments.Any() && !arguments[0].Empty)
             {
                 XdmNode unit = (XdmNode)arguments[0];
 
@@ -571,14 +572,16 @@ namespace XBRLConverter.Assertion.Formula.Functions
         /// <returns>result object</returns>
         public override XdmValue Call(XdmValue[] arguments, DynamicContext context)
         {
-            if (arguments.Any())
+            if (arguments.Any() && !arguments[0].Empty)
             {
                 // The argument is taken to be a measure element.
                 XdmNode measure = (XdmNode)arguments[0];
 
                 // The string value is the element's text, often a prefixed name such as
-                // "iso4217:USD". It is wrapped as it stands, without namespace resolution.
-                return new XdmAtomicValue(measure.StringValue);
+                // "iso4217:USD". Its prefix is resolved against the element's in-scope namespaces.
+                XPathSelector selector = XPath2Processor.Instance.Processor.NewXPathCompiler().Compile("resolve-QName(normalize-space(.), .)").Load();
+                selector.ContextItem = measure;
+                return selector.Evaluate();
             }
             else return XdmEmptySequence.Instance;
         }
@@ -645,7 +648,7 @@ namespace XBRLConverter.Assertion.Formula.Functions
         {
             XdmNode result = null;
 
-            if (arguments.Any())
+            if (arguments.Any() && !arguments[0].Empty)
             {
                 // The contextRef is read as in context: by local name, first occurrence.
                 IEnumerator andChildNodesEnum = ((XdmNode)arguments[0]).EnumerateAxis(XdmAxis.Attribute);
@@ -757,7 +760,7 @@ namespace XBRLConverter.Assertion.Formula.Functions
         {
             XdmNode result = new XdmNode((XPathParser.Hej.om.NodeInfo)null);
 
-            if (arguments.Any())
+            if (arguments.Any() && !arguments[0].Empty)
             {
                 // The argument is taken to be a context element. Only its own children are
                 // searched.
@@ -843,7 +846,7 @@ namespace XBRLConverter.Assertion.Formula.Functions
             // than the empty sequence.
             Boolean result = false;
 
-            if (arguments.Any())
+            if (arguments.Any() && !arguments[0].Empty)
             {
                 // The argument is taken to be a period element.
                 XdmNode period = (XdmNode)arguments[0];
@@ -927,7 +930,7 @@ namespace XBRLConverter.Assertion.Formula.Functions
             // Defaults to false, so any period without a forever child gives false.
             Boolean result = false;
 
-            if (arguments.Any())
+            if (arguments.Any() && !arguments[0].Empty)
             {
                 XdmNode period = (XdmNode)arguments[0];
                 IEnumerator andChildNodesEnum =
@@ -1006,7 +1009,7 @@ namespace XBRLConverter.Assertion.Formula.Functions
             // Defaults to false, so an instant period gives false.
             Boolean result = false;
 
-            if (arguments.Any())
+            if (arguments.Any() && !arguments[0].Empty)
             {
                 XdmNode period = (XdmNode)arguments[0];
 
