@@ -17,13 +17,13 @@ namespace XPath2Expression.Functions
 
         public override XdmSequenceType[] ArgumentTypes => new XdmSequenceType[1]
         {
-            new XdmSequenceType((XdmItemType) XdmNodeKind.Element, '?')
+            new XdmSequenceType(XdmNodeKind.Element, '?')
         };
 
         public override XdmSequenceType ResultType(
           XdmSequenceType[] ArgumentTypes)
         {
-            return new XdmSequenceType((XdmItemType)XdmAtomicType.BuiltInAtomicType(QName.XS_BOOLEAN), '?');
+            return new XdmSequenceType(XdmAtomicType.BuiltInAtomicType(QName.XS_BOOLEAN), '?');
         }
 
         /// <summary>

@@ -17,13 +17,13 @@ namespace XPath2Expression.Functions
         
         public override XdmSequenceType[] ArgumentTypes => new XdmSequenceType[1]
         {
-            new XdmSequenceType((XdmItemType) XdmNodeKind.Element, '?')
+            new XdmSequenceType(XdmNodeKind.Element, '?')
         };
 
         public override XdmSequenceType ResultType(
           XdmSequenceType[] ArgumentTypes)
         {
-            return new XdmSequenceType((XdmItemType)XdmAnyItemType.Instance, '?');
+            return new XdmSequenceType(XdmAnyItemType.Instance, '?');
         }
 
         /// <summary>
