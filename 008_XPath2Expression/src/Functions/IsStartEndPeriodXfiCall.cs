@@ -12,13 +12,13 @@ namespace XPath2Expression.Functions
     {
         public override XdmValue Call(XdmValue[] arguments, DynamicContext context)
         {
-            bool flag = false; ;
+            bool flag = false;
             if (!arguments.Any<XdmValue>() || arguments[0] is XdmEmptySequence)
-                return (XdmValue)XdmEmptySequence.Instance;
+                return XdmEmptySequence.Instance;
             XdmNode xdmNode = (XdmNode)arguments[0];
             if (xdmNode.EnumerateAxis(XdmAxis.Child, new QName("http://www.xbrl.org/2003/instance", "startDate")).MoveNext() && xdmNode.EnumerateAxis(XdmAxis.Child, new QName("http://www.xbrl.org/2003/instance", "endDate")).MoveNext())
                 flag = true;
-            return (XdmValue)new XdmAtomicValue(flag);
+            return new XdmAtomicValue(flag);
         }
     }
 }

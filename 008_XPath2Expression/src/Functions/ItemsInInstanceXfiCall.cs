@@ -16,7 +16,7 @@ namespace XPath2Expression.Functions
         public override XdmValue Call(XdmValue[] arguments, DynamicContext context)
         {
             if (!arguments.Any<XdmValue>() || arguments[0] is XdmEmptySequence)
-                return (XdmValue)XdmEmptySequence.Instance;
+                return XdmEmptySequence.Instance;
             var enumerator = ((XdmNode)arguments[0]).EnumerateAxis(XdmAxis.Child);
             var xdmNodeList = new List<XdmNode>();
             while (enumerator.MoveNext())

@@ -17,7 +17,7 @@ namespace XPath2Expression.Functions
         public override XdmValue Call(XdmValue[] arguments, DynamicContext context)
         {
             if (!arguments.Any<XdmValue>() || arguments[0] is XdmEmptySequence)
-                return (XdmValue)XdmEmptySequence.Instance;
+                return XdmEmptySequence.Instance;
             XdmNode xdmNode = (XdmNode)arguments[0];
             var enumerator = xdmNode.EnumerateAxis(XdmAxis.Child);
             var xdmNodeList = new List<XdmNode>();
