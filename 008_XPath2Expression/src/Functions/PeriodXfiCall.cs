@@ -18,7 +18,7 @@ public class PeriodXfiCall : ExtensionFunctionCall
 			return XdmEmptySequence.Instance;
 		}
 		var enumerator = ((XdmNode)arguments[0]).EnumerateAxis(XdmAxis.Attribute);
-		var item2 = "";
+		var contextRef = "";
 		while (enumerator.MoveNext())
 		{
 			var current = (XdmNode)enumerator.Current;
@@ -26,10 +26,9 @@ public class PeriodXfiCall : ExtensionFunctionCall
 			{
 				// Only the local name is compared, so a contextRef attribute in any namespace
 				// matches.
-				var flag2 = current.NodeName.LocalName.Equals("contextRef");
-				if (flag2)
+				if (current.NodeName.LocalName.Equals("contextRef"))
 				{
-					item2 = current.StringValue;
+					contextRef = current.StringValue;
 					break;
 				}
 			}
@@ -44,18 +43,14 @@ public class PeriodXfiCall : ExtensionFunctionCall
 			while (enumerator3.MoveNext())
 			{
 				var current3 = (XdmNode)enumerator3.Current;
-				var flag3 = current3.NodeName.LocalName.Equals("id");
-				if (flag3)
+				if (current3.NodeName.LocalName.Equals("id"))
 				{
-					var stringValue = current3.StringValue;
-					var flag4 = stringValue == item2;
-					if (flag4)
+					if (current3.StringValue == contextRef)
 					{
 						var enumerator4 = current2.EnumerateAxis(XdmAxis.Child, new QName("http://www.xbrl.org/2003/instance", "period"));
 						// A matching context with no period child ends the attribute scan, but the
 						// outer loop still checks later contexts.
-						var flag5 = !enumerator4.MoveNext();
-						if (flag5)
+						if (!enumerator4.MoveNext())
 						{
 							break;
 						}

@@ -26,16 +26,13 @@ public class TuplesInInstanceXfiCall : ExtensionFunctionCall
 			{
 				// An unqualified contextRef attribute marks an item, so its
 				// absence marks a tuple candidate.
-				var flag = !current.EnumerateAxis(XdmAxis.Attribute, new QName("", "contextRef")).MoveNext();
-				if (flag)
+				if (!current.EnumerateAxis(XdmAxis.Attribute, new QName("", "contextRef")).MoveNext())
 				{
 					// Children in the instance and linkbase namespaces, such as context and unit,
 					// carry no contextRef but are not tuples, so they are excluded.
-					var flag2 = !current.NodeName.ToXmlQualifiedName().Namespace.Equals("http://www.xbrl.org/2003/instance");
-					if (flag2)
+					if (!current.NodeName.ToXmlQualifiedName().Namespace.Equals("http://www.xbrl.org/2003/instance"))
 					{
-						var flag3 = !current.NodeName.ToXmlQualifiedName().Namespace.Equals("http://www.xbrl.org/2003/linkbase");
-						if (flag3)
+						if (!current.NodeName.ToXmlQualifiedName().Namespace.Equals("http://www.xbrl.org/2003/linkbase"))
 						{
 							list.Add(current);
 						}

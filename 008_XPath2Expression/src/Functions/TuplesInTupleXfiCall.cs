@@ -27,8 +27,7 @@ public class TuplesInTupleXfiCall : ExtensionFunctionCall
 			{
 				// Unlike tuples-in-instance, this applies no namespace filter, because a tuple
 				// holds no context or unit elements.
-				var flag = !current.EnumerateAxis(XdmAxis.Attribute, new QName("", "contextRef")).MoveNext();
-				if (flag)
+				if (!current.EnumerateAxis(XdmAxis.Attribute, new QName("", "contextRef")).MoveNext())
 				{
 					list.Add(current);
 				}
