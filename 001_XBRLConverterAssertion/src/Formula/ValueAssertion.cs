@@ -150,7 +150,7 @@ namespace XBRLConverter.Assertion.Formula {
 
                     solitaryFactVariable[i].SetVariable(GetFactVariable(solitaryFactVariable[i].Name, this));
 
-                    // #149 Функции зависят только от переменных-фактов, объявленных ранее
+                    // Функции зависят только от переменных-фактов, объявленных ранее
                     for (int j = 0; j < solitaryFactVariable[i].VariableDependentFilters.Count; j++)
                     {
                         // По умолчанию значение индекса отфильтрованных фактов по переменной = -1 (т.е. неопределена) до тех пор, пока она не станет определённой 
@@ -436,7 +436,7 @@ namespace XBRLConverter.Assertion.Formula {
                     }
                 }
 
-                // #174 Если не применяется неявный фильтр по вине наличия заполнения из Fallback значения, 
+                // Если не применяется неявный фильтр по вине наличия заполнения из Fallback значения, 
                 // то отбрасываем целиком всю комбинацию, не создавая дополнительно объединённую из fallback и существующих фактов.
                 if (foundNotCoveredAspect)
                 {
