@@ -96,8 +96,6 @@ namespace XBRLConverter.Assertion.Formula {
 
                 try
                 {
-                    DateTime start = DateTime.Now;
-
                     EvaluateFactVariables(variableItems, variableSequences);
                 }
 #pragma warning disable CA1031 // Do not catch general exception types
@@ -207,8 +205,6 @@ namespace XBRLConverter.Assertion.Formula {
 #pragma warning disable CA1031 // Do not catch general exception types
                 try
                 {
-                    DateTime start = DateTime.Now;
-
                     HandledCombinations = new List<FactItem[]>();
 
                     // A false result means combination handling asked to stop, so the extra pass
