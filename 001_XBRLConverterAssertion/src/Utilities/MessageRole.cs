@@ -33,11 +33,11 @@ namespace XBRLConverter.Assertion.Utilities
         public override bool Equals(object obj)
         {
             if (obj == null) return false;
-            MessageRole dvm = obj as MessageRole;
-            if (dvm == null)
+            MessageRole role = obj as MessageRole;
+            if (role == null)
                 return false;
             else
-                return value.Equals(dvm.value);
+                return value.Equals(role.value);
         }
 
         public override int GetHashCode()
