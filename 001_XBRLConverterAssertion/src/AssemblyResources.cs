@@ -22,8 +22,7 @@ namespace XBRLConverter.Assertion
         /// </summary>
         public static string GetName(string Key)
         {
-            String localValue = staticResourceManager.GetString(Key);
-            return localValue;
+            return staticResourceManager.GetString(Key);
         }
     }
 }
