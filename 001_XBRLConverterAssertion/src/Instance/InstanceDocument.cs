@@ -96,8 +96,7 @@ namespace XBRLConverter.Assertion.Instance
         {
             ContextsXdmNode = new Dictionary<string, XdmNode>();
             // Reuses the XDM tree already built, and builds one only when none exists.
-            var xd = ThisXdmNode ?? XPath2Processor.Instance.Processor.NewDocumentBuilder().Build(ThisXDocument.Root.GetXmlNode()); ;
-            ThisXdmNode = xd;
+            ThisXdmNode = ThisXdmNode ?? XPath2Processor.Instance.Processor.NewDocumentBuilder().Build(ThisXDocument.Root.GetXmlNode());
 
             System.Collections.IEnumerator contexts = ThisXdmNode.EnumerateAxis(XdmAxis.Child)
                 .GetFirst<XdmNode>()
@@ -105,10 +104,10 @@ namespace XBRLConverter.Assertion.Instance
             while (contexts.MoveNext())
             {
                 XdmNode context = (XdmNode)contexts.Current;
-                System.Collections.IEnumerator ie2 = context.EnumerateAxis(XdmAxis.Attribute);
-                while (ie2.MoveNext())
+                System.Collections.IEnumerator attributes = context.EnumerateAxis(XdmAxis.Attribute);
+                while (attributes.MoveNext())
                 {
-                    XdmNode node = (XdmNode)ie2.Current;
+                    XdmNode node = (XdmNode)attributes.Current;
                     if (node.NodeName.LocalName.Equals("id"))
                     {
                         // A duplicate context id throws here as well.
