@@ -216,7 +216,7 @@ namespace XBRLConverter.Assertion.Expression
                         }
                         // QName values are otherwise passed to Convert.ChangeType, which throws
                         // for types XmlQualifiedName cannot convert to.
-                        return (T)(object)Convert.ChangeType(qName, typeof(T));
+                        return (T)Convert.ChangeType(qName, typeof(T));
                     }
 
                     return (T)Convert.ChangeType(atomicValue.Value, typeof(T));

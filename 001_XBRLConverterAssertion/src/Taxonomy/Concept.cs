@@ -72,7 +72,7 @@ namespace XBRLConverter.Assertion.Taxonomy
             {
                 // An element with no named type may define an anonymous complex type with simple
                 // content; its restriction base stands in as the type.
-                if ((object)e.Item is localComplexType localComlexTypeItem)
+                if (e.Item is localComplexType localComlexTypeItem)
                 {
                     if (localComlexTypeItem.Items != null &&
                     localComlexTypeItem.ItemsElementName != null &&
@@ -80,7 +80,7 @@ namespace XBRLConverter.Assertion.Taxonomy
                     localComlexTypeItem.ItemsElementName.Length > 0 &&
                     localComlexTypeItem.ItemsElementName[0] == ItemsChoiceType2.simpleContent)
                     {
-                        if ((object)localComlexTypeItem.Items[0] is simpleContent simpleContextItem)
+                        if (localComlexTypeItem.Items[0] is simpleContent simpleContextItem)
                         {
                             if (simpleContextItem.Item is restrictionType restritionTypeItem)
                             {

@@ -73,8 +73,8 @@ public class SEqualXfiCall : ExtensionFunctionCall
         {
             if (item1.IsAtomic() && item2.IsAtomic())
             {
-                GroundedValue x = ((XdmValue)item1).Unwrap();
-                Sequence y = ((XdmValue)item2).Unwrap();
+                GroundedValue x = item1.Unwrap();
+                Sequence y = item2.Unwrap();
                 if (!x.Equals(y))
                 {
                     return false;
@@ -82,8 +82,8 @@ public class SEqualXfiCall : ExtensionFunctionCall
             }
             if (!item1.IsAtomic() && !item2.IsAtomic())
             {
-                XdmNode x = (XdmNode)((XdmValue)item1).Simplify();
-                XdmNode y = (XdmNode)((XdmValue)item2).Simplify();
+                XdmNode x = (XdmNode)item1.Simplify();
+                XdmNode y = (XdmNode)item2.Simplify();
                 var mngr = new XmlNamespaceManager(new NameTable());
                 // Binds each node's prefix to its own namespace so its outer XML can be parsed on
                 // its own; both nodes are parsed the same way.
