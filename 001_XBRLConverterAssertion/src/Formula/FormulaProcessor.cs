@@ -63,7 +63,7 @@ namespace XBRLConverter.Assertion.Formula
 
         public void LogAssertionException(VariableSetAssertion assertion, Exception ex, string message)
         {
-            var aares = new AssertionEvaluationResult
+            var evaluationResult = new AssertionEvaluationResult
             {
                 Id = assertion.Id,
                 Test = assertion.Test,
@@ -72,18 +72,18 @@ namespace XBRLConverter.Assertion.Formula
             // has been supplied for variable", so the rest of the message, including the variable
             // name, is kept.
             if (ex.Message.StartsWith("No value has been supplied for variable"))
-                aares.Messages.Add(new DefaultMessage("Не задано значение переменной" + ex.Message.Substring(39, ex.Message.Length - 39)));
+                evaluationResult.Messages.Add(new DefaultMessage("Не задано значение переменной" + ex.Message.Substring(39, ex.Message.Length - 39)));
             else
-                aares.Messages.Add(new DefaultMessage($"{ex.Message}"));
+                evaluationResult.Messages.Add(new DefaultMessage($"{ex.Message}"));
 
             // ex has already been dereferenced above, so a null ex throws before reaching this
             // check.
             if (ex != null)
-                aares.ExtendedMessage = $"{ex.Message}";
+                evaluationResult.ExtendedMessage = $"{ex.Message}";
 
             if (assertion.MessageUnsatisfiedSeverity != null)
-                aares.TaxonomySeverityId = assertion.MessageUnsatisfiedSeverity.HrefResourceId;
-            AddFailure(aares);
+                evaluationResult.TaxonomySeverityId = assertion.MessageUnsatisfiedSeverity.HrefResourceId;
+            AddFailure(evaluationResult);
         }
 
         /// <summary>
