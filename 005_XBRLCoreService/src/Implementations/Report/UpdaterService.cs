@@ -20,7 +20,7 @@ namespace XBRLCoreService.Implementations.Report
         private readonly IUpdateMatcherService updateMatcherService;
         private readonly IStructureTableService structureTableService;
         private readonly IStorage reportStorage;
-        private readonly ICalculateIndicatorsService сalculateIndicatorsService;
+        private readonly ICalculateIndicatorsService calculateIndicatorsService;
 
         private readonly string name = "UpdaterService";
 
@@ -29,7 +29,7 @@ namespace XBRLCoreService.Implementations.Report
             updateMatcherService = serviceProvider.GetService<IUpdateMatcherService>();
             structureTableService = serviceProvider.GetService<IStructureTableService>();
             reportStorage = serviceProvider.GetService<IStorage, ReportFileStorage>();
-            сalculateIndicatorsService = serviceProvider.GetService<ICalculateIndicatorsService>();
+            calculateIndicatorsService = serviceProvider.GetService<ICalculateIndicatorsService>();
         }
 
         public async Task UpdateAsync(string reportId, XBRLCoreDomain.Report.UpdatedReport updatedReport)
@@ -54,7 +54,7 @@ namespace XBRLCoreService.Implementations.Report
             if (table.Constraint.HasCalculated)
             {
                 // Для таблиц с вычисляемыми значениями пересчитываем значения в отчете.
-                report = await сalculateIndicatorsService.EvaluateAG_ControlsAsync(report, new CalculateIndicatorsEvaluator(), updatedReport.RoleName);
+                report = await calculateIndicatorsService.EvaluateAG_ControlsAsync(report, new CalculateIndicatorsEvaluator(), updatedReport.RoleName);
             }
 
             // Факты с пустыми значениями удаляются из отчета.
