@@ -14,7 +14,7 @@ public record PpodLogInfo {
     public PpodLogInfo() {
         Subject = "defaultUser";
         Action = "xbrlcoreAction";
-        Оbject = "xbrlcore";
+        Object = "xbrlcore";
         // K gives the local offset, and removing colons turns a time of 14:05:09 with +03:00 into
         // 140509 and +0300. The value comes from a separate Now call than LocalDate.
         DateZone = DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss.fffK").Replace(":","");
@@ -52,7 +52,7 @@ public record PpodLogInfo {
     ///     Объект
     /// </summary>
     [JsonProperty("PPOD_object")]
-    public string? Оbject { get; set; }
+    public string? Object { get; set; }
     /// <summary>
     ///     ID объекта
     /// </summary>
