@@ -36,14 +36,11 @@ namespace XBRLCore.Controllers
         [HttpGet]
         public async Task<IActionResult> GetAllCacheFiles()
         {
-            var fileResult = await AspectFileRequestAsync(async () =>
+            return await AspectFileRequestAsync(async () =>
             {
-                var logStream = await logService.GetCacheFilesAsync(string.Empty, string.Empty);
-                return logStream;
+                return await logService.GetCacheFilesAsync(string.Empty, string.Empty);
 
             }, $"cache.zip", controllerName);
-
-            return fileResult;
         }
 
         [HttpGet]
@@ -55,8 +52,7 @@ namespace XBRLCore.Controllers
 
             return await AspectFileRequestAsync(async () =>
             {
-                var logStream = await logService.GetCacheFilesAsync(taxonomyId, entryPoint);
-                return logStream;
+                return await logService.GetCacheFilesAsync(taxonomyId, entryPoint);
 
             }, $"cache.zip", controllerName);
         }
@@ -65,14 +61,11 @@ namespace XBRLCore.Controllers
         [HttpGet]
         public async Task<IActionResult> GetReportFile([Required] string reportId)
         {
-            var fileResult = await AspectFileRequestAsync(async () =>
+            return await AspectFileRequestAsync(async () =>
             {
-                var logStream = await logService.GetReportFileAsync(reportId);
-                return logStream;
+                return await logService.GetReportFileAsync(reportId);
 
             }, "Report_" + reportId + ".zip", controllerName);
-
-            return fileResult;
         }
 
         [HttpGet]
@@ -111,14 +104,11 @@ namespace XBRLCore.Controllers
         [HttpGet]
         public async Task<IActionResult> GetTestInfo([Required] string reportId)
         {
-            var fileResult = await AspectFileRequestAsync(async () =>
+            return await AspectFileRequestAsync(async () =>
             {
-                var logStream = await testInfoService.GetTestInfoAsync(reportId);
-                return logStream;
+                return await testInfoService.GetTestInfoAsync(reportId);
 
             }, "Test_" + reportId + ".zip", controllerName);
-
-            return fileResult;
         }
     }
 }
