@@ -155,8 +155,7 @@ internal sealed class ParameterProvider
 
         var expression = XPath2ExpressionFactory.Instance.GetExpression(parameter.Select);
         var expressionContext = XPath2ExpressionContextFactory.Instance.GetExpressionContext(context);
-        var result = expression.EvaluateExpression(expressionContext, expressionParameters);
-        return result;
+        return expression.EvaluateExpression(expressionContext, expressionParameters);
     }
 
     public string EvaluateExpression(string expression, List<IExpressionVariable> parameters)

@@ -107,8 +107,7 @@ namespace XBRLTaxonomy.Taxonomy
 
             IExpressionContext expressionContext = XPath2ExpressionContextFactory.Instance.GetExpressionContext(context);
 
-            var value = XPath2ExpressionFactory.Instance.GetExpression(Select).EvaluateExpression(expressionContext, variables);
-            return value;
+            return XPath2ExpressionFactory.Instance.GetExpression(Select).EvaluateExpression(expressionContext, variables);
         }
     }
 }

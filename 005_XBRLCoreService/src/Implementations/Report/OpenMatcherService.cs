@@ -48,8 +48,7 @@ public class OpenMatcherService : IOpenMatcherService
         var column = GetCoordinate(TreeCellsIterator.FindById(table.Columns, treeIds[1]), underlyingTemplate);
         var row = GetCoordinate(TreeCellsIterator.FindById(table.Rows, treeIds[0]), underlyingTemplate);
         var zAsix = HasZAsix(treeIds) ? GetCoordinate(TreeCellsIterator.FindById(table.ZAxies, treeIds[2]), underlyingTemplate) : null;
-        var cell = new Cell(column, row, zAsix);
-        return cell;
+        return new Cell(column, row, zAsix);
     }
 
     private Coordinate GetCoordinate(HeaderItem headerItem, UniData reportValue, Coordinate? child = null)
