@@ -3,6 +3,7 @@ using XBRLConverter.Assertion.Formula.Filters;
 using XBRLConverter.Assertion.LogData;
 using XBRLTaxonomy.Taxonomy;
 using XBRLTaxonomy.Utilities;
+using XBRLCoreService.Utilities;
 
 namespace XBRLCoreService.Implementations.Calculate.DimensionValue
 {
@@ -22,7 +23,7 @@ namespace XBRLCoreService.Implementations.Calculate.DimensionValue
             // The reporting-subject axis is fixed to the summary member, and all other dimensions
             // are copied from the object variable context.
             if (dimensionName == "ID_SubjectReportingTaxis" && dimensionPrefix == "dim-int")
-                return "Свод";
+                return Constants.Summary;
 
             // Asked for typed dimensions only (their value is in Dimension.Value), as in CalculateIndicatorsEvaluator.
             return Variables.FirstOrDefault(x => x.Id.StartsWith("OBJFV_", StringComparison.Ordinal)).Context.ContextAxis.Where(x => x.MemberType == MemberType.Typed)

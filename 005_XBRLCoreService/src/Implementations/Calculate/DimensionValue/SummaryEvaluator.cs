@@ -1,3 +1,5 @@
+using XBRLCoreService.Utilities;
+
 namespace XBRLCoreService.Implementations.Calculate.DimensionValue
 {
     /// <summary>
@@ -12,7 +14,7 @@ namespace XBRLCoreService.Implementations.Calculate.DimensionValue
 
         internal override string GetDimensionValue(string dimensionPrefix, string dimensionName)
         {
-            return "Свод";
+            return Constants.Summary;
         }
     }
 }
