@@ -3,7 +3,7 @@ namespace XBRLCoreDomain.Configuration;
 public static class GcConstants
 {
     /// <summary>
-    /// Value in milliseconds if used as a timer period: 12000 gives 12 seconds.
+    /// Number of contexts or facts the XBRL export writes between flushes and generation-0 collections.
     /// </summary>
     public const int FlushInterval = 12000;
 }

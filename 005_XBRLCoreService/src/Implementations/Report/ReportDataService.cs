@@ -5,6 +5,7 @@ using XBRLCoreDomain.Period;
 using XBRLCoreDomain.Report;
 using XBRLCoreDomain.Table.CellItem;
 using XBRLCoreDomain.XbrlSchema;
+using XBRLCoreDomain.Configuration;
 using XBRLCoreService.Implementations.Caching;
 using XBRLCoreService.Implementations.IO;
 using Newtonsoft.Json;
@@ -174,7 +175,7 @@ public class ReportDataService : IReportDataService
                 WriteContext(writer, uniData, contextId, report, typedIdMaps); 
                 // Counts only new contexts. After every 12000th context, buffered XML is flushed
                 // and a generation-0 collection is run to limit memory on large reports.
-                if (contextNum % 12000 == 0) 
+                if (contextNum % GcConstants.FlushInterval == 0) 
                 {
                     await writer.FlushAsync();
                     GC.Collect(0);
@@ -210,7 +211,7 @@ public class ReportDataService : IReportDataService
             
             // Counts every streamed fact, including facts without a matching context, so flushes
             // happen every 12000 facts read.
-            if (++factCounter % 12000 == 0) 
+            if (++factCounter % GcConstants.FlushInterval == 0) 
             {
                 await writer.FlushAsync();
                 GC.Collect(0);
