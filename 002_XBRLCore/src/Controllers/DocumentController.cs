@@ -192,7 +192,7 @@ namespace XBRLCore.Controllers
             Logger.LogInformation("Создание консолидированного отчета. reportId=" + reportId + "; reports=" + reports.ToJson());
 
             return await AspectFuncRequestAsync<IEnumerable<string>>(nameof(Сonsolidated), controllerName,
-                async state => await importService.ConsoidatedAsync(new СonsolidatedDTO()
+                async state => await importService.ConsoidatedAsync(new ConsolidatedDTO()
                 {
                     ReportId = reportId,
                     ImportedReportsIds = reports
@@ -208,7 +208,7 @@ namespace XBRLCore.Controllers
             Logger.LogInformation("Создание сводного отчета. reportId=" + reportId + "; reports=" + reports.ToJson());
 
             return await AspectFuncRequestAsync<IEnumerable<string>>(nameof(Summary), controllerName,
-                async state => await importService.SummaryAsync(new СonsolidatedDTO()
+                async state => await importService.SummaryAsync(new ConsolidatedDTO()
                 {
                     ReportId = reportId,
                     ImportedReportsIds = reports

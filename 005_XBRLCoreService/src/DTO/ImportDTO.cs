@@ -4,11 +4,11 @@ public record ImportDto
 {
     public ImportDto() { }
 
-    public ImportDto(СonsolidatedDTO сonsolidatedDTO)
+    public ImportDto(ConsolidatedDTO consolidatedDTO)
     {
         // Imports built from a consolidated DTO always overwrite the existing report.
         Rewrite = true;
-        CheckBelonging = сonsolidatedDTO.CheckBelonging;
+        CheckBelonging = consolidatedDTO.CheckBelonging;
     }
     #region P R O P S
     public string ReportId { get; set; }

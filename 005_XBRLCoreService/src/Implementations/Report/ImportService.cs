@@ -34,7 +34,7 @@ namespace XBRLCoreService.Implementations.Report
 		private readonly IStructureTableService structureTableService;
 		private readonly InstanceProvider instanceFactory = new InstanceProvider();
 		private readonly IImportContentService importContentService;
-		private readonly ICalculateIndicatorsService сalculateIndicatorsService;
+		private readonly ICalculateIndicatorsService calculateIndicatorsService;
 		private readonly IUnidataTemplatePreparator unidataTemplatePreparator;
 		private List<TreeBasedTable> tables = new List<TreeBasedTable>();
 		private readonly string name = "ImportService";
@@ -45,29 +45,29 @@ namespace XBRLCoreService.Implementations.Report
 			reportStorage = serviceProvider.GetService<IStorage, ReportFileStorage>();
 			transformService = serviceProvider.GetService<ITransformService>();
 			structureTableService = serviceProvider.GetService<IStructureTableService>();
-			сalculateIndicatorsService = serviceProvider.GetService<ICalculateIndicatorsService>();
+			calculateIndicatorsService = serviceProvider.GetService<ICalculateIndicatorsService>();
 			unidataTemplatePreparator = serviceProvider.GetService<IUnidataTemplatePreparator>();
 		}
 
 		/// <summary>
 		/// Консолидация.
 		/// </summary>
-		/// <param name="сonsolidatedDTO">Набор данных для консолидации.</param>
+		/// <param name="consolidatedDTO">Набор данных для консолидации.</param>
 		/// <returns>Массив ошибок.</returns>
-		public async Task<IEnumerable<string>> ConsoidatedAsync(СonsolidatedDTO сonsolidatedDTO, IState state)
+		public async Task<IEnumerable<string>> ConsoidatedAsync(ConsolidatedDTO consolidatedDTO, IState state)
 		{
-			state.Next($"Поиск исходного отчета {сonsolidatedDTO.ReportId}");
-			var baseReport = await reportStorage.FindObjectAsync<XBRLCoreDomain.Report.Report>(сonsolidatedDTO.ReportId);
+			state.Next($"Поиск исходного отчета {consolidatedDTO.ReportId}");
+			var baseReport = await reportStorage.FindObjectAsync<XBRLCoreDomain.Report.Report>(consolidatedDTO.ReportId);
 			state.Next($"Поиск импортируемых отчетов");
 			// Imported reports are fetched in parallel; WhenAll keeps the order of
 			// ImportedReportsIds, so they are imported in that order.
-			var importedReports = await Task.WhenAll(сonsolidatedDTO.ImportedReportsIds.Select(id => reportStorage.FindObjectAsync<XBRLCoreDomain.Report.Report>(id)));
-			var importErrors = await ImportReportsContentAsync(baseReport, importedReports, new ImportDto(сonsolidatedDTO), state);
+			var importedReports = await Task.WhenAll(consolidatedDTO.ImportedReportsIds.Select(id => reportStorage.FindObjectAsync<XBRLCoreDomain.Report.Report>(id)));
+			var importErrors = await ImportReportsContentAsync(baseReport, importedReports, new ImportDto(consolidatedDTO), state);
 
 			state.Next("Расчет показателей");
 			// Indicators are recalculated only after all content is imported, so the evaluator
 			// sees the merged data.
-			baseReport = await сalculateIndicatorsService.EvaluateAG_ControlsAsync(baseReport, new ConsolidatedEvaluator());
+			baseReport = await calculateIndicatorsService.EvaluateAG_ControlsAsync(baseReport, new ConsolidatedEvaluator());
 
 			// The saved report is the instance returned by the evaluator, not the one loaded at
 			// the start.
@@ -191,28 +191,28 @@ namespace XBRLCoreService.Implementations.Report
 		/// <summary>
 		/// Суммирование.
 		/// </summary>
-		/// <param name="сonsolidatedDTO">Набор данных для суммирования.</param>
+		/// <param name="consolidatedDTO">Набор данных для суммирования.</param>
 		/// <returns>Массив ошибок.</returns>
-		public async Task<IEnumerable<string>> SummaryAsync(СonsolidatedDTO сonsolidatedDTO, IState state)
+		public async Task<IEnumerable<string>> SummaryAsync(ConsolidatedDTO consolidatedDTO, IState state)
 		{
-			state.Next($"Поиск исходного отчета {сonsolidatedDTO.ReportId}");
-			var report = await reportStorage.FindObjectAsync<XBRLCoreDomain.Report.Report>(сonsolidatedDTO.ReportId);
+			state.Next($"Поиск исходного отчета {consolidatedDTO.ReportId}");
+			var report = await reportStorage.FindObjectAsync<XBRLCoreDomain.Report.Report>(consolidatedDTO.ReportId);
 			state.Next($"Поиск импортируемых отчетов");
-			var importedReports = await Task.WhenAll(сonsolidatedDTO.ImportedReportsIds.Select(x => reportStorage.FindObjectAsync<XBRLCoreDomain.Report.Report>(x)));
-			var importDto = new ImportDto(сonsolidatedDTO);
+			var importedReports = await Task.WhenAll(consolidatedDTO.ImportedReportsIds.Select(x => reportStorage.FindObjectAsync<XBRLCoreDomain.Report.Report>(x)));
+			var importDto = new ImportDto(consolidatedDTO);
 			var importErrors = await ImportReportsContentAsync(report, importedReports, importDto, state);
 
 			state.Next("Расчет показателей");
 			// Summary indicators are calculated before the clearing step, so totals are computed
 			// from the full data and not only the "Свод" facts.
-			report = await сalculateIndicatorsService.EvaluateAG_ControlsAsync(report, new SummaryEvaluator());
+			report = await calculateIndicatorsService.EvaluateAG_ControlsAsync(report, new SummaryEvaluator());
 
 			state.Next("Удаление всех данных, не содержащих значение typedMember \"Свод\"");
 			ClearUnnecessaryDataAndOpenDimension(report);
 
 			// After recalculation and clearing, only the first imported report is imported again;
 			// the errors from this second pass are not returned.
-			сonsolidatedDTO.ImportedReportsIds = сonsolidatedDTO.ImportedReportsIds.Take(1).ToList();
+			consolidatedDTO.ImportedReportsIds = consolidatedDTO.ImportedReportsIds.Take(1).ToList();
 			await ImportReportsContentAsync(report, importedReports.Take(1), importDto, state);
 
 			await reportStorage.SaveObjectAsync(report, report.Id);
@@ -230,8 +230,8 @@ namespace XBRLCoreService.Implementations.Report
 				// A fact is kept only when every typed member's value maps to "Свод" in the
 				// report's open dimensions; a fact with no typed members passes both checks and is
 				// kept.
-				if (typedMembers.All(x => report.OpenDimensions.TryGetValue(x.Dimension.ToString(), out var d) && d.TryGetValue(x.Value, out var v) && v == "Свод")
-					&& typedMembers.All(x => report.OpenDimensions[x.Dimension.ToString()][x.Value] == "Свод"))
+				if (typedMembers.All(x => report.OpenDimensions.TryGetValue(x.Dimension.ToString(), out var d) && d.TryGetValue(x.Value, out var v) && v == Constants.Summary)
+					&& typedMembers.All(x => report.OpenDimensions[x.Dimension.ToString()][x.Value] == Constants.Summary))
 				{
 					foreach (var typedMember in typedMembers)
 					{

@@ -3,7 +3,7 @@ namespace XBRLCoreService.DTO;
 /// <summary>
 /// Отчет и отчеты, данные которых сводятся в него (консолидация, свод)
 /// </summary>
-public record СonsolidatedDTO
+public record ConsolidatedDTO
 {
     public string ReportId { get; set; }
 
