@@ -31,7 +31,7 @@ public class CalculatedCellsTests(AppFixture app)
         await AppFixture.OkAsync(await client.PostAsync($"/api/Document/Update?reportId={id}", new StringContent(JsonSerializer.Serialize(update), Encoding.UTF8, "application/json")));
 
     [Fact]
-    public async Task J11_Update_recomputes_the_calculated_cell_of_the_table()
+    public async Task Update_recomputes_the_calculated_cell_of_the_table()
     {
         await client.GetAsync($"/api/Taxonomy/Delete?taxonomyId={Version}");
         await AppFixture.OkAsync(await client.PostAsync("/api/Taxonomy/Register", AppFixture.FileForm("taxonomy", CalcPackage(), "calc.zip")));

@@ -74,7 +74,7 @@ public class ReportJobTests(AppFixture app)
     private async Task<string> ExportAsync(string id) => await AppFixture.OkAsync(await client.GetAsync($"/api/Document/GetXmlXbrlFile?reportId={id}"));
 
     [Fact]
-    public async Task J7_Create_makes_an_empty_report_whose_units_can_be_set()
+    public async Task Create_makes_an_empty_report_whose_units_can_be_set()
     {
         await app.EnsureTaxonomyAsync();
         Assert.Equal(HttpStatusCode.UnprocessableEntity, (await client.PostAsync("/api/Document/Create", CreateForm(NewId("bad"), "31.12.2024"))).StatusCode);
@@ -94,7 +94,7 @@ public class ReportJobTests(AppFixture app)
     }
 
     [Fact]
-    public async Task J8_Uploads_turn_an_instance_into_a_report()
+    public async Task Uploads_turn_an_instance_into_a_report()
     {
         var file = await UploadAsync(NewId("file"));
         Assert.Equal(HttpStatusCode.UnprocessableEntity, (await client.PostAsync("/api/Document/UploadStream?refPeriodEnd=31.12.2024", new ByteArrayContent(Instance()))).StatusCode);
@@ -106,7 +106,7 @@ public class ReportJobTests(AppFixture app)
     }
 
     [Fact]
-    public async Task J9_Reports_are_listed_inspected_and_deleted()
+    public async Task Reports_are_listed_inspected_and_deleted()
     {
         string a = await UploadAsync(NewId("list")), b = await UploadAsync(NewId("list")), c = await UploadAsync(NewId("list"));
         Has(await AppFixture.OkAsync(await client.GetAsync("/api/Document/List")), a, b, c);
@@ -134,7 +134,7 @@ public class ReportJobTests(AppFixture app)
     }
 
     [Fact]
-    public async Task J10_Open_fills_the_tables_with_the_report_values()
+    public async Task Open_fills_the_tables_with_the_report_values()
     {
         var id = await UploadAsync(NewId("open"));
         var first = JsonDocument.Parse(await AppFixture.OkAsync(await client.GetAsync($"/api/Document/First?reportId={id}"))).RootElement;
@@ -153,7 +153,7 @@ public class ReportJobTests(AppFixture app)
     }
 
     [Fact]
-    public async Task J11_Update_stores_entered_cells_and_open_rows()
+    public async Task Update_stores_entered_cells_and_open_rows()
     {
         var id = await UploadAsync(NewId("update"));
         var t1 = await OpenAsync(id, T1);
@@ -200,7 +200,7 @@ public class ReportJobTests(AppFixture app)
     private static string StoredReport(string id) => Path.Combine(AppContext.BaseDirectory, "reports", id, "Report.json");
 
     [Fact]
-    public async Task J12_Imports_bring_facts_into_the_target()
+    public async Task Imports_bring_facts_into_the_target()
     {
         await app.EnsureTaxonomyAsync();
         var target = NewId("target");
@@ -230,7 +230,7 @@ public class ReportJobTests(AppFixture app)
     }
 
     [Fact]
-    public async Task J13_Export_writes_the_report_as_XBRL()
+    public async Task Export_writes_the_report_as_XBRL()
     {
         var id = await UploadAsync(NewId("export"));
         var t1 = await OpenAsync(id, T1);
@@ -267,7 +267,7 @@ public class ReportJobTests(AppFixture app)
     }
 
     [Fact]
-    public async Task J14_MatrixExport_holds_the_entered_values()
+    public async Task MatrixExport_holds_the_entered_values()
     {
         var id = await UploadAsync(NewId("matrix"));
         var t1 = await OpenAsync(id, T1);

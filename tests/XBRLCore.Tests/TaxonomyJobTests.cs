@@ -38,7 +38,7 @@ public class TaxonomyJobTests(AppFixture app)
         app.Client().PostAsync("/api/Taxonomy/Register" + query, AppFixture.FileForm("taxonomy", zip, "taxonomy.zip"));
 
     [Fact]
-    public async Task J1_register_conflict_update_and_bad_archives()
+    public async Task register_conflict_update_and_bad_archives()
     {
         var client = app.Client();
         var registered = await Json(await Register(AppFixture.TaxonomyZip("2.1"), "?taxonomyHash=h1"));
@@ -68,7 +68,7 @@ public class TaxonomyJobTests(AppFixture app)
     }
 
     [Fact]
-    public async Task J2_list_info_download_and_description_by_entry_point()
+    public async Task list_info_download_and_description_by_entry_point()
     {
         await app.EnsureTaxonomyAsync();
         var client = app.Client();
@@ -90,7 +90,7 @@ public class TaxonomyJobTests(AppFixture app)
     }
 
     [Fact]
-    public async Task J3_entry_points_and_their_tree()
+    public async Task entry_points_and_their_tree()
     {
         await app.EnsureTaxonomyAsync();
         var client = app.Client();
@@ -107,7 +107,7 @@ public class TaxonomyJobTests(AppFixture app)
     }
 
     [Fact]
-    public async Task J4_delete_taxonomy_and_caches()
+    public async Task delete_taxonomy_and_caches()
     {
         await app.EnsureTaxonomyAsync();
         var client = app.Client();
@@ -148,7 +148,7 @@ public class TaxonomyJobTests(AppFixture app)
     }
 
     [Fact]
-    public async Task J5_xsd_zip_goes_to_xsd_tax_and_is_served_by_entry_point()
+    public async Task xsd_zip_goes_to_xsd_tax_and_is_served_by_entry_point()
     {
         var xsd = File.ReadAllText(AppFixture.DataPath("taxonomy", "www.example.com", "xbrl", "ep", "2024-01-01", "ep_test.xsd"));
         var loaded = await Register(Zip(("ep_test.xsd", xsd)));
@@ -164,7 +164,7 @@ public class TaxonomyJobTests(AppFixture app)
     }
 
     [Fact]
-    public async Task J6_roles_tables_and_global_parameters()
+    public async Task roles_tables_and_global_parameters()
     {
         await app.EnsureTaxonomyAsync();
         var client = app.Client();
@@ -202,7 +202,7 @@ public class TaxonomyJobTests(AppFixture app)
     }
 
     [Fact]
-    public async Task J16_parameters_expressions_and_xpath()
+    public async Task parameters_expressions_and_xpath()
     {
         await app.EnsureTaxonomyAsync();
         var client = app.Client();
