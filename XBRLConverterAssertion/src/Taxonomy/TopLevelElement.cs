@@ -7,7 +7,7 @@ using System.Xml.Serialization;
 namespace XBRLConverter.Assertion.Taxonomy
 {
     // The part of the XML Schema object model that Concept reads. It has the XML shape of
-    // XBRLTaxonomy's www_w3_org_2001_XMLSchema classes, which 005 converts into these by an
+    // XBRLTaxonomy's www_w3_org_2001_XMLSchema classes, which XBRLCoreService converts into these by an
     // XmlSerializer round trip.
 
     /// <remarks/>
