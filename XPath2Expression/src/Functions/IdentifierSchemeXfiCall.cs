@@ -12,10 +12,10 @@ namespace XPath2Expression.Functions
     {
         public override XdmValue Call(XdmValue[] arguments, DynamicContext context)
         {
-            string str1 = (string)null;
+            string str1 = null;
             // An absent argument yields the empty sequence rather than a string.
             if (!arguments.Any<XdmValue>() || arguments[0].Count == 0)
-                return (XdmValue)XdmEmptySequence.Instance;
+                return XdmEmptySequence.Instance;
             IEnumerator enumerator = ((XdmNode)arguments[0]).EnumerateAxis(XdmAxis.Attribute);
             while (enumerator.MoveNext())
             {
@@ -23,9 +23,9 @@ namespace XPath2Expression.Functions
                 // If several attributes share the local name, the last one read wins; with none, a
                 // null string is wrapped.
                 if (current.NodeName.LocalName == "scheme")
-                    str1 = ((XdmItem)current).StringValue;
+                    str1 = current.StringValue;
             }
-            return (XdmValue)new XdmAtomicValue(str1);
+            return new XdmAtomicValue(str1);
         }
     }
 }

@@ -9,7 +9,7 @@ namespace XPath2Expression.Functions
         {
             // The string value of the element is its whole text content, including any descendant
             // text.
-            return arguments.Any<XdmValue>() && !(arguments[0] is XdmEmptySequence) ? (XdmValue)new XdmAtomicValue(((XdmItem)(XdmNode)arguments[0]).StringValue) : XdmEmptySequence.Instance;
+            return arguments.Any<XdmValue>() && !(arguments[0] is XdmEmptySequence) ? new XdmAtomicValue(((XdmNode)arguments[0]).StringValue) : XdmEmptySequence.Instance;
         }
     }
 }

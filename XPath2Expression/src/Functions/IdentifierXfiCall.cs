@@ -18,7 +18,7 @@ namespace XPath2Expression.Functions
             // Stays null when no matching context or identifier is found.
             XdmNode node = null;
             if (!arguments.Any<XdmValue>() || arguments[0] is XdmEmptySequence)
-                return (XdmValue)XdmEmptySequence.Instance;
+                return XdmEmptySequence.Instance;
             var enumerator1 = ((XdmNode)arguments[0]).EnumerateAxis(XdmAxis.Attribute);
             string str1 = "";
             while (enumerator1.MoveNext())
@@ -28,7 +28,7 @@ namespace XPath2Expression.Functions
                 // against stays empty.
                 if (current.NodeType == XmlNodeType.Attribute && current.NodeName.LocalName == "contextRef")
                 {
-                    str1 = ((XdmItem)current).StringValue;
+                    str1 = current.StringValue;
                     break;
                 }
             }
@@ -42,7 +42,7 @@ namespace XPath2Expression.Functions
                 while (enumerator3.MoveNext())
                 {
                     XdmNode current2 = (XdmNode)enumerator3.Current;
-                    if (current2.NodeName.LocalName == "id" && ((XdmItem)current2).StringValue == str1)
+                    if (current2.NodeName.LocalName == "id" && current2.StringValue == str1)
                     {
                         // The first identifier found at any depth under the matching context is
                         // taken.
@@ -59,8 +59,8 @@ namespace XPath2Expression.Functions
                 }
             }
             if (node == null)
-                return (XdmValue)XdmEmptySequence.Instance;
-            return (XdmValue)node;
+                return XdmEmptySequence.Instance;
+            return node;
         }
     }
 }

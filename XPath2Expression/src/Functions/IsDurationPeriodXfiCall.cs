@@ -14,12 +14,12 @@ namespace XPath2Expression.Functions
         {
             bool flag = false;
             if (!arguments.Any<XdmValue>() || arguments[0] is XdmEmptySequence)
-                return (XdmValue)XdmEmptySequence.Instance;
+                return XdmEmptySequence.Instance;
             XdmNode xdmNode = (XdmNode)arguments[0];
             // The && binds tighter than ||, so forever alone is enough.
             if (xdmNode.EnumerateAxis(XdmAxis.Child, new QName("http://www.xbrl.org/2003/instance", "startDate")).MoveNext() && xdmNode.EnumerateAxis(XdmAxis.Child, new QName("http://www.xbrl.org/2003/instance", "endDate")).MoveNext() || xdmNode.EnumerateAxis(XdmAxis.Child, new QName("http://www.xbrl.org/2003/instance", "forever")).MoveNext())
                 flag = true;
-            return (XdmValue)new XdmAtomicValue(flag);
+            return new XdmAtomicValue(flag);
         }
     }
 }

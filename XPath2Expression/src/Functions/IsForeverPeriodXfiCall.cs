@@ -13,10 +13,10 @@ namespace XPath2Expression.Functions
         {
             bool flag = false;
             if (!arguments.Any<XdmValue>() || arguments[0] is XdmEmptySequence)
-                return (XdmValue)XdmEmptySequence.Instance;
+                return XdmEmptySequence.Instance;
             if (((XdmNode)arguments[0]).EnumerateAxis(XdmAxis.Child, new QName("http://www.xbrl.org/2003/instance", "forever")).MoveNext())
                 flag = true;
-            return (XdmValue)new XdmAtomicValue(flag);
+            return new XdmAtomicValue(flag);
         }
     }
 }

@@ -15,9 +15,9 @@ namespace XPath2Expression.Functions
     {
         public override XdmValue Call(XdmValue[] arguments, DynamicContext context)
         {
-            string dateStr = (string)null;
+            string dateStr = null;
             if (!arguments.Any<XdmValue>() || arguments[0] is XdmEmptySequence)
-                return (XdmValue)XdmEmptySequence.Instance;
+                return XdmEmptySequence.Instance;
             IEnumerator enumerator = ((XdmNode)arguments[0]).EnumerateAxis(XdmAxis.Child);
             while (enumerator.MoveNext())
             {
@@ -28,7 +28,7 @@ namespace XPath2Expression.Functions
                     // Names are matched by local name only, whatever their namespace.
                     if (localName == "endDate" || localName == "instant")
                     {
-                        dateStr = ((XdmItem)current).StringValue;
+                        dateStr = current.StringValue;
                         break;
                     }
                 }
@@ -43,7 +43,7 @@ namespace XPath2Expression.Functions
             // When the text does not parse, a null value is returned.
             if (DateTime.TryParse(dateStr, out result))
                 xdmAtomicValue = new XdmAtomicValue(result);
-            return (XdmValue)xdmAtomicValue;
+            return xdmAtomicValue;
         }
     }
 }

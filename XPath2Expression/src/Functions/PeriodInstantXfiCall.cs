@@ -13,22 +13,22 @@ namespace XPath2Expression.Functions
     {
         public override XdmValue Call(XdmValue[] arguments, DynamicContext context)
         {
-            string str = (string)null;
+            string str = null;
             if (!arguments.Any<XdmValue>() || arguments[0] is XdmEmptySequence)
-                return (XdmValue)XdmEmptySequence.Instance;
+                return XdmEmptySequence.Instance;
             IEnumerator enumerator = ((XdmNode)arguments[0]).EnumerateAxis(XdmAxis.Child, new QName("http://www.xbrl.org/2003/instance", "instant"));
             if (enumerator == null || !enumerator.MoveNext())
             {
                 throw new XfiException("error xfie:PeriodIsNotInstant");
             }
             // With no instant child, the PeriodIsNotInstant error is raised.
-            str = ((XdmItem)(XdmNode)enumerator.Current).StringValue;
+            str = ((XdmNode)enumerator.Current).StringValue;
             XdmAtomicValue xdmAtomicValue = (XdmAtomicValue)null;
             DateTime result;
             // TryParse follows .NET culture rules rather than the XML Schema lexical form.
             if (DateTime.TryParse(str, out result))
                 xdmAtomicValue = new XdmAtomicValue(result);
-            return (XdmValue)xdmAtomicValue;
+            return xdmAtomicValue;
         }
     }
 }
