@@ -37,7 +37,7 @@ public class FactDimensionSequal2XfiCall : ExtensionFunctionCall
             if (dim1 is not null && dim2 is not null)
             {
 
-                if (((XdmItem)dim1).StringValue == ((XdmItem)dim2).StringValue)
+                if (dim1.StringValue == dim2.StringValue)
                 {
                     return new XdmAtomicValue(true);
                 }
@@ -72,7 +72,7 @@ public class FactDimensionSequal2XfiCall : ExtensionFunctionCall
             while (node1Dimension.MoveNext())
             {
                 var att = (XdmNode)node1Dimension.Current;
-                if (att.NodeName.LocalName.Equals("dimension") &&  ((XdmItem)att).StringValue == dimension)
+                if (att.NodeName.LocalName.Equals("dimension") &&  att.StringValue == dimension)
                 {
                     return xdmNode1;
                 }
@@ -95,7 +95,7 @@ public class FactDimensionSequal2XfiCall : ExtensionFunctionCall
             var attribute = (XdmNode)attributes.Current;
             if (attribute.NodeType == XmlNodeType.Attribute && attribute.NodeName.LocalName.Equals("contextRef"))
             {
-                idA = ((XdmItem)attribute).StringValue;
+                idA = attribute.StringValue;
                 break;
             }
         }
@@ -109,7 +109,7 @@ public class FactDimensionSequal2XfiCall : ExtensionFunctionCall
             while (attContext.MoveNext())
             {
                 var att = (XdmNode)attContext.Current;
-                if (att.NodeName.LocalName.Equals("id") && ((XdmItem)att).StringValue == idA)
+                if (att.NodeName.LocalName.Equals("id") && att.StringValue == idA)
                 {
                     return begind;
                 }

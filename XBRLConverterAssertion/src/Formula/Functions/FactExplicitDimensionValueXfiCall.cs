@@ -30,7 +30,7 @@ public class FactExplicitDimensionValueXfiCall : ExtensionFunctionCall
                 var attribute = (XdmNode)attributesFact.Current;
                 if (attribute.NodeType == XmlNodeType.Attribute && attribute.NodeName.LocalName.Equals("contextRef"))
                 {
-                    idA = ((XdmItem)attribute).StringValue;
+                    idA = attribute.StringValue;
                     break;
                 }
             }
@@ -45,7 +45,7 @@ public class FactExplicitDimensionValueXfiCall : ExtensionFunctionCall
                 while (ctxAttribute.MoveNext())
                 {
                     var att = (XdmNode)ctxAttribute.Current;
-                    if (att.NodeName.LocalName.Equals("id") && ((XdmItem)att).StringValue == idA)
+                    if (att.NodeName.LocalName.Equals("id") && att.StringValue == idA)
                     {
                         // Once the matching context is found, only its explicitMember descendants
                         // are searched.
@@ -69,9 +69,9 @@ public class FactExplicitDimensionValueXfiCall : ExtensionFunctionCall
                 while (attributesExpamE.MoveNext())
                 {
                     var attribute = (XdmNode)attributesExpamE.Current;
-                    if (attribute.NodeName.LocalName.Equals("dimension") && ((XdmItem)attribute).StringValue == dimension)
+                    if (attribute.NodeName.LocalName.Equals("dimension") && attribute.StringValue == dimension)
                     {
-                        value = ((XdmItem)nodeA).StringValue;
+                        value = nodeA.StringValue;
                         // Leaves only the attribute loop; a later member with the same dimension
                         // overwrites the value.
                         break;

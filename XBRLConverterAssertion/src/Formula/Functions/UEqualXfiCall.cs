@@ -60,8 +60,8 @@ public class UEqualXfiCall : ExtensionFunctionCall
         {
             if (item1.IsAtomic() && item2.IsAtomic())
             {
-                GroundedValue x = ((XdmValue)item1).Unwrap();
-                Sequence y = ((XdmValue)item2).Unwrap();
+                GroundedValue x = item1.Unwrap();
+                Sequence y = item2.Unwrap();
                 if (!x.Equals(y))
                 {
                     return false;
@@ -69,8 +69,8 @@ public class UEqualXfiCall : ExtensionFunctionCall
             }
             if (!item1.IsAtomic() && !item2.IsAtomic())
             {
-                var node1 = (XdmNode) ((XdmValue) item1).Simplify();
-                var node2 = (XdmNode) ((XdmValue) item2).Simplify();
+                var node1 = (XdmNode) item1.Simplify();
+                var node2 = (XdmNode) item2.Simplify();
                 // Each fact is resolved to its unit element in the context item before comparison.
                 var x = GetUnit(context, node1);
                 var y = GetUnit(context, node2);
@@ -109,7 +109,7 @@ public class UEqualXfiCall : ExtensionFunctionCall
             var attribute = (XdmNode)attributesUnit.Current;
             if (attribute.NodeType == XmlNodeType.Attribute && attribute.NodeName.LocalName.Equals("unitRef"))
             {
-                idA = ((XdmItem)attribute).StringValue;
+                idA = attribute.StringValue;
                 break;
             }
         }
@@ -123,7 +123,7 @@ public class UEqualXfiCall : ExtensionFunctionCall
             while (attUnit.MoveNext())
             {
                 var att = (XdmNode)attUnit.Current;
-                if (att.NodeName.LocalName.Equals("id") && ((XdmItem)att).StringValue == idA)
+                if (att.NodeName.LocalName.Equals("id") && att.StringValue == idA)
                 {
                     return begind;
                 }
