@@ -235,7 +235,7 @@ namespace XBRLConverter.Assertion.Formula.Functions
                         // when there is no startDate. The first matching child wins.
                         if (localName.Equals("startDate") || localName.Equals("instant"))
                         {
-                            start_date = ((XdmItem)node).StringValue;
+                            start_date = node.StringValue;
                             break;
                         }
                     }
@@ -363,7 +363,7 @@ namespace XBRLConverter.Assertion.Formula.Functions
                         // start and end read the same element. The first matching child wins.
                         if (localName.Equals("endDate") || localName.Equals("instant"))
                         {
-                            end_date = ((XdmItem)node).StringValue;
+                            end_date = node.StringValue;
                             break;
                         }
                     }
@@ -483,7 +483,7 @@ namespace XBRLConverter.Assertion.Formula.Functions
                 while (period_list.MoveNext())
                 {
                     XdmNode node = (XdmNode)period_list.Current;
-                    instant_date = ((XdmItem)node).StringValue;
+                    instant_date = node.StringValue;
                     break;
                 }
 
@@ -605,7 +605,7 @@ namespace XBRLConverter.Assertion.Formula.Functions
 
                     if (node.NodeType == XmlNodeType.Attribute && node.NodeName.LocalName.Equals("contextRef"))
                     {
-                        contextRef = ((XdmItem)node).StringValue;
+                        contextRef = node.StringValue;
                         break;
                     }
                 }
@@ -623,7 +623,7 @@ namespace XBRLConverter.Assertion.Formula.Functions
                         XdmNode node_id = (XdmNode)context_id_list.Current;
                         // The comparison is an ordinal string equality between the context's id
                         // and the fact's contextRef.
-                        if (node_id.NodeName.LocalName.Equals("id") && ((XdmItem)node_id).StringValue == contextRef)
+                        if (node_id.NodeName.LocalName.Equals("id") && node_id.StringValue == contextRef)
                         {
                             // contextRefと一致したら、同じcontext内のentityを返す
                             IEnumerator entity_list = node_context.EnumerateAxis(XdmAxis.Child, new QName("http://www.xbrl.org/2003/instance", "entity"));
@@ -859,7 +859,7 @@ namespace XBRLConverter.Assertion.Formula.Functions
 
                     if (node.NodeType == XmlNodeType.Attribute && node.NodeName.LocalName.Equals("contextRef"))
                     {
-                        contextRef = ((XdmItem)node).StringValue;
+                        contextRef = node.StringValue;
                         break;
                     }
                 }
@@ -875,7 +875,7 @@ namespace XBRLConverter.Assertion.Formula.Functions
                     while (context_id_list.MoveNext())
                     {
                         XdmNode node_id = (XdmNode)context_id_list.Current;
-                        if (node_id.NodeName.LocalName.Equals("id") && ((XdmItem)node_id).StringValue == contextRef)
+                        if (node_id.NodeName.LocalName.Equals("id") && node_id.StringValue == contextRef)
                         {
                             // contextRefと一致したら、同じcontext内のidentifierを返す
                             IEnumerator identifier_list = node_context.EnumerateAxis(XdmAxis.Descendant, new QName("http://www.xbrl.org/2003/instance", "identifier"));
@@ -1202,7 +1202,7 @@ namespace XBRLConverter.Assertion.Formula.Functions
             {
                 XdmNode context_object = (XdmNode)arguments[0];
 
-                return new XdmAtomicValue(((XdmItem)context_object).StringValue);
+                return new XdmAtomicValue(context_object.StringValue);
             }
 
             return XdmEmptySequence.Instance;
@@ -1302,7 +1302,7 @@ namespace XBRLConverter.Assertion.Formula.Functions
                     XdmNode node = (XdmNode)scheme_list.Current;
                     if (node.NodeName.LocalName.Equals("scheme"))
                     {
-                        scheme = ((XdmItem)node).StringValue;
+                        scheme = node.StringValue;
                     }
                 }
 

@@ -174,7 +174,7 @@ namespace XBRLConverter.Assertion.Formula.Functions
                     XdmNode node = (XdmNode)andChildNodesEnum.Current;
                     if (node.NodeType == XmlNodeType.Attribute && node.NodeName.LocalName.Equals("contextRef"))
                     {
-                        contextRef = ((XdmItem)node).StringValue;
+                        contextRef = node.StringValue;
                         break;
                     }
                 }
@@ -190,7 +190,7 @@ namespace XBRLConverter.Assertion.Formula.Functions
                     {
                         XdmNode node3 = (XdmNode)andChildNodesEnum3.Current;
 
-                        if (node3.NodeName.LocalName.Equals("id") && ((XdmItem)node3).StringValue == contextRef)
+                        if (node3.NodeName.LocalName.Equals("id") && node3.StringValue == contextRef)
                         {
                             result = node2;
                             // This break leaves only the attribute loop, and the scan over
@@ -283,7 +283,7 @@ namespace XBRLConverter.Assertion.Formula.Functions
                     XdmNode node = (XdmNode)andChildNodesEnum.Current;
                     if (node.NodeType == XmlNodeType.Attribute && node.NodeName.LocalName.Equals("unitRef"))
                     {
-                        contextRef = ((XdmItem)node).StringValue;
+                        contextRef = node.StringValue;
                         break;
                     }
                 }
@@ -299,7 +299,7 @@ namespace XBRLConverter.Assertion.Formula.Functions
                     {
                         XdmNode node3 = (XdmNode)andChildNodesEnum3.Current;
 
-                        if (node3.NodeName.LocalName.Equals("id") && ((XdmItem)node3).StringValue == contextRef)
+                        if (node3.NodeName.LocalName.Equals("id") && node3.StringValue == contextRef)
                         {
                             result = node2;
                             // Only the attribute loop is left. With duplicate unit ids, the last
@@ -658,7 +658,7 @@ namespace XBRLConverter.Assertion.Formula.Functions
                     XdmNode node = (XdmNode)andChildNodesEnum.Current;
                     if (node.NodeType == XmlNodeType.Attribute && node.NodeName.LocalName.Equals("contextRef"))
                     {
-                        contextRef = ((XdmItem)node).StringValue;
+                        contextRef = node.StringValue;
                         break;
                     }
                 }
@@ -673,7 +673,7 @@ namespace XBRLConverter.Assertion.Formula.Functions
                     while (andChildNodesEnum3.MoveNext())
                     {
                         XdmNode node3 = (XdmNode)andChildNodesEnum3.Current;
-                        if (node3.NodeName.LocalName.Equals("id") && ((XdmItem)node3).StringValue == contextRef)
+                        if (node3.NodeName.LocalName.Equals("id") && node3.StringValue == contextRef)
                         {
                             // Only the first period child of a matching context is taken. The
                             // outer loops keep going, so with duplicate context ids the last
