@@ -410,9 +410,8 @@ public class ConceptRelationFilter : ConceptCoverFilter
                 }
                 else if (sourceConcept.Equals(conceptTo.Name))
                 {
-                    foreach (var outArc in from.OutArcs)
+                    foreach (var siblingConcept in GetDescendants(from, 1))
                     {
-                        Concept siblingConcept = Dts.GetConceptByID(outArc.ToLocator.HrefResourceId);
                         if (!siblingConcept.Equals(conceptTo))
                         {
                             conceptsRelationship[siblingConcept.Qname] = siblingConcept;
@@ -434,9 +433,8 @@ public class ConceptRelationFilter : ConceptCoverFilter
                 }
                 else if (sourceConcept.Equals(conceptTo.Name))
                 {
-                    foreach (var outArc in from.OutArcs)
+                    foreach (var siblingConcept in GetDescendants(from, 1))
                     {
-                        Concept siblingConcept = Dts.GetConceptByID(outArc.ToLocator.HrefResourceId);
                         conceptsRelationship[siblingConcept.Qname] = siblingConcept;
                     }
                     return true;
@@ -455,9 +453,8 @@ public class ConceptRelationFilter : ConceptCoverFilter
                 }
                 else if (sourceConcept.Equals(conceptTo.Name))
                 {
-                    foreach (var outArc in from.OutArcs)
+                    foreach (var siblingConcept in GetDescendants(from, 1))
                     {
-                        Concept siblingConcept = Dts.GetConceptByID(outArc.ToLocator.HrefResourceId);
                         if (!siblingConcept.Equals(conceptTo))
                         {
                             conceptsRelationship[siblingConcept.Qname] = siblingConcept;
