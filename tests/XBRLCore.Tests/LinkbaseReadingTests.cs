@@ -50,7 +50,6 @@ public class LinkbaseReadingTests
         {
             Version = "1.0",
             PathToEntryPoint = Path.Combine(dir, "ep.xsd"),
-            LinkbaseFilter = _ => true,
         };
         taxonomy.LoadEP();
         return taxonomy;

@@ -1025,9 +1025,8 @@ namespace XBRLTaxonomy.Taxonomy
                 if (path.Equals(heavyIndexPath, StringComparison.OrdinalIgnoreCase))
                     continue; // Пропускаем, если он уже загружен
 
-                // With no LinkbaseFilter set, this check is false, so no linkbase other than the
-                // reference index is loaded.
-                if (LinkbaseFilter?.Invoke(path) ?? false)
+                // With no LinkbaseFilter set, every linkbase is loaded.
+                if (LinkbaseFilter?.Invoke(path) ?? true)
                 {
                     if (taxonomyFileByPath.TryGetValue(path, out var list))
                     {
