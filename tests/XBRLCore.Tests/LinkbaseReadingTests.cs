@@ -1,6 +1,7 @@
 using Microsoft.Extensions.Logging.Abstractions;
 using XBRLTaxonomy.Environment;
 using XBRLTaxonomy.Taxonomy;
+using XBRLTaxonomy.Taxonomy.Table;
 using Xunit;
 
 namespace XBRLCore.Tests;
@@ -16,6 +17,7 @@ public class LinkbaseReadingTests
             <link:linkbaseRef xlink:type="simple" xlink:href="tab.xml" xlink:arcrole="http://www.w3.org/1999/xlink/properties/linkbase"/>
           </xs:appinfo></xs:annotation>
           <xs:element name="Assets" id="eg_Assets" type="xbrli:monetaryItemType" substitutionGroup="xbrli:item" xbrli:periodType="instant"/>
+          <xs:element name="IdAxis" id="eg_IdAxis" type="xbrli:stringItemType" substitutionGroup="xbrli:item" xbrli:periodType="instant"/>
         </xs:schema>
         """;
 
@@ -25,17 +27,25 @@ public class LinkbaseReadingTests
             <link:loc xlink:type="locator" xlink:href="ep.xsd#eg_Assets" xlink:label="a"/>
             <link:labelArc xlink:type="arc" xlink:arcrole="http://www.xbrl.org/2003/arcrole/concept-label" xlink:from="a" xlink:to="a_lbl"/>
             <link:label xlink:type="resource" xlink:label="a_lbl" xlink:role="http://www.xbrl.org/2003/role/label" xml:lang="ru">Активы</link:label>
+            <link:loc xlink:type="locator" xlink:href="ep.xsd#eg_IdAxis" xlink:label="id"/>
+            <link:labelArc xlink:type="arc" xlink:arcrole="http://www.xbrl.org/2003/arcrole/concept-label" xlink:from="id" xlink:to="id_lbl"/>
+            <link:label xlink:type="resource" xlink:label="id_lbl" xlink:role="http://www.xbrl.org/2003/role/label" xml:lang="ru">Идентификатор</link:label>
           </link:labelLink>
         </link:linkbase>
         """;
 
     const string TableLinkbase = """
         <link:linkbase xmlns:link="http://www.xbrl.org/2003/linkbase" xmlns:xlink="http://www.w3.org/1999/xlink"
-            xmlns:gen="http://xbrl.org/2008/generic" xmlns:label="http://xbrl.org/2008/label" xmlns:table="http://xbrl.org/2014/table">
+            xmlns:gen="http://xbrl.org/2008/generic" xmlns:label="http://xbrl.org/2008/label" xmlns:table="http://xbrl.org/2014/table"
+            xmlns:formula="http://xbrl.org/2008/formula" xmlns:t="http://www.example.com/t">
           <gen:link xlink:type="extended" xlink:role="http://www.example.com/t/role/T1">
             <table:table xlink:type="resource" xlink:label="tbl" id="tbl"/>
             <gen:arc xlink:type="arc" xlink:arcrole="http://xbrl.org/arcrole/2008/element-label" xlink:from="tbl" xlink:to="tbl_lbl"/>
             <label:label xlink:type="resource" xlink:label="tbl_lbl" xlink:role="http://www.xbrl.org/2008/role/label" xml:lang="ru">Таблица 1</label:label>
+            <table:breakdown xlink:type="resource" xlink:label="bx" id="bx"/>
+            <table:tableBreakdownArc xlink:type="arc" xlink:arcrole="http://xbrl.org/arcrole/2014/table-breakdown" xlink:from="tbl" xlink:to="bx" axis="x" order="1"/>
+            <table:breakdownTreeArc xlink:type="arc" xlink:arcrole="http://xbrl.org/arcrole/2014/breakdown-tree" xlink:from="bx" xlink:to="id_node" order="1"/>
+            <table:ruleNode xlink:type="resource" xlink:label="id_node" id="id_node"><formula:typedDimension dimension="t:IdAxis"><formula:xpath>'1'</formula:xpath></formula:typedDimension></table:ruleNode>
           </gen:link>
         </link:linkbase>
         """;
@@ -66,7 +76,7 @@ public class LinkbaseReadingTests
         Assert.Equal("a_lbl", arc.To);
         Assert.Equal(1m, arc.Order);
         Assert.Equal("Label", taxonomy.GetElementByLabelInsideLink(link, "a_lbl").Single().GetType().Name);
-        Assert.Equal(["Активы"], taxonomy.GetConceptLabelByHref(taxonomy.Concepts.Single().Href));
+        Assert.Equal(["Активы"], taxonomy.GetConceptLabelByHref(taxonomy.Concepts.Single(c => c.Name == "Assets").Href));
     }
 
     [Fact]
@@ -75,6 +85,8 @@ public class LinkbaseReadingTests
         var taxonomy = Load();
 
         Assert.Equal([("http://www.example.com/t/role/T1", "Таблица 1")], taxonomy.ListTables);
+        var table = ((TableSet)new SModel(taxonomy, "http://www.example.com/t/role/T1").Children.Single()).Tables.Single();
+        Assert.Equal(["Идентификатор"], ((Node)table.Bd[Axis.x].Single().Children.Single()).Labels.Select(l => l.Value));
     }
 
     sealed class LocalReader : ITaxonomyReader

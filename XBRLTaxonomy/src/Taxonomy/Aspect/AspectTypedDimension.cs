@@ -54,9 +54,9 @@ namespace XBRLTaxonomy.Taxonomy.Aspect
                 {
                     var labelsDimension = Taxonomy.GetConceptLabelByHref(Taxonomy.GetConceptByQname(Dimension).Href, "ru", "http://www.xbrl.org/2003/role/label");
 
-                    // Appends the literal value's first child text to each dimension label; with
-                    // the XPath form XmlElementValue is null, and reading labels throws.
-                    if (!Omit)
+                    // Appends the literal value's first child text to each dimension label; the
+                    // XPath form keeps the dimension labels alone.
+                    if (XmlElementValue != null)
                     {
                         var labels = new List<string>();
                         foreach (var l in labelsDimension)
