@@ -49,6 +49,20 @@ public class XPath2ExpressionTests
     {
         Assert.True(Evaluate<bool>("xfi:is-instant-period(xfi:period(e:A)) and not(xfi:is-instant-period(xfi:period(e:B))) and e:A * 2 = 21"));
         Assert.True(Evaluate<bool>("xfi:period-end(xfi:period(e:B)) = xs:date('2019-12-31') and xfi:period-instant(xfi:period(e:A)) = xs:date('2019-01-31')"));
+
+        // The assertion processor's own period functions give dates as well.
+        var processor = new XPathParser.Api.Processor();
+        processor.RegisterExtensionFunction(new XBRLConverter.Assertion.Formula.Functions.PeriodStartXfi());
+        processor.RegisterExtensionFunction(new XBRLConverter.Assertion.Formula.Functions.PeriodEndXfi());
+        processor.RegisterExtensionFunction(new XBRLConverter.Assertion.Formula.Functions.PeriodInstantXfi());
+        var compiler = processor.NewXPathCompiler();
+        compiler.DeclareNamespace("xbrli", "http://www.xbrl.org/2003/instance");
+        compiler.DeclareNamespace("xfi", "http://www.xbrl.org/2008/function/instance");
+        var selector = compiler.Compile("xfi:period-start(//xbrli:context[@id = 'c2']/xbrli:period) = xs:date('2019-01-01') and xfi:period-end(//xbrli:context[@id = 'c2']/xbrli:period) = xs:date('2019-12-31') and xfi:period-instant(//xbrli:context[@id = 'c1']/xbrli:period) = xs:date('2019-01-31')").Load();
+        var doc = new XmlDocument();
+        doc.LoadXml(Instance);
+        selector.ContextItem = processor.NewDocumentBuilder().Build(doc);
+        Assert.True(selector.EffectiveBooleanValue());
     }
 
     [Fact]

@@ -252,9 +252,9 @@ namespace XBRLConverter.Assertion.Formula.Functions
 
                 // The string is checked with DateTime.TryParse, which uses the current culture
                 // rather than XML Schema date rules. When parsing fails, result stays empty.
-                if (DateTime.TryParse(start_date, out _))
+                if (DateTime.TryParse(start_date, out var date))
                 {
-                    result = new XdmAtomicValue(start_date);
+                    result = new XdmAtomicValue(date);
                 }
 
                 return result;
@@ -378,9 +378,9 @@ namespace XBRLConverter.Assertion.Formula.Functions
 
                 XdmValue result = XdmEmptySequence.Instance;
 
-                if (DateTime.TryParse(end_date, out _))
+                if (DateTime.TryParse(end_date, out var date))
                 {
-                    result = new XdmAtomicValue(end_date);
+                    result = new XdmAtomicValue(date);
                 }
 
                 return result;
@@ -492,9 +492,9 @@ namespace XBRLConverter.Assertion.Formula.Functions
 
                 // TryParse on a null string returns false, so a context without an instant leaves
                 // result empty.
-                if (DateTime.TryParse(instant_date, out _))
+                if (DateTime.TryParse(instant_date, out var date))
                 {
-                    result = new XdmAtomicValue(instant_date);
+                    result = new XdmAtomicValue(date);
                 }
 
                 return result;
