@@ -24,6 +24,7 @@ public class ValidationJobTests(AppFixture app)
         Assert.Equal(HttpStatusCode.OK, code);
         Assert.Equal(0, body.GetArrayLength());
 
+        // Its c_north Assets carries precision="4", which va_assets_precision compares as an integer.
         (code, body) = await ValidateFileAsync("value-assertion-fails.xml");
         Assert.Equal(HttpStatusCode.OK, code);
         var error = Assert.Single(body.EnumerateArray());

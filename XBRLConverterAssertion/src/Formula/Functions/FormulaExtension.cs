@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Xml;
 using System.Xml.Serialization;
@@ -93,7 +94,12 @@ namespace XBRLConverter.Assertion.Formula.Functions
                 {
                     throw new XfiException("xfie:ItemIsNotNumeric");
                 }
-                // The attribute text is wrapped as it stands, without parsing.
+                // A whole-number precision is returned as the declared integer; other text, such
+                // as INF, is wrapped as it stands.
+                if (long.TryParse(returnString.Trim(), NumberStyles.Integer, CultureInfo.InvariantCulture, out var precision))
+                {
+                    return new XdmAtomicValue(precision);
+                }
                 return new XdmAtomicValue(returnString);
             }
             else return XdmEmptySequence.Instance;
