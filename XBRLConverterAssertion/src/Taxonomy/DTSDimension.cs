@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using XBRLConverter.Assertion.Linkbase;
+using XBRLConverter.Assertion.Utilities;
 using XBRLConverter.Assertion.XbrlDimension;
 
 namespace XBRLConverter.Assertion.Taxonomy
@@ -687,14 +688,20 @@ namespace XBRLConverter.Assertion.Taxonomy
                 return applied;
             }
 
-            // A member counts as applied when it is the domain of any dimension-domain arc or the
-            // target of any domain-member arc; the dimension itself is not compared, so the answer
-            // is the same for every dimension.
+            // A member counts as applied when it is the domain of a dimension-domain arc of this
+            // dimension, matched by local name, or lies below such a domain on the domain-member
+            // arcs of one role.
+            List<Concept> domains = new List<Concept>();
             foreach (string key in DimensionDomains.Keys)
             {
                 foreach (DimensionDomain domain in DimensionDomains[key])
                 {
-                    // Relies on every stored dimension-domain entry having a domain concept.
+                    // Entries whose source is not a known dimension have no domain concept.
+                    if (domain.Dimension?.QName.LocalName != dimension.GetLocalName())
+                    {
+                        continue;
+                    }
+                    domains.Add(domain.DomainConcept);
                     if (domain.DomainConcept.Qname.Name == member)
                     {
                         SetMemberAppliedForDim(dimension, member, true);
@@ -710,7 +717,7 @@ namespace XBRLConverter.Assertion.Taxonomy
 
                 foreach (DomainMember domainMember in domainMembers)
                 {
-                    if (domainMember.Member.Name == member)
+                    if (domainMember.Member.Name == member && GetAllAncestors(domainMember.Member, domainMembers).Any(domains.Contains))
                     {
                         SetMemberAppliedForDim(dimension, member, true);
 
