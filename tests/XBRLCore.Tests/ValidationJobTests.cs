@@ -20,6 +20,7 @@ public class ValidationJobTests(AppFixture app)
     public async Task Instances_validate_against_the_value_and_existence_assertions()
     {
         // va_other_numeric takes the facts outside a complemented orFilter of OrgName and Status: only numbers.
+        // va_assets_simple_unit: a simple unit such as RUB has no unit-denominator.
         // va_no_kind_north fails any fact it gets: KindAxis defaults to North, a member of RegionAxis only, so none is taken.
         var (code, body) = await ValidateFileAsync("valid.xml");
         Assert.Equal(HttpStatusCode.OK, code);

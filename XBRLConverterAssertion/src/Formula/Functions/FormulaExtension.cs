@@ -486,12 +486,12 @@ namespace XBRLConverter.Assertion.Formula.Functions
             {
                 XdmNode unit = (XdmNode)arguments[0];
 
-                // A simple unit gives its first measure here too, the same node the numerator
-                // function returns for it.
+                // A simple unit, one with a direct measure child, has no denominator, so the
+                // result is the empty sequence.
                 IEnumerator andChildNodesEnum1 = unit.EnumerateAxis(XdmAxis.Child, new QName("http://www.xbrl.org/2003/instance", "measure"));
                 while (andChildNodesEnum1.MoveNext())
                 {
-                    return (XdmNode)andChildNodesEnum1.Current;
+                    return XdmEmptySequence.Instance;
                 }
 
 
