@@ -22,6 +22,7 @@ public class ValidationJobTests(AppFixture app)
         // va_other_numeric takes the facts outside a complemented orFilter of OrgName and Status: only numbers.
         // va_assets_simple_unit: a simple unit such as RUB has no unit-denominator.
         // va_no_kind_north fails any fact it gets: KindAxis defaults to North, a member of RegionAxis only, so none is taken.
+        // ea_item_exists finds facts through a non-strict substitution group filter of xbrli:item.
         var (code, body) = await ValidateFileAsync("valid.xml");
         Assert.Equal(HttpStatusCode.OK, code);
         Assert.Equal(0, body.GetArrayLength());

@@ -59,7 +59,8 @@ public class ConceptSubstitutionGroupFilter : ConceptCoverFilter
             // whole because IndexOf gives -1.
             string sbG = SubstitutionGroup.Substring(SubstitutionGroup.IndexOf(':') + 1);
             var subGroup = item.Concept.SubstitutionGroup.ToString();
-            // Only strict matching is handled, so with Strict false no fact is kept.
+            // Strict matching takes the named group only; non-strict also takes the groups derived
+            // from it, which for item are dimensionItem and hypercubeItem.
             if (Strict)
             {
 
@@ -78,6 +79,10 @@ public class ConceptSubstitutionGroupFilter : ConceptCoverFilter
                     }
                 }
 
+            }
+            else if (Complement ^ (subGroup.Equals(sbG) || (sbG.Equals("item") && item.Concept.SubstitutionGroup is EnumSubstitutionGroup.dimensionItem or EnumSubstitutionGroup.hypercubeItem)))
+            {
+                temp.Add(item);
             }
         }
         return temp;
