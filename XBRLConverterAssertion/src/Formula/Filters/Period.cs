@@ -8,7 +8,8 @@ using XBRLConverter.Assertion.Taxonomy;
 namespace XBRLConverter.Assertion.Formula.Filters
 {
     /// <summary>
-    /// Evaluates a general test expression against each fact element to decide period coverage.
+    /// Evaluates a general test expression against each fact's context period to decide period
+    /// coverage.
     /// </summary>
     public class Period : PeriodCoverFilter
     {
@@ -29,19 +30,19 @@ namespace XBRLConverter.Assertion.Formula.Filters
             List<FactItem> factItemRange = new List<FactItem>();
             foreach (FactItem itemToFilter in itemsToFilter)
             {
-                // Only the exact string "true" counts as a match; any other result, including
-                // "false" or empty, is a non-match.
-                string matchResult = EvaluateExpression<string>(Test, variableSet, itemToFilter.FactElement, null); ;
+                // The test's effective boolean value decides the match, so an empty result is a
+                // non-match.
+                bool matchResult = EvaluateExpression<bool>(Test, variableSet, itemToFilter.ContextRef.PeriodElement, null); ;
                 if (Complement)
                 {
-                    if (!matchResult.Equals("true"))
+                    if (!matchResult)
                     {
                         factItemRange.Add(itemToFilter);
                     }
                 }
                 else
                 {
-                    if (matchResult.Equals("true"))
+                    if (matchResult)
                     {
                         factItemRange.Add(itemToFilter);
                     }
