@@ -24,6 +24,7 @@ public class ValidationJobTests(AppFixture app)
         // va_no_kind_north fails any fact it gets: KindAxis defaults to North, a member of RegionAxis only, so none is taken.
         // ea_item_exists finds facts through a non-strict substitution group filter of xbrli:item.
         // ea_year_end_exists finds facts through a period filter whose test reads the context's xbrli:instant.
+        // ea_north_exists names the dimension and member under another prefix than the instance's.
         var (code, body) = await ValidateFileAsync("valid.xml");
         Assert.Equal(HttpStatusCode.OK, code);
         Assert.Equal(0, body.GetArrayLength());

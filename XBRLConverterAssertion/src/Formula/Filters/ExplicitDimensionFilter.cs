@@ -256,7 +256,7 @@ namespace XBRLConverter.Assertion.Formula.Filters
 
 						// A fact whose context names neither the member's axis nor its QName is
 						// judged against the dimension default instead.
-						if (contextExplicitMembers.FirstOrDefault(em => em.Attribute("dimension").Value == memberModel.Axis) == null && contextExplicitMembers.FirstOrDefault(em => em.Value == memberModel.QName) == null)
+						if (contextExplicitMembers.FirstOrDefault(em => em.Attribute("dimension").Value.GetLocalName() == memberModel.Axis?.GetLocalName()) == null && contextExplicitMembers.FirstOrDefault(em => em.Value.GetLocalName() == memberModel.QName.GetLocalName()) == null)
 						{
 							string dimensionDefaultValue = "";
 							string defValue = dts.GetDimensionValueDefault(item.Concept, Dimension);
@@ -282,15 +282,15 @@ namespace XBRLConverter.Assertion.Formula.Filters
 						{
 							string contextMemberDimension = (string)explicitMember.Attribute("dimension") ?? "";
 
-							// Unlike the earlier branches, dimension and member are compared as
-							// full strings here, not by local name.
-							if (Complement && contextMemberDimension.Equals(Dimension) && memberModel.QName.Trim().Equals(explicitMember.Value.Trim()))
+							// As in the earlier branches, dimension and member are compared by
+							// local name, so the prefixes may differ.
+							if (Complement && contextMemberDimension.GetLocalName().Equals(Dimension.GetLocalName()) && memberModel.QName.GetLocalName().Equals(explicitMember.Value.GetLocalName()))
 							{
 								result = false;
 								itemsToIgnore.Add(item);
 								break;
 							}
-							else if (!Complement && contextMemberDimension.Equals(Dimension) && memberModel.QName.Trim().Equals(explicitMember.Value.Trim()))
+							else if (!Complement && contextMemberDimension.GetLocalName().Equals(Dimension.GetLocalName()) && memberModel.QName.GetLocalName().Equals(explicitMember.Value.GetLocalName()))
 							{
 								result = true;
 								break;
@@ -348,7 +348,7 @@ namespace XBRLConverter.Assertion.Formula.Filters
 		{
 			foreach (XElement explicitMember in context.ExplicitMembers)
 			{
-				if (((string)explicitMember.Attribute("dimension") ?? "").Equals(Dimension))
+				if (((string)explicitMember.Attribute("dimension") ?? "").GetLocalName().Equals(Dimension.GetLocalName()))
 				{
 					return true;
 				}
