@@ -272,12 +272,16 @@ public class ReportJobTests(AppFixture app)
         var id = await UploadAsync(NewId("matrix"));
         var t1 = await OpenAsync(id, T1);
         await AppFixture.OkAsync(await client.PostAsync($"/api/Document/Update?reportId={id}", Json(new { RoleName = T1, CellValues = new[] { T1Cell(t1, true, new { Value = "1500.5" }) } })));
+        // An open row entered by its plain value, which has no open-value id behind it.
+        var t2 = await OpenAsync(id, T2);
+        object Org3(int column, string value) => new { Key = new { Row = new { Id = Id(t2.GetProperty("rows")[0]), Value = "ORG3" }, Column = new { Id = Id(t2.GetProperty("columns")[column]), Value = "" } }, Value = new { Value = value } };
+        await AppFixture.OkAsync(await client.PostAsync($"/api/Document/Update?reportId={id}", Json(new { RoleName = T2, CellValues = new[] { Org3(0, "ООО Новая"), Org3(1, "eg:Active") } })));
         var matrix = await AppFixture.OkAsync(await client.PostAsync($"/api/Document/MatrixExport?reportId={id}&decimalSeparator=,", Json(new[] { "T1:1-1:1 T1:1-2:1", "T2:1:1N T2:2:1N" })));
         var sheets = JsonDocument.Parse(matrix).RootElement;
         List<string> Rows(string concatenation) => Assert.Single(sheets.GetProperty(concatenation).EnumerateArray()).GetProperty("Value").EnumerateArray()
             .Select(row => string.Join(" ", row.GetProperty("Key").EnumerateArray().Concat(row.GetProperty("Value").EnumerateArray()).Select(x => x.GetProperty("Value").GetString()))).ToList();
         Assert.Equal(new[] { "1500,5 250" }, Rows("T1:1-1:1 T1:1-2:1"));
-        Assert.Equal(new[] { "ORG1 ООО Ромашка Действующая", "ORG2 АО Василек Ликвидирована" }, Rows("T2:1:1N T2:2:1N"));
+        Assert.Equal(new[] { "ORG1 ООО Ромашка Действующая", "ORG2 АО Василек Ликвидирована", "ORG3 ООО Новая Действующая" }, Rows("T2:1:1N T2:2:1N"));
         Assert.Equal(HttpStatusCode.BadRequest, (await client.PostAsync($"/api/Document/MatrixExport?reportId={id}&decimalSeparator=;", Json(new[] { "T1:1-1:1" }))).StatusCode);
     }
 }

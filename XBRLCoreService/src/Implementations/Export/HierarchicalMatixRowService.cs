@@ -124,13 +124,14 @@ namespace XBRLCoreService.Implementations.Export
 			}
 			foreach (Member item in uniData.ExplicitMembers)
 			{
-				// Throws KeyNotFoundException when the dimension or the name has no entry in
-				// OpenDimensions.
-				item.Value.Name = report.OpenDimensions[item.Dimension.ToString()][item.Value.Name];
+				// A name with no entry in OpenDimensions is already the value and stays as it is.
+				if (report.OpenDimensions.TryGetValue(item.Dimension.ToString(), out var values) && values.TryGetValue(item.Value.Name, out var name))
+					item.Value.Name = name;
 			}
 			foreach (TMember typedMember in uniData.TypedMembers)
 			{
-				typedMember.Value = report.OpenDimensions[typedMember.Dimension.ToString()][typedMember.Value];
+				if (report.OpenDimensions.TryGetValue(typedMember.Dimension.ToString(), out var values) && values.TryGetValue(typedMember.Value, out var value))
+					typedMember.Value = value;
 			}
 		}
 
