@@ -67,6 +67,9 @@ public class CalculatedCellsTests(AppFixture app)
             // The computed facts carry the unit of their inputs.
             var xml = await AppFixture.OkAsync(await client.GetAsync($"/api/Document/GetXmlXbrlFile?reportId={id}"));
             Assert.Equal(2, System.Text.RegularExpressions.Regex.Matches(xml, "<egc:Equity[^>]*unitRef=\"RUB\"").Count);
+            // A row entered by its plain value, with no open-value id behind it, is computed too.
+            await UpdateAsync(id, new { RoleName = T3, CellValues = new[] { Cell("ORG3", 0, "10"), Cell("ORG3", 1, "4") } });
+            Assert.Contains(">6</egc:Equity>", await AppFixture.OkAsync(await client.GetAsync($"/api/Document/GetXmlXbrlFile?reportId={id}")));
         }
         finally
         {
