@@ -215,6 +215,12 @@ public class ReportJobTests(AppFixture app)
         var changed = Encoding.UTF8.GetString(Instance()).Replace(">1000<", ">7<");
         Assert.Equal("[]", await AppFixture.OkAsync(await client.PostAsync($"/api/Document/ImportStream?reportId={target}&rewrite=true", new StringContent(changed))));
         Assert.Equal("7", Cells(await OpenAsync(target, T1))["|" + north]);
+        // A fact on an open row entered by its plain value, with no open-value id behind it, stays through an import.
+        var t2 = await OpenAsync(target, T2);
+        var org3 = new { Key = new { Row = new { Id = Id(t2.GetProperty("rows")[0]), Value = "ORG3" }, Column = new { Id = Id(t2.GetProperty("columns")[0]), Value = "" } }, Value = new { Value = "ООО Новая" } };
+        await AppFixture.OkAsync(await client.PostAsync($"/api/Document/Update?reportId={target}", Json(new { RoleName = T2, CellValues = new[] { org3 } })));
+        Assert.Equal("[]", await AppFixture.OkAsync(await client.PostAsync($"/api/Document/ImportStream?reportId={target}&rewrite=true", new StringContent(changed))));
+        Has(await ExportAsync(target), ">ООО Новая</eg:OrgName>", ">7</eg:Assets>");
 
         var source = await UploadAsync(NewId("source"));
         foreach (var action in new[] { "ImportReports", "Сonsolidated", "Summary" })

@@ -87,8 +87,8 @@ namespace XBRLCoreService.Implementations.Report
                 ReplacePeriodsIfNeed(report, semanticKey, importDTO.ReplacePeriods);
 
                 // The imported GUIDs are looked up in the imported report's own OpenDimensions,
-                // because they mean nothing in the target; a GUID missing there throws
-                // KeyNotFoundException.
+                // because they mean nothing in the target; a value with no entry there is kept
+                // as it is.
                 var openRefs = ReplaceGuidByValueAndReturnRefs(importedReport, semanticKey);
 
                 // The fact is skipped only after its key has been turned into values, because the
@@ -209,7 +209,8 @@ namespace XBRLCoreService.Implementations.Report
             {
                 var dimension = typedMember.Dimension.ToString();
                 var guid = typedMember.Value;
-                var value = report.OpenDimensions[dimension][guid];
+                // A value with no id in OpenDimensions is that value already.
+                var value = report.OpenDimensions.TryGetValue(dimension, out var values) && values.TryGetValue(guid, out var text) ? text : guid;
                 refs.Add(new OpenGuidRef(dimension, guid, value));
                 typedMember.Value = value;
             }
@@ -218,7 +219,7 @@ namespace XBRLCoreService.Implementations.Report
             {
                 var dimension = explicitMember.Dimension.ToString();
                 var guid = explicitMember.Value.Name;
-                var value = report.OpenDimensions[dimension][guid];
+                var value = report.OpenDimensions.TryGetValue(dimension, out var values) && values.TryGetValue(guid, out var text) ? text : guid;
                 refs.Add(new OpenGuidRef(dimension, guid, value));
                 explicitMember.Value.Name = value;
             }
