@@ -7,6 +7,7 @@ using XBRLCoreService.Interfaces.Export;
 using System.Collections.Concurrent;
 using XBRLCoreService.Providers;
 using XBRLCoreService.Interfaces.Report;
+using XBRLCoreService.Implementations.Report;
 using XBRLTaxonomy.Utilities.Models;
 
 namespace XBRLCoreService.Implementations.Export
@@ -125,13 +126,11 @@ namespace XBRLCoreService.Implementations.Export
 			foreach (Member item in uniData.ExplicitMembers)
 			{
 				// A name with no entry in OpenDimensions is already the value and stays as it is.
-				if (report.OpenDimensions.TryGetValue(item.Dimension.ToString(), out var values) && values.TryGetValue(item.Value.Name, out var name))
-					item.Value.Name = name;
+				item.Value.Name = UpdateMatcherService.ResolveOpenValue(report, item.Dimension.ToString(), item.Value.Name);
 			}
 			foreach (TMember typedMember in uniData.TypedMembers)
 			{
-				if (report.OpenDimensions.TryGetValue(typedMember.Dimension.ToString(), out var values) && values.TryGetValue(typedMember.Value, out var value))
-					typedMember.Value = value;
+				typedMember.Value = UpdateMatcherService.ResolveOpenValue(report, typedMember.Dimension.ToString(), typedMember.Value);
 			}
 		}
 

@@ -210,7 +210,7 @@ namespace XBRLCoreService.Implementations.Report
                 var dimension = typedMember.Dimension.ToString();
                 var guid = typedMember.Value;
                 // A value with no id in OpenDimensions is that value already.
-                var value = report.OpenDimensions.TryGetValue(dimension, out var values) && values.TryGetValue(guid, out var text) ? text : guid;
+                var value = UpdateMatcherService.ResolveOpenValue(report, dimension, guid);
                 refs.Add(new OpenGuidRef(dimension, guid, value));
                 typedMember.Value = value;
             }
@@ -219,7 +219,7 @@ namespace XBRLCoreService.Implementations.Report
             {
                 var dimension = explicitMember.Dimension.ToString();
                 var guid = explicitMember.Value.Name;
-                var value = report.OpenDimensions.TryGetValue(dimension, out var values) && values.TryGetValue(guid, out var text) ? text : guid;
+                var value = UpdateMatcherService.ResolveOpenValue(report, dimension, guid);
                 refs.Add(new OpenGuidRef(dimension, guid, value));
                 explicitMember.Value.Name = value;
             }

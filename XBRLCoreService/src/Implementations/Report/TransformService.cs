@@ -419,7 +419,7 @@ namespace XBRLCoreService.Implementations.Report
                         // Member names hold open-value ids; the stored prefixed name is mapped
                         // back (a name with no id is that name already) and the prefix removed,
                         // so "p:X" becomes local name "X" in the member's namespace.
-                        var temp = report.OpenDimensions.TryGetValue(member.Dimension.ToString(), out var values) && values.TryGetValue(member.Value.Name, out var name) ? name : member.Value.Name;
+                        var temp = UpdateMatcherService.ResolveOpenValue(report, member.Dimension.ToString(), member.Value.Name);
                         return new ExplicitMember((XmlQualifiedName)member.Dimension, 
                             new XmlQualifiedName(temp.Substring(temp.IndexOf(':') + 1, temp.Length - (temp.IndexOf(':') + 1)), member.Value.Namespace));
                     })
@@ -427,7 +427,7 @@ namespace XBRLCoreService.Implementations.Report
                 TypedMembers = uniData.TypedMembers
                     .Select(tMember =>
                     {
-                        var temp = report.OpenDimensions.TryGetValue(tMember.Dimension.ToString(), out var values) && values.TryGetValue(tMember.Value, out var value) ? value : tMember.Value;
+                        var temp = UpdateMatcherService.ResolveOpenValue(report, tMember.Dimension.ToString(), tMember.Value);
                         return new TypedMember((XmlQualifiedName)tMember.Dimension, (XmlQualifiedName)tMember.Domain, temp);
                     })
                     .ToList()

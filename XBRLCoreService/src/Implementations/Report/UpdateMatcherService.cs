@@ -218,7 +218,7 @@ namespace XBRLCoreService.Implementations.Report
             return true;
         }
 
-        private static string ResolveOpenValue(XBRLCoreDomain.Report.Report report, string dimension, string value)
+        internal static string ResolveOpenValue(XBRLCoreDomain.Report.Report report, string dimension, string value)
         {
             // If there is no mapping, the value is returned unchanged. A plain value and a GUID
             // that maps to it then compare equal, for example "abc" and a GUID whose entry is
